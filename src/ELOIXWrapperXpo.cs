@@ -4,10 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Linq;
-using System.Web;
-using Belveza.Runtime.Wrappers.ECM.Configuration;
-using Belveza.Runtime.Wrappers.ECM.Objects;
-using Belveza.Runtime.Wrappers.ECM.DmsService;
 using System.Resources;
 
 using DevExpress.Xpo;

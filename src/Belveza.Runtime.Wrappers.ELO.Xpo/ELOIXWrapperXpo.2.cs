@@ -4,66 +4,29 @@ using System.Diagnostics;
 using System.Linq;
 using System.IO;
 using DevExpress.Xpo;
-using EloixClient;
 using EloixClient.IndexServer;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS;
-using Belveza.Runtime.Wrappers.ELOIndexServerBS.Cache;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS.Configuration;
-using Belveza.Runtime.Wrappers.ELOIndexServerBS.Interfaces;
-using Belveza.Runtime.Wrappers.ELOIndexServerBS.Logging;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS.Scripting;
-using Belveza.Runtime.Wrappers.ELOIndexServerBS.Sord;
-using Belveza.Runtime.Wrappers.ELOIndexServerBS.Utils;
-using Belveza.Utils.Win32;
-using Belveza.Utils.Filesystem;
 using DevExpress.Data.Filtering;
 using System.Text;
-using System.Management.Instrumentation;
 
-using filargins = Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.filargins;
-using configurations = Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.configurations;
-using users = Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.users;
-using objkeys = Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.objkeys;
-using objnotes = Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.objnotes;
-using relation = Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.relation;
-using objlinks = Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.objlinks;
-using objvers = Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.objvers;
-using objalias = Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.objalias;
-using sword = Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.sword;
-using objekte = Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.objekte;
-using docmasklines = Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.docmasklines;
-using objmaskline = Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.objmaskline;
-using doctypes = Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.doctypes;
-using docmasks = Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.docmasks;
-using ixsync = Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.ixsync;
-using translations = Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.translations;
-using dochistory = Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.dochistory;
-using elodmdocinfo = Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.elodmdocinfo;
-using elodmpath = Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.elodmpath;
-using elofulltext = Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.elofulltext;
-using elodmtaskinfo = Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.elodmtaskinfo;
-using authsessions = Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.authsessions;
+using configurations = Belveza.Runtime.Wrappers.ELO.Xpo.configurations;
+using objkeys = Belveza.Runtime.Wrappers.ELO.Xpo.objkeys;
+using relation = Belveza.Runtime.Wrappers.ELO.Xpo.relation;
+using objlinks = Belveza.Runtime.Wrappers.ELO.Xpo.objlinks;
+using objekte = Belveza.Runtime.Wrappers.ELO.Xpo.objekte;
+using docmasks = Belveza.Runtime.Wrappers.ELO.Xpo.docmasks;
+using translations = Belveza.Runtime.Wrappers.ELO.Xpo.translations;
+using dochistory = Belveza.Runtime.Wrappers.ELO.Xpo.dochistory;
+using elodmpath = Belveza.Runtime.Wrappers.ELO.Xpo.elodmpath;
 using System.Reflection;
-using Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.Enums;
-using system = Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.system;
-using syslocks = Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.syslocks;
 using ISDA.Data.Xpo;
 using DevExpress.Xpo.DB;
-using DevExpress.Xpo.DB.Exceptions;
-using DevExpress.Data.Filtering.Exceptions;
-using DevExpress.Xpo.Exceptions;
-using Belveza.Runtime.Wrappers.ELOIndexServerBS.Exceptions;
-using Belveza.Runtime.Wrappers.ELOIndexServerBS.Mapping;
 using Belveza.Runtime.Wrappers.ELO.Xpo.eloam;
-using Belveza.Runtime.Wrappers.ELOIndexServerBS.Expression;
-using Belveza.Runtime.Wrappers.ELOIndexServerBS.Fulltext.Mapping;
-using Belveza.Runtime.Wrappers.ELOIndexServerBS.Forms;
-using Belveza.Runtime.Wrappers.ELOIndexServerBS.Interfaces.Index;
-using Belveza.Runtime.Wrappers.ELOIndexServerBS.Persistence;
 
 using Point = System.Drawing.Point;
-using Belveza.Parsers.Expressions;
 using Belveza.Runtime.Wrappers.ECM.Flows;
 using Microsoft.Data.SqlClient;
 using Newtonsoft.Json;
@@ -277,9 +240,9 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         private static Type[] GetArchivePersistentTypes()
         {
             List<Type> persistentTypes = new List<Type>(ConnectionHelper.GetPersistentTypes());
-            if (!persistentTypes.Contains(typeof(Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.objlinks)))
+            if (!persistentTypes.Contains(typeof(Belveza.Runtime.Wrappers.ELO.Xpo.objlinks)))
             {
-                persistentTypes.Add(typeof(Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.objlinks));
+                persistentTypes.Add(typeof(Belveza.Runtime.Wrappers.ELO.Xpo.objlinks));
             }
 
             return persistentTypes.ToArray();
@@ -460,7 +423,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             }
 
 
-            XPCollection<Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.configurations> iconsColl = new XPCollection<configurations>(m_arcDbConnection.Session, mainCond);
+            XPCollection<Belveza.Runtime.Wrappers.ELO.Xpo.configurations> iconsColl = new XPCollection<configurations>(m_arcDbConnection.Session, mainCond);
             int count = iconsColl.Count;
             foreach (configurations cfg in iconsColl)
             {

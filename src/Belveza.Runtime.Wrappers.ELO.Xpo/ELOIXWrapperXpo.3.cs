@@ -5,7 +5,6 @@ using DevExpress.Data.Filtering;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Design.Serialization;
-using System.Diagnostics.Eventing.Reader;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;

@@ -8,11 +8,9 @@ using DevExpress.Xpo;
 using EloixClient.IndexServer;
 using Newtonsoft.Json.Linq;
 using Belveza.DMS.EloNativeClient.ELO;
-using Belveza.Runtime.Wrappers.ELO.Xpo.Objects;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects;
 using static Belveza.Runtime.Wrappers.ELOIndexServerBS.ELOIXWrapperBase;
-using DMS = Belveza.DMS.EloNativeClient.ELO;
 using EloUsers = Belveza.Runtime.Wrappers.ELO.Xpo.eloam;
 
 namespace Belveza.Runtime.Wrappers.ELO.Xpo
@@ -64,7 +62,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 if (!extension.StartsWith("."))
                     extension = "." + extension;
                 string
-                    relSearchPath = pb.BuildPath(docId, DMS.EloDocumentPathBuilder.ScatterInfo.ScatterToDateDir | DMS.EloDocumentPathBuilder.ScatterInfo.ScatterToSubDir, dmDocObject.md5);
+                    relSearchPath = pb.BuildPath(docId, EloDocumentPathBuilder.ScatterInfo.ScatterToDateDir | EloDocumentPathBuilder.ScatterInfo.ScatterToSubDir, dmDocObject.md5);
                 string
                     searchPath = Path.Combine(basePath, relSearchPath) + extension;
                 Console.WriteLine("Search-Path " + searchPath);

@@ -7,29 +7,14 @@ using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Security.Cryptography;
-using EloixClient;
-using EloixClient.Arc.Data;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
 using EloixClient.IndexServer;
-using EloixClient.IndexServer.Requests;
-using EloixClient.IndexServer.Responses;
 using Newtonsoft.Json.Linq;
-using Belveza.DMS.Arc.System.Configuration;
-using Belveza.DMS.EloNativeClient;
 using Belveza.DMS.EloNativeClient.ELO;
-using Belveza.DMS.EloNativeClient.Elo.Exceptions;
-using Belveza.DMS.EloNativeClient.Objects;
-using Belveza.DMS.LINQApi.SordUtils;
-using Belveza.Parsers.ASN;
-using Belveza.Parsers.Expressions;
-using Belveza.Runtime.Wrappers;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects;
-using Belveza.Runtime.Wrappers.ELOXpoTypes;
-using Belveza.Runtime.Wrappers.ECM;
-using Date = EloixClient.Date;
 
 
 namespace Belveza.Runtime.Wrappers.ELO.Xpo
@@ -798,7 +783,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             var result = new List<ELOReminder>(sortedIds.Length);
             foreach (int reminderId in sortedIds)
             {
-                ELOReminder reminder = ReadReminder(reminderId);
+                ELOReminder reminder = ReadReminder(reminderId, false);
                 if (reminder != null)
                     result.Add(reminder);
             }

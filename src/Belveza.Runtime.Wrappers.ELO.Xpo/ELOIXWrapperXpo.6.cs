@@ -5,7 +5,6 @@ using System.Linq;
 using System.Data;
 using System.IO;
 using System.Collections.Concurrent;
-using CYMEVEL.Data.Xpo;
 using XCriteria = DevExpress.Data.Filtering;
 using Npgsql;
 
@@ -14,14 +13,9 @@ using Npgsql;
 
 using Microsoft.Data.SqlClient;
 using Newtonsoft.Json;
-using Belveza.DMS.EloNativeClient;
 using Belveza.DMS.EloNativeClient.ELO;
-using Belveza.DMS.EloNativeClient.ELO.Configuration;
-using Belveza.Runtime.Wrappers.ECM;
-using Belveza.Runtime.Wrappers.ECM.EI12;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects;
-using Belveza.Runtime.Wrappers.XPO;
 using EI = EloixClient.IndexServer;
 
 namespace Belveza.Runtime.Wrappers.ELO.Xpo
@@ -307,15 +301,15 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         private sealed class ConfidentialitySeedEntry
         {
             public ConfidentialitySeedEntry(string orderId, string entryText, string translationKey, string translationGuid,
-                string german, string english, string chinese)
+                string deText, string enText, string zhText)
             {
                 OrderId = orderId;
                 EntryText = entryText;
                 TranslationKey = translationKey;
                 TranslationGuid = translationGuid;
-                German = german;
-                English = english;
-                Chinese = chinese;
+                German = deText;
+                English = enText;
+                Chinese = zhText;
             }
 
             public string OrderId { get; }

@@ -16,15 +16,9 @@ using EloixClient.IndexServer;
 using Microsoft.Data.SqlClient; // Use the .NET package for SQL Server
 using Npgsql;
 
-using Belveza.Runtime.Wrappers;
 using Belveza.Runtime.Wrappers.ELO.Xpo.eloam;
-using Belveza.Runtime.Wrappers.ELO.Xpo.eloei;
-using Belveza.Runtime.Wrappers.ELO.Xpo.elokw;
-using Belveza.Runtime.Wrappers.ELO.Xpo.elous;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS.Scripting;
-using Belveza.Runtime.Wrappers.ELOIndexServerBS.Xml;
-using Belveza.Runtime.Wrappers.Environment;
 
 namespace Belveza.Runtime.Wrappers.ELO.Xpo
 {
@@ -39,8 +33,6 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         private const int LinkFlagCrossLink = 0x00000002;
         private const string StoredNotePayloadPrefix = "ELO-NOTE-JSON:1:";
 
-
-        public EloixClient.IndexServer.EditInfoZ EditInfoZ { get; set; }
 
         private void WarmPersistentMetadataCaches()
         {

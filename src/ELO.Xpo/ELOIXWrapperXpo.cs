@@ -13,9 +13,7 @@ using DevExpress.Data.Filtering;
 using ISDA.Data.Xpo;
 using EloixClient.IndexServer;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS;
-using Belveza.Runtime.Wrappers.ELOIndexServerBS.Filters;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects;
-using Belveza.Runtime.Wrappers.ELO.Xpo.Objects;
 
 namespace Belveza.Runtime.Wrappers.ELO.Xpo
 {

@@ -12,13 +12,10 @@ using System.Text.Json.Serialization;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
-using DevExpress.Xpo.Exceptions;
 using EloixClient.IndexServer;
 using Belveza.Runtime.Wrappers.ELO.Xpo.eloam;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects;
-using Belveza.Utils;
-using Belveza.Parsers.Expressions;
 
 namespace Belveza.Runtime.Wrappers.ELO.Xpo
 {

@@ -15,7 +15,6 @@ using Belveza.Runtime.Wrappers.ELO.Xpo.eloam;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Npgsql;
-using Belveza.DMS.EloNativeClient;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS.Configuration;
 

@@ -2,30 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Belveza.Runtime.Wrappers.ECMIndexServer;
-using ECMIXWrapperXpo;
 using EloixClient.IndexServer;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS;
 using DevExpress.Xpo;
-using Belveza.Runtime.Wrappers.Xpo;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects;
-using Belveza.Runtime.Wrappers.ELOArchive;
-using ECMWrapper;
-using Belveza.Utils;
 using System.Data;
-using Belveza.Parsers.Expressions;
-using Belveza.Runtime.Wrappers.ELO.Xpo.Documents;
-using ECMAccessDB;
-using ECMAccessDb;
-using ECMWrapper.Objects;
 using System.Reflection;
-using Belveza.Runtime.Wrappers.ECM;
 using DevExpress.Data.Filtering;
 using System.IO;
-using Belveza.Runtime.Wrappers.ELO.Xpo.ELONative;
-using Belveza.DMS.EloNativeClient;
-using Belveza.Runtime.Wrappers.ELOIndexServerBS.Features;
-using Belveza.Runtime.Wrappers.ELOIndexServerBS.Properties;
 using Newtonsoft.Json;
 
 using System.Text.Json;
@@ -257,7 +241,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         /// <returns></returns>
         public ELOAccessResult HasAccess(ELOUserInfo userInfo, string guidObject)
         {
-            ELOAccessResult result = HasAccess(new ELOUserInfo[] { userInfo }, guidObject);
+            ELOAccessResult[] result = HasAccess(new ELOUserInfo[] { userInfo }, guidObject);
             return result[0];
         }
 

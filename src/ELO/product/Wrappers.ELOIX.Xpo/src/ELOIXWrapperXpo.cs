@@ -10,7 +10,6 @@ using Newtonsoft.Json;
 using Belveza.Runtime.Wrappers.ELO.Xpo.eloam;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS.Configuration;
-using Belveza.Runtime.Wrappers.ELOIndexServerBS.Exceptions;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects;
 
 namespace Belveza.Runtime.Wrappers.ELO.Xpo

@@ -1,0 +1,11 @@
+// Stands in for ELO's Index Server client library (EloixClient): plain data classes with the members this wrapper uses.
+namespace EloixClient.IndexServer;
+
+public class PublicDownload
+{
+}
+
+public class PublicDownloadOptions
+{
+    public string expiration { get; set; }
+}
