@@ -218,6 +218,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             // init usermanager connection
             m_userDbConnection = XpoHelper.GetSessionHandle(userConnectionString, ConnectionHelper.GetPersistentTypes(), schemaUpdate);
             m_systemData = ELODatabaseResourceEntry.GetEntries(null);
+            if (seedBehaviour != SeedBehaviour.None) EnsureSystemUsers();
 
             // init archive connection
             if (!string.IsNullOrEmpty(archiveConnectionString))

@@ -24,6 +24,15 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             DocBasePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), name);
         }
 
+        /// <summary>Runs a scalar query (e.g. a count) straight on the database.</summary>
+        public long Scalar(string sql)
+        {
+            using var conn = new NpgsqlConnection(System.Text.RegularExpressions.Regex.Replace(ConnectionString, @"XpoProvider=[^;]*;?", ""));
+            conn.Open();
+            using var cmd = new NpgsqlCommand(sql, conn);
+            return Convert.ToInt64(cmd.ExecuteScalar());
+        }
+
         public void Dispose()
         {
             NpgsqlConnection.ClearAllPools();

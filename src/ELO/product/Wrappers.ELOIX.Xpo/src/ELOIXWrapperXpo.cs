@@ -271,7 +271,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                         {
                             if (TestUser(uinfo.ID.ToString())) uinfo.ID = -1; //reset user ID if collission
 
-                            uinfo.Password = !string.IsNullOrWhiteSpace(explicitPassword) ? explicitPassword : systemUserPassword;
+                            uinfo.Password = !string.IsNullOrWhiteSpace(explicitPassword) ? explicitPassword : systemUserPassword ?? uinfo.Password;
                             WriteUser(uinfo, explicitPassword);
                             count++;
                         }

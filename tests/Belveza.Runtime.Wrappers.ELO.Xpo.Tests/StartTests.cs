@@ -1,0 +1,39 @@
+using System;
+using Xunit;
+
+namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
+{
+    /// <summary>Job 1: open a repository (Init, seed, Login).</summary>
+    public class StartTests : IClassFixture<Repository>
+    {
+        private readonly Repository repo;
+
+        public StartTests(Repository repo) => this.repo = repo;
+
+        [Fact]
+        public void InitSeedsAndLoginSetsTheActiveUser()
+        {
+            Assert.Equal("TestRepository", repo.IX.GetArcName());
+            Assert.True(repo.IX.TestObject("(E10E1000-E100-E100-E100-E10E10E10E40)"));
+            Assert.True(repo.IX.TestMask("Basic entry"));
+            Assert.True(repo.IX.IsActiveUserAdmin());
+        }
+
+        [Fact]
+        public void WrongPasswordIsRefused()
+        {
+            using var ix = new ELOIXWrapperXpo(repo.NewConfig("Administrator", "wrong"));
+            Assert.Throws<Exception>(() => ix.Login());
+        }
+
+        [Fact]
+        public void SecondInitAddsNoSeedTwice()
+        {
+            using (var ix = new ELOIXWrapperXpo(repo.NewConfig("Administrator", Repository.AdminPassword)))
+                ix.Init();
+            Assert.Equal(1, repo.Database.Scalar("select count(*) from userdata where username = 'Administrator'"));
+            Assert.Equal(1, repo.Database.Scalar("select count(*) from docmasks where maskname = 'Basic entry'"));
+            Assert.Equal(1, repo.Database.Scalar("select count(*) from objekte where objshort = 'Administration'"));
+        }
+    }
+}
