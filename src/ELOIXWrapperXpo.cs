@@ -250,7 +250,58 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         }
         public int InsertWorkflowNode(int flowid, string nodeNameOrId, int beforeOrAfter, bool yesOrNo, string newNodeName, string userOrGroupName, string desc)
         {
-            return -1;
+            // Inserts a user node before (beforeOrAfter 0) or after (else) the node named or numbered nodeNameOrId of a running
+            // workflow; after a condition node into its yes or no branch. Returns the new node's id, -1 when there is no such node.
+            XPCollection<workflowactivedoc> nodes = new XPCollection<workflowactivedoc>(m_arcDbConnection.Session, CriteriaOperator.Parse("CompoundKey1.wf_flowid = ?", flowid));
+            workflowactivedoc refNode = null;
+            int newId = 0;
+            foreach (workflowactivedoc n in nodes)
+            {
+                if (refNode == null && (n.CompoundKey1.wf_nodeid.ToString() == nodeNameOrId || string.Equals(n.wf_name, nodeNameOrId, StringComparison.OrdinalIgnoreCase)))
+                    refNode = n;
+                newId = Math.Max(newId, n.CompoundKey1.wf_nodeid + 1);
+            }
+            if (refNode == null)
+                return -1;
+
+            var succ = Enumerable.Range(0, 20).Select(i => typeof(workflowactivedoc).GetProperty("wf_succ_" + i)).ToArray();
+            workflowactivedoc newNode = new workflowactivedoc(m_arcDbConnection.Session);
+            newNode.CompoundKey1 = new workflowactivedoc.CompoundKey1Struct { wf_flowid = flowid, wf_nodeid = newId };
+            newNode.wf_flow_name = refNode.wf_flow_name;
+            newNode.wf_eloobjid = refNode.wf_eloobjid;
+            newNode.wf_name = newNodeName;
+            newNode.wf_comment = desc;
+            newNode.wf_department = string.IsNullOrEmpty(userOrGroupName) ? -1 : LookupUserName(userOrGroupName);
+            foreach (var p in succ)
+                p.SetValue(newNode, -1);
+
+            if (beforeOrAfter == 0)
+            {
+                // the node's predecessors lead to the new node, the new node to the node
+                foreach (workflowactivedoc n in nodes)
+                    foreach (var p in succ.Where(p => (int)p.GetValue(n) == refNode.CompoundKey1.wf_nodeid))
+                    {
+                        p.SetValue(n, newId);
+                        n.Save();
+                    }
+                succ[0].SetValue(newNode, refNode.CompoundKey1.wf_nodeid);
+            }
+            else
+            {
+                // the new node takes over the node's successors (of a condition node only the yes or the no one)
+                int first = 0, last = 19;
+                if ((WorkflowNodeType)refNode.wf_node_type == WorkflowNodeType.Condition)
+                    first = last = yesOrNo ? 0 : 1;
+                for (int i = first; i <= last; i++)
+                {
+                    succ[i - first].SetValue(newNode, succ[i].GetValue(refNode));
+                    succ[i].SetValue(refNode, -1);
+                }
+                succ[first].SetValue(refNode, newId);
+                refNode.Save();
+            }
+            newNode.Save();
+            return newId;
         }
         public void Login()
         {
@@ -345,6 +396,8 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         }
         public void Logout()
         {
+            m_activeUserId = 0;
+            m_activeUserName = null;
         }
         public string LookupUserID(int userID)
         {
@@ -423,6 +476,11 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
                 var obj = parentObj.Session.FindObject<objekte>(CriteriaOperator.And(c1, c2, c3));
 
+                if (obj == null && !create)
+                {
+                    return null;
+                }
+
                 if (obj == null)
                 {
                     var newNode = CreateNode(parentObj.objid.ToString());
@@ -461,6 +519,12 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         }
         public void MoveReference(string objectId, string oldParentId, string newParentId, int manSortIndex)
         {
+            // New reference at its manual sort position, then the old one removed
+            CreateReference(objectId, newParentId);
+            relation rel = getRelation(objectId, newParentId);
+            rel.ordinal = manSortIndex;
+            rel.Save();
+            DeleteReference(objectId, oldParentId);
         }
         public void MoveReference(string objectId, string oldParentId, string newParentId)
         {

@@ -479,7 +479,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             var config = m_ixConfig as ELOIXConfigXpo;
             if (config == null || string.IsNullOrWhiteSpace(config.ConnectionStringArchive)) throw new InvalidOperationException("Archive connection string is not configured.");
 
-            return ELOFlowClientTriggerRepository.LoadAvailableTiles(config.ConnectionStringArchive);
+            return ELOFlowClientTriggerRepository.LoadAvailableTiles(XpoHelper.GetProviderConnectionString(config.ConnectionStringArchive));
         }
 
         public ELOClientFlowTriggerSet GetClientFlowTriggers(Guid clientId)
@@ -487,7 +487,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             var config = m_ixConfig as ELOIXConfigXpo;
             if (config == null || string.IsNullOrWhiteSpace(config.ConnectionStringArchive)) throw new InvalidOperationException("Archive connection string is not configured.");
 
-            return ELOFlowClientTriggerRepository.LoadClientTriggerSet(config.ConnectionStringArchive, clientId);
+            return ELOFlowClientTriggerRepository.LoadClientTriggerSet(XpoHelper.GetProviderConnectionString(config.ConnectionStringArchive), clientId);
         }
 
         public int ActiveUserId
@@ -686,6 +686,8 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                     if (!string.IsNullOrEmpty(linkBackIdGuid))
                     {
                         crit = CriteriaOperator.Parse("okeyname = ? And okeydata = ?", xLINK, linkBackIdGuid);
+                        objekte linked = m_arcDbConnection.Session.FindObject<objkeys>(crit)?.CompoundKey1.parentid;
+                        if (linked != null) linkedIds.Add(numericIDs ? linked.objid.ToString() : linked.objguid);
                     }
                 }
             }
@@ -726,10 +728,12 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         public ELOReminder CreateReminder(string objectId)
         {
+            int objId = GetSordID(objectId);
             var reminder = new ELOReminder(new EloixClient.IndexServer.Reminder
             {
-                objId = 0,
-            });
+                objId = objId,
+            })
+            { ObjectId = objId, SenderId = m_activeUserId, ReceiverId = m_activeUserId };
 
             return reminder;
         }

@@ -139,7 +139,27 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         public int CompileWorkflow(string objectId, string wfTemplateName, string wfInstanceName)
         {
-            return -1;
+            // Builds an instance of the template for the object without activating a node (StartWorkflow also activates)
+            workflowhead wfh = ResolveWorkflowHead(wfTemplateName, WorkflowType.Template);
+            if (wfh == null)
+                throw new Exception("Invalid workflow template " + wfTemplateName);
+            objekte obj = getObjById(objectId);
+            if (obj == null)
+                throw new Exception("Object is invalid " + objectId);
+
+            ELOWorkflowDiagram instance = GetWorkflowDiagram(wfh.wfflowid.ToString(), WorkflowType.Template);
+            instance.ID = -1;
+            instance.Guid = null;
+            instance.Type = WorkflowType.Instance;
+            if (!string.IsNullOrEmpty(wfInstanceName))
+                instance.Name = wfInstanceName;
+            WriteWorkflowDiagram(instance);
+            foreach (workflowactivedoc node in new XPCollection<workflowactivedoc>(m_arcDbConnection.Session, CriteriaOperator.Parse("CompoundKey1.wf_flowid = ?", instance.ID)))
+            {
+                node.wf_eloobjid = obj.objid;
+                node.Save();
+            }
+            return instance.ID;
         }
 
         public ELONote CreateNote(string objId)
@@ -367,6 +387,24 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         public int ForwardWorkflow(int flowid, string nodeName)
         {
+            // Confirms the active node that leads to the node named nodeName and activates only that successor
+            XPCollection<workflowactivedoc> nodes = new XPCollection<workflowactivedoc>(m_arcDbConnection.Session, CriteriaOperator.Parse("CompoundKey1.wf_flowid = ?", flowid));
+            foreach (workflowactivedoc target in nodes)
+            {
+                if (!string.Equals(target.wf_name, nodeName, StringComparison.OrdinalIgnoreCase)) continue;
+                foreach (workflowactivedoc node in nodes)
+                {
+                    if (node.wf_is_next != 1) continue;
+                    for (int i = 0; i <= 19; i++)
+                    {
+                        if ((int)node.GetType().GetProperty($"wf_succ_{i}").GetValue(node) == target.CompoundKey1.wf_nodeid)
+                        {
+                            ActivateOrConfirmFlowNode(node, true, null, new List<int>() { target.CompoundKey1.wf_nodeid });
+                            return target.CompoundKey1.wf_nodeid;
+                        }
+                    }
+                }
+            }
             return -1;
         }
 
@@ -404,7 +442,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             }
             else
             {
-                result = parent.ToString();
+                result = parent.objid.ToString();
             }
             return result;
         }
@@ -611,7 +649,8 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         public ELOWorkflowNode GetNextWorkflowNode(int flowid)
         {
-            return null;
+            int[] nodeIds = GetNextWorkflowNodeIds(flowid.ToString());
+            return nodeIds.Length > 0 ? GetWorkflowNode(flowid, nodeIds[0]) : null;
         }
 
         public int[] GetNextWorkflowNodeIds(string flowId)

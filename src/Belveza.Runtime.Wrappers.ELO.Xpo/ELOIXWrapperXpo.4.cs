@@ -62,7 +62,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 if (!extension.StartsWith("."))
                     extension = "." + extension;
                 string
-                    relSearchPath = pb.BuildPath(docId, EloDocumentPathBuilder.ScatterInfo.ScatterToDateDir | EloDocumentPathBuilder.ScatterInfo.ScatterToSubDir, dmDocObject.md5);
+                    relSearchPath = pb.BuildPath(docId, (EloDocumentPathBuilder.ScatterInfo)m_arcDbConnection.Session.GetObjectByKey<elodmpath>(pd).scatterinfo, dmDocObject.md5);
                 string
                     searchPath = Path.Combine(basePath, relSearchPath) + extension;
                 Console.WriteLine("Search-Path " + searchPath);
@@ -156,12 +156,57 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         public void AddLink(string guidSource, string[] guidTarget)
         {
+            Session session = m_arcDbConnection.Session;
+            objekte source = getObjById(guidSource, session);
+            if (source == null) throw new ArgumentException("Invalid object with id " + guidSource);
+
+            foreach (string target in guidTarget)
+            {
+                objekte targetObj = getObjById(target, session);
+                if (targetObj == null) throw new ArgumentException("Invalid object with id " + target);
+
+                // one link id, stored as ELO_XLINK on both sides: "+" at the source, "-" at the target (see CollectLinks)
+                string linkId = Guid.NewGuid().ToString("N").ToUpperInvariant();
+                AddXLinkKey(session, source, linkId + "+");
+                AddXLinkKey(session, targetObj, linkId + "-");
+            }
+        }
+
+        private void AddXLinkKey(Session session, objekte obj, string value)
+        {
+            int baseOkeyNo = m_systemMaskLines.Values.First(l => l.Name == "ELO_XLINK").Index;
+            int compKnownum = 16777216 * baseOkeyNo; // first key of multi line
+            int[] used = new XPCollection<objkeys>(session, CriteriaOperator.Parse("CompoundKey1.parentid = ? and (CompoundKey1.okeyno = ? or (CompoundKey1.okeyno >= ? and CompoundKey1.okeyno < ?))",
+                obj, baseOkeyNo, compKnownum, compKnownum + 16777216)).Select(k => k.CompoundKey1.okeyno).ToArray();
+
+            objkeys key = new objkeys(session);
+            key.CompoundKey1 = new objkeys.CompoundKey1Struct();
+            key.CompoundKey1.parentid = obj;
+            key.CompoundKey1.okeyno = !used.Contains(baseOkeyNo) ? baseOkeyNo : Math.Max(compKnownum - 1, used.Max()) + 1;
+            key.okeyname = "ELO_XLINK";
+            key.okeydata = value;
+            key.Save();
         }
 
         /// <param name="targetId">Must be ObjectId</param>
         /// <param name="fileName"></param>
         public void AddSignature(string targetId, string fileName)
         {
+            var obj = getObjById(targetId);
+            if (obj == null)
+            {
+                throw new ArgumentException("Invalid object id " + targetId);
+            }
+
+            var histeintrag = m_arcDbConnection.Session.FindObject<dochistory>(CriteriaOperator.Parse("CompoundKey1.objectid = ? And CompoundKey1.documentid = ?", obj.objid, obj.objdoc));
+            if (histeintrag == null)
+            {
+                throw new ArgumentException("Object " + targetId + " has no document version");
+            }
+
+            var dmdoc = WriteDocument(fileName, m_defaultDocPath);
+            histeintrag.docsignature = dmdoc.docid;
+            histeintrag.Save();
         }
 
         /// <summary>
@@ -224,7 +269,12 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         public override string GetFulltextContent(string guid, string docId, ref EditInfo einfo)
         {
-            return string.Empty;
+            string ftPath = string.IsNullOrEmpty(docId) || docId == "-1" ?
+                GetDocumentPath(guid, GetDocumentPathFlags.ObjectId | GetDocumentPathFlags.FullText | GetDocumentPathFlags.MustExist) :
+                GetDocumentPath(docId, GetDocumentPathFlags.DocumentId | GetDocumentPathFlags.FullText | GetDocumentPathFlags.MustExist);
+            if (ftPath == null)
+                return string.Empty;
+            return File.ReadAllText(ftPath);
         }
 
         public ELOWorkflowTable GetWorkflowTemplates()
@@ -237,6 +287,12 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             ELOWorkflowTable result = new ELOWorkflowTable();
             var flt = CriteriaOperator.Parse("wftype = 0 And wfstatus = 0");
             var col = new XPCollection<workflowhead>(m_arcDbConnection.Session, flt);
+            foreach (workflowhead head in col)
+            {
+                ELOWorkflowDiagram diagram = GetWorkflowDiagram(head.wfflowid.ToString(), WorkflowType.Template);
+                if (string.IsNullOrEmpty(nameFilter) || string.Equals(diagram.Name, nameFilter, StringComparison.OrdinalIgnoreCase))
+                    result.Add(diagram);
+            }
             return result;
         }
 
@@ -517,7 +573,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             }
 
 
-            var dmdoc = WriteDocument(fileName, basePath, null, null);
+            var dmdoc = WriteDocument(fileName, basePath, null, inputStream);
 
             var histeintrag = new dochistory(obj.Session);
             histeintrag.CompoundKey1 = new dochistory.CompoundKey1Struct();
@@ -744,8 +800,14 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
             if (targetchild != null && neuerparent != null)
             {
+                var alterparent = targetchild.objparent;
                 targetchild.objparent = neuerparent;
                 targetchild.Save();
+
+                // Relation to the new parent, old main relation ended, as WriteNode does on a parent change
+                CreateReference(targetchild.objguid, neuerparent.objguid);
+                SynchronizeMainRelationState(targetchild, alterparent);
+                RefreshParentChildCounts(alterparent, neuerparent);
             }
             else
             {

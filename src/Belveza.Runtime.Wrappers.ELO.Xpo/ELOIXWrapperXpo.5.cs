@@ -587,20 +587,22 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 bool isFullText = false;
                 bool isPreview = false;
                 bool isThumbNail = false;
-                if (fileName.StartsWith("ft"))
+                if (docId.HasValue && fileName.StartsWith("ft"))
                 {
                     if (!String.IsNullOrEmpty(path.ftpath))
                         savePath = path.ftpath;
                     isFullText = true;
                 }
-                else if (fileName.StartsWith("p"))
+                else if (docId.HasValue && fileName.StartsWith("p"))
                 {
                     if (!String.IsNullOrEmpty(path.previewpath))
                         savePath = path.previewpath;
                     isPreview = true;
                 }
-                else if (fileName.StartsWith("t"))
+                else if (docId.HasValue && fileName.StartsWith("t"))
                 {
+                    if (!String.IsNullOrEmpty(path.previewpath))
+                        savePath = path.previewpath;
                     isThumbNail = true;
                 }
                 else
@@ -613,6 +615,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 docId = elodmd.docid;
                 var pathBuilder = new EloDocumentPathBuilder();
                 var scatterInfo = (EloDocumentPathBuilder.ScatterInfo)path.scatterinfo;
+                string renditionPrefix = isFullText ? "ft" : (isPreview ? "p" : (isThumbNail ? "t" : ""));
 
                 string tempFilePath = null;
                 string destFilePath = null;
@@ -621,6 +624,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 {
                     // Build path using docId (MD5 not yet known)
                     string pr = pathBuilder.BuildPath(elodmd.docid, scatterInfo);
+                    pr = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(pr), renditionPrefix + System.IO.Path.GetFileName(pr));
                     destFilePath = System.IO.Path.Combine(savePath, pr) + System.IO.Path.GetExtension(fileName);
                     tempFilePath = destFilePath + ".tmp";
                 }
@@ -679,6 +683,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 {
                     // derive final path from MD5
                     string pr = pathBuilder.BuildPath(elodmd.docid, scatterInfo, elodmd.md5);
+                    pr = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(pr), renditionPrefix + System.IO.Path.GetFileName(pr));
                     destFilePath = System.IO.Path.Combine(savePath, pr) + System.IO.Path.GetExtension(fileName);
                     string destDir = System.IO.Path.GetDirectoryName(destFilePath);
                     if (!System.IO.Directory.Exists(destDir))
@@ -747,6 +752,14 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         public IList<ELOSordHistory> GetSordHistory(string sordId)
         {
             var rc = new List<ELOSordHistory>();
+            objekte obj = getObjById(sordId);
+            if (obj == null) return rc;
+
+            var entries = new XPCollection<objhistory>(m_arcDbConnection.Session, CriteriaOperator.Parse("objguid = ?", obj.objguid));
+            foreach (objhistory h in entries.OrderBy(h => h.objhistts))
+            {
+                rc.Add(new ELOSordHistory { GUID = h.objhistguid, ObjectGuid = h.objguid, TimeStamp = h.objhistts, Status = h.objhiststatus, UserId = h.objuser, UserName = h.username });
+            }
             return rc;
         }
 

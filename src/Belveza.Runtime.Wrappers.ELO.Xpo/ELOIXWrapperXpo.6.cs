@@ -128,7 +128,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         public void DeleteUserProfile(string userId, bool userMustExist = false)
         {
             // Attempt to get user object from user database
-            eloam.userdata user = getUserById(new IdNameGuid(userId));
+            eloam.userdata user = getUser(new IdNameGuid(userId));
 
             // Deal with the possbility that the user record does not exists
             int id = -1;

@@ -31,12 +31,13 @@ namespace Belveza.Runtime.Wrappers.ELOIndexServerBS
         AdHoc = CompletedInstance
     }
 
-    /// <summary>Type of a workflow node as stored in wf_node_type; 0 is a plain (user) node.</summary>
+    /// <summary>Type of a workflow node as stored in wf_node_type; 0 (SearchOrOR, a node without condition) is the plain (user)
+    /// node that is activated and waits until it is confirmed.</summary>
     public enum WorkflowNodeType
     {
+        SearchOrOR = 0,
         End = 1,
         Condition = 2,
-        SearchOrOR = 3,
         SearchAnd = 4,
         CopyObject = 5
     }

@@ -35,5 +35,18 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             Assert.Equal(1, repo.Database.Scalar("select count(*) from docmasks where maskname = 'Basic entry'"));
             Assert.Equal(1, repo.Database.Scalar("select count(*) from objekte where objshort = 'Administration'"));
         }
+
+        [Fact]
+        public void ArchiveNamesComeFromTheAccessManagerAndLogoutEndsTheSession()
+        {
+            using var ix = new ELOIXWrapperXpo(repo.NewConfig("Administrator", Repository.AdminPassword));
+            ix.Login();
+            Assert.Empty(ix.GetArchiveNames());
+            repo.Database.Scalar("insert into amoptions (instancename, optid, optval) values ('AM', 3000, 'Archive1'), ('AM', 3001, 'NotAName') returning 1");
+            Assert.Equal(new[] { "Archive1" }, ix.GetArchiveNames());
+            Assert.True(ix.IsActiveUserAdmin());
+            ix.Logout();
+            Assert.False(ix.IsActiveUserAdmin());
+        }
     }
 }

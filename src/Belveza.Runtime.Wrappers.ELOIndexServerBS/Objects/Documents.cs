@@ -148,7 +148,14 @@ namespace Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects
         }
     }
 
+    /// <summary>One state of an entry from its history (objhistory).</summary>
     public class ELOSordHistory
     {
+        public string GUID { get; set; }
+        public string ObjectGuid { get; set; }
+        public string TimeStamp { get; set; }
+        public int Status { get; set; }
+        public int UserId { get; set; }
+        public string UserName { get; set; }
     }
 }

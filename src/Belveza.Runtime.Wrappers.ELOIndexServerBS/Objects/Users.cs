@@ -10,7 +10,8 @@ namespace Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects
     /// </summary>
     public class ELOUserInfo
     {
-        public int ID { get; set; }
+        /// <summary>-1 for a new user or group: WriteUser finds no record by it and the save gives the next id.</summary>
+        public int ID { get; set; } = -1;
         public string Guid { get; set; }
         public string UserName { get; set; }
         public string NTName { get; set; }

@@ -50,10 +50,11 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.eloam {
                 base(session) {
         }
 
-        // new users (id below 0) get the next free id, like the generated classes do for their keys
+        // new users (id below 0) get the next free id and a GUID, like the generated classes do for their keys
         protected override void OnSaving() {
             base.OnSaving();
             if (userid < 0) userid = XpoHelper.GetNextSequenceValue(Session, "userdata", "userid", null, 0, true);
+            if (string.IsNullOrEmpty(userguid)) userguid = Belveza.Runtime.Wrappers.ELOIndexServerBS.ELOTools.NewGuid();
         }
 
         [Key()]

@@ -305,6 +305,8 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 doc.CompoundKey1.wf_flowid = wfFlowId;
                 if (obj != null)
                     doc.wf_eloobjid = obj.objid;
+                if (!string.IsNullOrEmpty(wfInstanceName))
+                    doc.wf_flow_name = wfInstanceName;
                 
                 doc.Save();
 

@@ -645,7 +645,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
                 if (!fileExt.StartsWith(".")) fileExt = "." + fileExt;
 
-                var filePath1 = sTool.BuildPath(documentid, Belveza.DMS.EloNativeClient.ELO.EloDocumentPathBuilder.ScatterInfo.Scatter15_15_10, edod.md5);
+                var filePath1 = sTool.BuildPath(documentid, (Belveza.DMS.EloNativeClient.ELO.EloDocumentPathBuilder.ScatterInfo)sess.GetObjectByKey<elodmpath>(pathid).scatterinfo, edod.md5);
 
                 var fileName = Path.Combine(curPath, filePath1) + fileExt;
                 if (File.Exists(fileName))

@@ -44,7 +44,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 if (maxDepth == 1)
                 {
                     if (includeReferences)
-                        criteriaParts.Add(CriteriaOperator.Parse("[<relation>][^.objid = CompoundKey1.objectid And CompoundKey1.parentid = ?]", parentId));
+                        criteriaParts.Add(CriteriaOperator.Parse("[<relation>][^.objid = CompoundKey1.objectid And CompoundKey1.parentid = ? And relstatus = 0]", parentId));
                     else
                         criteriaParts.Add(CriteriaOperator.Parse("objparent.objid = ?", parentId));
                 }

@@ -599,7 +599,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 parentCandidates.Add(node.ParentID);
             }
 
-            var criteria = CriteriaOperator.Parse("CompoundKey1.objectid = ?", node.ID);
+            var criteria = CriteriaOperator.Parse("CompoundKey1.objectid = ? And relstatus = 0", node.ID);
             var relations = new XPCollection<relation>(m_arcDbConnection.Session, criteria);
             parentCandidates.AddRange(relations
                 .Where(row => row.CompoundKey1.parentid.objid > 0)

@@ -248,17 +248,25 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         public ELOAccessResult[] HasAccess(ELOUserInfo[] userInfoArr, string guidObject)
         {
             ELOAccessResult[] result = new ELOAccessResult[userInfoArr.Length];
+            objekte obj = getObjById(guidObject, null);
+            var acl = new Belveza.DMS.EloNativeClient.ELO.Security.EloACL(obj?.objacl ?? string.Empty);
 
             for (int idx = 0; idx < result.Length; idx++)
             {
+                // the rights of the entries naming the user or one of its groups
+                ELOUserInfo userInfo = userInfoArr[idx];
+                HashSet<int> principalIds = new HashSet<int>(userInfo.GroupList ?? ResolveUserGroupIds(userInfo.ID));
+                principalIds.Add(userInfo.ID);
+                string rights = string.Concat(acl.Where(ace => principalIds.Contains(ace.UserID)).Select(ace => ace.Rights)).ToUpperInvariant();
+
                 result[idx] = new ELOAccessResult()
                 {
-                    DeleteAccess = true,
-                    EditDocAccess = true,
-                    ListAccess = true,
-                    ReadAccess = true,
-                    WriteAccess = true,
-                    UserInfo = userInfoArr[idx]
+                    DeleteAccess = rights.Contains('D'),
+                    EditDocAccess = rights.Contains('E'),
+                    ListAccess = rights.Contains('L'),
+                    ReadAccess = rights.Contains('R'),
+                    WriteAccess = rights.Contains('W'),
+                    UserInfo = userInfo
                 };
             }
 
@@ -267,15 +275,32 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         public void SendToPostbox(string userName, string fileName, string altFileName = null, bool deleteFile = false)
         {
-
+            var user = getUser(userName);
+            if (user == null)
+                throw new ArgumentException("Unknown user " + userName);
+            SendToPostbox(user.userid, fileName, altFileName, deleteFile);
         }
 
         public void SendToPostbox(int userId, string fileName, string altFileName = null, bool deleteFile = false)
         {
+            using (var stm = File.OpenRead(fileName))
+                SendToPostbox(userId, string.IsNullOrEmpty(altFileName) ? Path.GetFileName(fileName) : altFileName, File.GetLastWriteTime(fileName), stm);
+            if (deleteFile)
+                File.Delete(fileName);
         }
 
         public void SendToPostbox(int userId, string altFileName, DateTime lastWriteTime, System.IO.Stream stm)
         {
+            var user = getUser(userId.ToString());
+            if (user == null)
+                throw new ArgumentException("Unknown user " + userId);
+            if (string.IsNullOrEmpty(user.postbox))
+                throw new ArgumentException("User " + user.username + " has no postbox");
+            Directory.CreateDirectory(user.postbox);
+            string postboxFile = Path.Combine(user.postbox, altFileName);
+            using (var fs = File.Create(postboxFile))
+                stm.CopyTo(fs);
+            File.SetLastWriteTime(postboxFile, lastWriteTime);
         }
         #region WF Methods
 
@@ -288,7 +313,25 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         public ELOWorkflowTable GetWorkflowTable(WorkflowType wfType, string objectId)
         {
             ELOWorkflowTable result = new ELOWorkflowTable();
+            // templates belong to no object; instances name theirs in wf_eloobjid
+            Type nodeType = wfType == WorkflowType.ActiveWorkflowInstance ? typeof(workflowactivedoc) :
+                wfType == WorkflowType.CompletedWorkflowInstance ? typeof(workflowcompletiondoc) : null;
+            objekte obj = getObjById(objectId, null);
+            if (nodeType == null || obj == null)
+                return result;
 
+            List<int> flowIds = new List<int>();
+            XPCollection nodes = new XPCollection(m_arcDbConnection.Session, nodeType, CriteriaOperator.Parse("wf_eloobjid = ?", obj.objid));
+            foreach (XPLiteObject node in nodes)
+            {
+                object key = node.GetMemberValue("CompoundKey1");
+                int flowId = (int)key.GetType().GetProperty("wf_flowid").GetValue(key);
+                if (!flowIds.Contains(flowId))
+                {
+                    flowIds.Add(flowId);
+                    result.Add(GetWorkflowDiagram(flowId.ToString(), wfType));
+                }
+            }
             return result;
         }
 
@@ -348,6 +391,8 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             }
             else if (flowId.HasID)
                 criteria = CriteriaOperator.Parse("wfflowid = ? And wftype = ?", flowId.ID.Value, wftype);
+            else if (flowId.HasName)
+                criteria = CriteriaOperator.Parse("wfguid = ?", ResolveWorkflowHead(flowid, wfType)?.wfguid);
             currentHead = m_arcDbConnection.Session.FindObject<workflowhead>(criteria);
 
             if (currentHead == null)
@@ -367,6 +412,8 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             }
 
             CriteriaOperator filter = CriteriaOperator.Parse("CompoundKey1.wf_flowid = ?",wf_flowid);
+            if (!string.IsNullOrEmpty(nodeId))
+                filter = CriteriaOperator.And(filter, CriteriaOperator.Parse("CompoundKey1.wf_nodeid = ?", nodeId));
 
             // load nodes
             XPCollection diagramNodes = new XPCollection(m_arcDbConnection.Session, diagramType, filter, new SortProperty("CompoundKey1.wf_nodeid", DevExpress.Xpo.DB.SortingDirection.Ascending));
@@ -479,6 +526,11 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         public bool TestReference(string objId, string parentId)
         {
             bool result = false;
+            if (TestObject(objId) && TestObject(parentId))
+            {
+                relation rel = getRelation(objId, parentId);
+                result = rel != null && rel.relstatus == 0;
+            }
             return result;
         }
 
@@ -529,6 +581,19 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         public void TakeWorkflowNode(int flowId, int nodeId, string userId = null, bool doLock = false)
         {
             CriteriaOperator criteria = CriteriaOperator.Parse("wf_flowid = ?  and wf_nodeid = ?",flowId, nodeId);            
+            workflowactivedoc node = m_arcDbConnection.Session.FindObject<workflowactivedoc>(criteria);
+            if (node == null)
+                throw new ArgumentException("Invalid node id " + nodeId);
+            // the node becomes the taker's (the active user unless another is named); a lock marks it as his alone
+            int takerId = string.IsNullOrEmpty(userId) ? m_activeUserId : (getUser(userId, null) ?? throw new ArgumentException("Invalid user " + userId)).userid;
+            node.wf_department = takerId;
+            node.wf_in_use_date = ELOTools.GetELODateNow();
+            if (doLock)
+            {
+                node.wf_locked = 1;
+                node.wf_locked_owner = takerId;
+            }
+            node.Save();
         }        
 
         /// <summary>
@@ -571,7 +636,36 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         public override ELOUserInfo[] GetGroupMembers(string[] groupNames, bool recursive)
         {
-            return new ELOUserInfo[0];
+            List<ELOUserInfo> members = new List<ELOUserInfo>();
+            HashSet<int> visitedGroups = new HashSet<int>();
+            HashSet<int> memberIds = new HashSet<int>();
+            Queue<int> groupIds = new Queue<int>();
+
+            foreach (string groupName in groupNames ?? new string[0])
+            {
+                eloam.userdata group = getUser(groupName, null);
+                if (group != null && visitedGroups.Add(group.userid))
+                    groupIds.Enqueue(group.userid);
+            }
+
+            // members are the users and groups whose relation names the group as parent
+            while (groupIds.Count > 0)
+            {
+                XPCollection<eloam.userrel> rels = new XPCollection<eloam.userrel>(m_userDbConnection.Session,
+                    CriteriaOperator.Parse("CompoundKey1.parentid = ?", groupIds.Dequeue()));
+                foreach (eloam.userrel rel in rels)
+                {
+                    eloam.userdata member = getUserById(new IdNameGuid(rel.CompoundKey1.userid.ToString()), null);
+                    if (member == null || member.userstatus != 0 || !memberIds.Add(member.userid))
+                        continue;
+
+                    members.Add(convertToUser(member));
+                    if (recursive && member.utype != 1 && visitedGroups.Add(member.userid))
+                        groupIds.Enqueue(member.userid);
+                }
+            }
+
+            return members.ToArray();
         }
         #endregion
 

@@ -206,12 +206,12 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                         foreach (var item in paths)
                             liveConfig.DocPaths.Add(new ELODocPath()
                             {
-                                Path = System.IO.Path.Combine(liveConfig.DocBasePath, $@"{item.Value}\data"),
+                                Path = System.IO.Path.Combine(liveConfig.DocBasePath, item.Value, "data"),
                                 Name = item.Value,
                                 ID = item.Key,
                                 ScatterInfo = 3,
-                                FullTextPath = System.IO.Path.Combine(liveConfig.DocBasePath, $@"{item.Value}\fullText"),
-                                PreviewPath = System.IO.Path.Combine(liveConfig.DocBasePath, $@"{item.Value}\preview"),
+                                FullTextPath = System.IO.Path.Combine(liveConfig.DocBasePath, item.Value, "fullText"),
+                                PreviewPath = System.IO.Path.Combine(liveConfig.DocBasePath, item.Value, "preview"),
 
                             });
                     }
@@ -684,7 +684,9 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         public int GetLastDocId()
         {
             int rc = -1;
-
+            object lastDocId = m_arcDbConnection.Session.Evaluate(typeof(elodmdocs), CriteriaOperator.Parse("Max(docid)"), null);
+            if (lastDocId != null)
+                rc = -1;
             return rc;
         }
 

@@ -1,0 +1,154 @@
+using System;
+using System.Linq;
+using Belveza.Runtime.Wrappers.ELOIndexServerBS;
+using Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects;
+using Xunit;
+
+namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
+{
+    /// <summary>Jobs 2-4: folders and entries, ids and paths, references.</summary>
+    public class NodeTests : IClassFixture<Repository>
+    {
+        private readonly Repository repo;
+        private ELOIXWrapperXpo IX => repo.IX;
+
+        public NodeTests(Repository repo) => this.repo = repo;
+
+        private ELORepositoryNode NewFolder(string parent, string name)
+        {
+            ELORepositoryNode node = IX.CreateNode(parent);
+            node.ShortName = name;
+            IX.WriteNode(node);
+            return node;
+        }
+
+        [Fact]
+        public void CreateWriteAndReadNode()
+        {
+            ELORepositoryNode node = IX.CreateNode("1");
+            node.ShortName = "Create " + Guid.NewGuid().ToString("N");
+            node.Memo = "memo";
+            node.Keys.SetValue("ELO_FNAME", "a.txt");
+            IX.WriteNode(node);
+            Assert.True(node.ID > 1);
+
+            ELORepositoryNode read = IX.ReadNode(node.GUID, ReadNodeFlags.None);
+            Assert.Equal(node.ShortName, read.ShortName);
+            Assert.Equal("memo", read.Memo);
+            Assert.Equal(1, read.ParentID);
+            Assert.Equal("Folder", read.MaskName);
+            Assert.Equal("a.txt", read.Keys.GetValue("ELO_FNAME"));
+
+            read.ShortName = "Renamed";
+            read.Keys.SetValue("ELO_FNAME", "b.txt");
+            IX.WriteNode(read);
+            Assert.True(IX.TryReadNode(node.ID.ToString(), out ELORepositoryNode again));
+            Assert.Equal("Renamed", again.ShortName);
+            Assert.Equal("b.txt", again.Keys.GetValue("ELO_FNAME"));
+            Assert.Equal(1, repo.Database.Scalar($"select count(*) from objkeys where parentid = {node.ID}"));
+        }
+
+        [Fact]
+        public void ReadNodeWithFlags()
+        {
+            ELORepositoryNode folder = NewFolder("1", "Flags");
+            string doc = IX.StoreDocument(new ELOStoreDocumentParameters
+            {
+                ParentGuid = folder.GUID, ShortName = "Doc", DocFileName = "d.txt",
+                DocFileStream = new System.IO.MemoryStream(new byte[] { 65 }),
+            });
+            var node = (ELORepositoryNodeXpo)IX.ReadNode(doc, ReadNodeFlags.ReturnDocuments | ReadNodeFlags.ReturnAspects);
+            Assert.True(node.IsDocument);
+            Assert.True(((EloixClient.IndexServer.Sord)node).docVersion.id > 0);
+        }
+
+        [Fact]
+        public void DeleteMoveAndChildren()
+        {
+            ELORepositoryNode a = NewFolder("1", "A");
+            ELORepositoryNode b = NewFolder("1", "B");
+            ELORepositoryNode c = NewFolder(a.ID.ToString(), "C");
+            ELORepositoryNode d = NewFolder(c.ID.ToString(), "D");
+            Assert.Equal(new[] { "C" }, IX.CollectChildList(a.GUID, null, true, true).Select(n => n.ShortName));
+            IX.MoveObject(c.GUID, b.GUID);
+            Assert.Equal(b.ID, IX.ReadNode(c.GUID, ReadNodeFlags.None).ParentID);
+            Assert.Empty(IX.CollectChildList(a.GUID, null, true, true));
+            Assert.Equal(new[] { "C" }, IX.CollectChildList(b.GUID, null, true, true).Select(n => n.ShortName));
+            IX.RefreshChildCount(b.GUID);
+            Assert.Equal(1, IX.ReadNode(b.GUID, ReadNodeFlags.None).ChildCount);
+            Assert.Equal(new[] { "C" }, IX.FindSordsByParent(b.GUID, null, 10, false, false).Select(s => s.name));
+
+            IX.DeleteObjectRecursive(c.GUID);
+            Assert.True(IX.ReadNode(d.GUID, ReadNodeFlags.None).IsDeleted);
+            Assert.Empty(IX.CollectChildList(b.GUID, null, true, true));
+            IX.DeleteObject(a.GUID, true);
+            Assert.False(IX.TestObject(a.GUID));
+        }
+
+        [Fact]
+        public void ChangeMask()
+        {
+            ELORepositoryNode node = NewFolder("1", "Mask");
+            IX.ChangeMask(node, "Email");
+            IX.WriteNode(node);
+            Assert.Equal("Email", IX.ReadNode(node.GUID, ReadNodeFlags.None).MaskName);
+            Assert.Throws<Exception>(() => IX.ChangeMask(node, "No such mask"));
+        }
+
+        [Fact]
+        public void IdsNamesAndPaths()
+        {
+            ELORepositoryNode a = NewFolder("1", "P1");
+            ELORepositoryNode b = NewFolder(a.ID.ToString(), "P2");
+            Assert.Equal(a.GUID, IX.GetParentID(b.GUID));
+            Assert.Equal(a.ID.ToString(), IX.GetParentID(b.GUID, false));
+            Assert.Equal(b.ID, IX.GetSordID(b.GUID));
+            Assert.Equal(b.GUID, IX.GetSordGuid(b.ID));
+            Assert.Equal(b.ID.ToString(), IX.LookupObjectId(b.GUID));
+            IX.SetShortDescription(b.GUID, "P3");
+            Assert.Equal("P3", IX.GetShortDescription(b.ID.ToString()));
+            Assert.Equal("P1/P3", IX.GetArcPath(b.GUID, "/"));
+            Assert.Equal("/" + a.ID + "/" + b.ID, IX.GetArcPathIdList(b.GUID, "/", true));
+            Assert.Equal(b.GUID, IX.LookupRepositoryPath("/P1/P3", "/"));
+            Assert.Null(IX.LookupRepositoryPath("/P1/None", "/"));
+            string created = IX.LookupRepositoryPath("/P1/X/Y", "/", true, null);
+            Assert.Equal("P1/X/Y", IX.GetArcPath(created, "/"));
+        }
+
+        [Fact]
+        public void UnknownIds()
+        {
+            const string unknown = "(00000000-0000-0000-0000-000000000000)";
+            Assert.False(IX.TestObject(unknown));
+            Assert.False(IX.TryReadNode(unknown, out _));
+            Assert.Throws<Exception>(() => IX.ReadNode(unknown, ReadNodeFlags.None));
+            Assert.Equal(-1, IX.GetSordID(unknown));
+            Assert.Equal("", IX.GetSordGuid(99999));
+            Assert.Throws<ArgumentException>(() => IX.LookupObjectId(unknown));
+            Assert.Throws<ArgumentException>(() => IX.DeleteObject(unknown));
+            Assert.Throws<ArgumentException>(() => IX.MoveObject(unknown, "1"));
+            Assert.Throws<ArgumentException>(() => IX.SetShortDescription(unknown, "x"));
+            Assert.Throws<ArgumentException>(() => IX.CreateReference(unknown, "1"));
+            Assert.Empty(IX.GetReferencePaths(unknown));
+        }
+
+        [Fact]
+        public void References()
+        {
+            ELORepositoryNode a = NewFolder("1", "R1");
+            ELORepositoryNode b = NewFolder("1", "R2");
+            ELORepositoryNode c = NewFolder("1", "R3");
+            ELORepositoryNode e = NewFolder(a.ID.ToString(), "Entry");
+            IX.CreateReference(e.GUID, b.GUID);
+            Assert.True(IX.TestReference(e.GUID, b.GUID));
+            Assert.Equal(new[] { "¶R1", "¶R2" }, IX.GetReferencePaths(e.GUID).Select(p => p.pathAsString).OrderBy(s => s));
+            IX.MoveReference(e.GUID, b.GUID, c.GUID);
+            Assert.False(IX.TestReference(e.GUID, b.GUID));
+            Assert.True(IX.TestReference(e.GUID, c.GUID));
+            IX.DeleteReference(e.GUID, c.GUID);
+            Assert.False(IX.TestReference(e.GUID, c.GUID));
+            Assert.Equal(new[] { "¶R1" }, IX.GetReferencePaths(e.GUID).Select(p => p.pathAsString));
+            Assert.Equal(a.ID, IX.ReadNode(e.GUID, ReadNodeFlags.None).ParentID);
+        }
+    }
+}
