@@ -374,7 +374,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         private static void RemoveCrossLinksForTarget(Session session, string fromGuid, string targetGuid)
         {
-            NormalizeLinkPair(fromGuid, targetGuid, out string normalizedFrom, out string normalizedTarget);
+            string normalizedFrom = fromGuid.ToUpperInvariant(), normalizedTarget = targetGuid.ToUpperInvariant();
             objlinks[] allCrossLinks = new XPCollection<objlinks>(session)
                 .Cast<objlinks>()
                 .Where(x => (x.linkflags & 2) == 2)
@@ -471,7 +471,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             ELOKeyword node = null;
             swlgrp grp = null;
 
-            CriteriaOperator crit = CriteriaOperator.Parse("groupid = ?", groupName);
+            CriteriaOperator crit = CriteriaOperator.Parse("swlgroupid = ?", groupName);
             grp = m_arcDbConnection.Session.FindObject<swlgrp>(crit);
 
             if (grp != null)
@@ -506,7 +506,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             cfg = new configurations(m_arcDbConnection.Session);
             cfg.cfgid = cfgId;
             cfg.cfgpackage = cfgPackage;
-            cfg.cfggroup = cfgComponent;
+            cfg.cfgcomponent = cfgComponent;
             cfg.cfgkey = cfgKey;
             cfg.cfglevel = cfgLevel.Value;
             cfg.cfginstance = "";
@@ -741,7 +741,40 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         public void WriteKeyword(ELOKeyword kwList)
         {
             string groupId = kwList.GroupName;
+            Session session = m_arcDbConnection.Session;
 
+            swlgrp grp = session.GetObjectByKey<swlgrp>(groupId);
+            if (grp == null)
+            {
+                grp = new swlgrp(session);
+                grp.swlgroupid = groupId;
+                grp.swlguid = ELOTools.NewGuid();
+                grp.swllock = -1;
+            }
+            grp.swluser = m_activeUserId;
+            grp.swltstamp = new ELOTimestamp().ToUTCTimestamp();
+            grp.swltstampsync = grp.swltstamp;
+            grp.Save();
+
+            foreach (swl entry in new XPCollection<swl>(session, CriteriaOperator.Parse("CompoundKey1.groupid = ?", groupId)).ToArray())
+                entry.Delete();
+
+            // parents before their children: GetKeyword hangs each entry below the one whose id starts its own
+            void write(ELOKeyword parent)
+            {
+                for (int i = 0; i < parent.Children.Count; i++)
+                {
+                    ELOKeyword kwd = parent.Children[i];
+                    if (string.IsNullOrEmpty(kwd.ID))
+                        kwd.ID = (parent == kwList ? string.Empty : parent.ID) + i.ToString("D2");
+                    swl entry = new swl(session);
+                    entry.CompoundKey1 = new swl.CompoundKey1Struct { groupid = grp, orderid = kwd.ID };
+                    entry.entry = kwd.Text;
+                    entry.Save();
+                    write(kwd);
+                }
+            }
+            write(kwList);
         }
 
         /// <summary>
