@@ -85,7 +85,6 @@ namespace DevExpress.Xpo
         public NpgsqlCommand Command(string sql, NpgsqlConnection connection, NpgsqlTransaction transaction)
         {
             var command = new NpgsqlCommand(sql, connection, transaction);
-            System.IO.File.AppendAllText("/tmp/xpo-trace.txt", sql + "  [" + string.Join(", ", Parameters.Select(p => p?.ToString())) + "]\n");
             for (int i = 0; i < Parameters.Count; i++) command.Parameters.AddWithValue("p" + i, Parameters[i]);
             return command;
         }
