@@ -471,7 +471,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 }
 
                 var c1 = CriteriaOperator.Parse("objshort = ?", shortName);
-                var c2 = CriteriaOperator.Parse("[<relation>][^.objid = CompoundKey1.objectid And CompoundKey1.parentid = ?]", parentObj.objid);
+                var c2 = CriteriaOperator.Parse("[<relation>][^.objid = CompoundKey1.objectid And CompoundKey1.parentid = ? And relstatus = 0]", parentObj.objid);
                 var c3 = CriteriaOperator.Parse("objstatus = ?", 0 /*active*/);
 
                 var obj = parentObj.Session.FindObject<objekte>(CriteriaOperator.And(c1, c2, c3));

@@ -716,6 +716,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 {
                     localNode.ParentID = parentID;
                 }
+                else localNode.ParentGUID = guidParent;
             }
 
 

@@ -245,6 +245,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             opts.IncludeDocuments = collectDocuments;
             opts.IncludeFolders = collectStructures;
             opts.SortOrder = (SortOrder)sortOrder;
+            opts.OrderBy = orderBy;
 
             var fr = FindFirstSords(opts);
 
@@ -601,7 +602,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             var names = GetKeywordingFormNames2();
             foreach (var name in names)
             {
-                if (name.DocumentMask == documentForms || name.FolderMask == structureForms || name.SearchMask == searchForms)
+                if ((name.DocumentMask && documentForms) || (name.FolderMask && structureForms) || (name.SearchMask && searchForms))
                 {
                     arrRes.Add(name.ID, name.Name);
                 }

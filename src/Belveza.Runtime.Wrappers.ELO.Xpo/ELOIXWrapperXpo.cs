@@ -486,6 +486,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             eloUser.Flags2 = ud.flags2;
             eloUser.Parent = ud.parent;
             eloUser.Annotation = ud.annotation;
+            eloUser.Postbox = ud.postbox;
 
             if (eloUser.ID != 9999 && !eloUser.IsGroup)
             {

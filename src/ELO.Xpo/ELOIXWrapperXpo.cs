@@ -409,6 +409,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             {
                 lObj.deleteuser = -1;
                 lObj.doclock = -1;
+                lObj.objlock = -1;
                 // Initialize ACL from parent, or from the root node if there is no parent
                 if (String.IsNullOrEmpty(lObj.objacl))
                 {

@@ -390,6 +390,10 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 maskIndex.Barcode = mask.maskbarcode;
                 maskIndex.FlowID = mask.maskflowid;
                 maskIndex.FlowID2 = mask.maskflowid2;
+                maskIndex.Flags = (DocMaskFlags)mask.maskflags;
+                maskIndex.ACL = mask.maskacl;
+                maskIndex.DocumentACL = mask.maskdacl;
+                maskIndex.SordType = mask.sordtype;
                 maskIndex.SetAspectReader(aspectId => ReadAspect(aspectId, throwError: true));
                 maskIndex.Tabs = string.IsNullOrWhiteSpace(mask.masktext)
                     ? new string[] { }
@@ -436,6 +440,10 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                         name = ml.linebez
                     };
                     maskLine.Comment = ml.linecomment;
+                    maskLine.DefaultValue = ml.linedefault;
+                    maskLine.ACL = ml.lineacl;
+                    maskLine.ServerScriptName = ml.linescript;
+                    maskLine.ValidateExpression = ml.validateexpression;
                     maskLine.Caption = ml.linebez;
                     maskLine.EditCol = 0;
                     maskLine.EditRow = 0;

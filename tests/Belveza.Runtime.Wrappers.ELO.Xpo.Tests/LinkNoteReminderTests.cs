@@ -43,12 +43,25 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
         }
 
         [Fact]
+        public void CrossLinksJoinAllAndUnlinkDetachesOne()
+        {
+            // ordered by GUID: unlinking from the highest detaches the lowest (the pair's order must not matter)
+            var e = new[] { NewEntry("A"), NewEntry("B"), NewEntry("C") }.OrderBy(n => n.GUID, StringComparer.OrdinalIgnoreCase).ToArray();
+            repo.IX.LinkSords(e[0].GUID, new[] { e[1].GUID, e[2].GUID }, LinkMode.LM_CROSS);
+            Assert.Equal(2, repo.IX.GetLinksGoOut(e[1].GUID).Length + repo.IX.GetLinksComeIn(e[1].GUID).Length);
+            repo.IX.UnlinkSords(e[2].GUID, new[] { e[0].GUID }, LinkMode.LM_CROSS);
+            Assert.Empty(repo.IX.GetLinksGoOut(e[0].GUID).Concat(repo.IX.GetLinksComeIn(e[0].GUID)));
+            Assert.Equal(e[2].GUID, repo.IX.GetLinksGoOut(e[1].GUID).Single().id);
+        }
+
+        [Fact]
         public void AddLinkIsFoundByCollectLinksFromBothSides()
         {
             var a = NewEntry("A"); var b = NewEntry("B"); var c = NewEntry("C");
             repo.IX.AddLink(a.GUID, new[] { b.GUID, c.GUID });
             Assert.Equal(new[] { b.GUID, c.GUID }.OrderBy(x => x), repo.IX.CollectLinks(a.GUID).OrderBy(x => x));
             Assert.Equal(new[] { a.ID.ToString() }, repo.IX.CollectLinks(b.ID.ToString(), true));
+            Assert.Throws<ArgumentException>(() => repo.IX.AddLink(a.GUID, "999999"));
         }
 
         [Fact]
@@ -96,10 +109,13 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
         public void LockAndUnlock()
         {
             var a = NewEntry("L");
+            Assert.DoesNotContain(repo.IX.GetLockedObjects().Cast<objekte>(), o => o.objid == a.ID);
             repo.IX.LockSord(a.GUID);
+            Assert.Equal(1, repo.Database.Scalar($"select objlock from objekte where objid = {a.ID}"));
             Assert.Contains(repo.IX.GetLockedObjects().Cast<objekte>(), o => o.objid == a.ID);
             repo.IX.UnlockSord(a.GUID);
             Assert.DoesNotContain(repo.IX.GetLockedObjects().Cast<objekte>(), o => o.objid == a.ID);
+            Assert.Throws<ArgumentException>(() => repo.IX.LockSord("999999"));
         }
 
         [Fact]
@@ -113,7 +129,6 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
                 ix2.Init();
                 ix2.Login();
                 ix2.LockSord(a.GUID);
-                Assert.Equal(-5, repo.Database.Scalar("select userid from userdata where username = 'LockOwner'") * 1000000 + repo.Database.Scalar($"select objlock from objekte where objid = {a.ID}"));
             }
             string objlock = $"select objlock from objekte where objid = {a.ID}";
             Assert.Equal(other.ID, repo.Database.Scalar(objlock));
@@ -130,10 +145,12 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             var a = NewEntry("H");
             a.ShortName += "x";
             repo.IX.WriteNode(a);
-            Assert.Single(repo.IX.GetSordHistory(a.GUID));
+            ELOSordHistory h = Assert.Single(repo.IX.GetSordHistory(a.GUID));
+            Assert.Equal((a.GUID, "Administrator"), (h.ObjectGuid, h.UserName));
+            repo.IX.WriteReportEntry(77, a.ID, addText: new string('t', 300));
             repo.IX.WriteReportEntry(77, a.ID, addText: "audited");
-            repo.IX.WriteReportEntry(77, a.ID, addText: "audited");
-            Assert.Equal(2, repo.Database.Scalar($"select count(*) from report where actionno = 77 and docid = {a.ID}"));
+            Assert.Equal(2, repo.Database.Scalar($"select count(*) from report where actionno = 77 and docid = {a.ID} and userid = 1"));
+            Assert.Equal(250, repo.Database.Scalar("select max(length(addtext)) from report where actionno = 77"));
         }
     }
 }

@@ -28,6 +28,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             ELORepositoryNode node = IX.CreateNode("1");
             node.ShortName = "Create " + Guid.NewGuid().ToString("N");
             node.Memo = "memo";
+            node.ExternalDate = new DateTime(2020, 1, 2);
             node.Keys.SetValue("ELO_FNAME", "a.txt");
             IX.WriteNode(node);
             Assert.True(node.ID > 1);
@@ -35,6 +36,8 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             ELORepositoryNode read = IX.ReadNode(node.GUID, ReadNodeFlags.None);
             Assert.Equal(node.ShortName, read.ShortName);
             Assert.Equal("memo", read.Memo);
+            Assert.Equal(new DateTime(2020, 1, 2), read.ExternalDate);
+            Assert.Equal(DateTime.Today, read.InsertDate.Date);
             Assert.Equal(1, read.ParentID);
             Assert.Equal("Folder", read.MaskName);
             Assert.Equal("a.txt", read.Keys.GetValue("ELO_FNAME"));
@@ -57,32 +60,67 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
                 ParentGuid = folder.GUID, ShortName = "Doc", DocFileName = "d.txt",
                 DocFileStream = new System.IO.MemoryStream(new byte[] { 65 }),
             });
-            var node = (ELORepositoryNodeXpo)IX.ReadNode(doc, ReadNodeFlags.ReturnDocuments | ReadNodeFlags.ReturnAspects);
+            Assert.Null(((EloixClient.IndexServer.Sord)IX.ReadNode(doc, ReadNodeFlags.None)).docVersion);
+            ELORepositoryNode node = IX.ReadNode(doc, ReadNodeFlags.ReturnDocuments | ReadNodeFlags.ReturnAspects);
             Assert.True(node.IsDocument);
+            Assert.Equal(folder.ID, node.ParentID);
             Assert.True(((EloixClient.IndexServer.Sord)node).docVersion.id > 0);
         }
 
         [Fact]
-        public void DeleteMoveAndChildren()
+        public void CollectChildListFiltersAndOrders()
+        {
+            ELORepositoryNode f = NewFolder("1", "List");
+            NewFolder(f.GUID, "Z");
+            NewFolder(f.GUID, "Y");
+            ELORepositoryNode doc = IX.CreateNode(f.GUID);
+            doc.ShortName = "M";
+            doc.Type = 254;
+            IX.WriteNode(doc);
+            Assert.Equal(new[] { "Y", "Z" }, IX.CollectChildList(f.GUID, "name", false, true).Select(n => n.ShortName));
+            Assert.Equal(new[] { "Z", "Y" }, IX.CollectChildList(f.GUID, "name desc", false, true).Select(n => n.ShortName));
+            Assert.Equal(new[] { "M" }, IX.CollectChildList(f.GUID, null, true, false).Select(n => n.ShortName));
+            Assert.Equal(new[] { "M" }, IX.FindSordsByParent(f.GUID, "M", 10, false, false).Select(s => s.name));
+        }
+
+        [Fact]
+        public void MoveObjectAndChildCount()
         {
             ELORepositoryNode a = NewFolder("1", "A");
             ELORepositoryNode b = NewFolder("1", "B");
-            ELORepositoryNode c = NewFolder(a.ID.ToString(), "C");
-            ELORepositoryNode d = NewFolder(c.ID.ToString(), "D");
-            Assert.Equal(new[] { "C" }, IX.CollectChildList(a.GUID, null, true, true).Select(n => n.ShortName));
+            ELORepositoryNode c = NewFolder(a.GUID, "C");
             IX.MoveObject(c.GUID, b.GUID);
             Assert.Equal(b.ID, IX.ReadNode(c.GUID, ReadNodeFlags.None).ParentID);
             Assert.Empty(IX.CollectChildList(a.GUID, null, true, true));
             Assert.Equal(new[] { "C" }, IX.CollectChildList(b.GUID, null, true, true).Select(n => n.ShortName));
+            Assert.Null(IX.LookupRepositoryPath("/A/C", "/"));
+            Assert.Equal(0, IX.ReadNode(a.GUID, ReadNodeFlags.None).ChildCount);
+
+            repo.Database.Scalar($"update objekte set objchildcount = 5 where objid = {b.ID}");
             IX.RefreshChildCount(b.GUID);
             Assert.Equal(1, IX.ReadNode(b.GUID, ReadNodeFlags.None).ChildCount);
-            Assert.Equal(new[] { "C" }, IX.FindSordsByParent(b.GUID, null, 10, false, false).Select(s => s.name));
+        }
 
+        [Fact]
+        public void DeleteObjects()
+        {
+            ELORepositoryNode a = NewFolder("1", "Del");
+            ELORepositoryNode c = NewFolder(a.GUID, "C");
+            ELORepositoryNode d = NewFolder(c.GUID, "D");
             IX.DeleteObjectRecursive(c.GUID);
             Assert.True(IX.ReadNode(d.GUID, ReadNodeFlags.None).IsDeleted);
-            Assert.Empty(IX.CollectChildList(b.GUID, null, true, true));
+            Assert.True(IX.ReadNode(c.GUID, ReadNodeFlags.None).IsDeleted);
+            Assert.Empty(IX.CollectChildList(a.GUID, null, true, true));
+
             IX.DeleteObject(a.GUID, true);
             Assert.False(IX.TestObject(a.GUID));
+
+            ELORepositoryNode e = NewFolder("1", "Del2");
+            ELORepositoryNode f = NewFolder(e.GUID, "F");
+            IX.DeleteObjectRecursive(e.GUID, true);
+            Assert.False(IX.TestObject(e.GUID));
+            Assert.False(IX.TestObject(f.GUID));
+            Assert.Equal(0, repo.Database.Scalar($"select count(*) from relation where objectid = {f.ID}"));
         }
 
         [Fact]
@@ -99,7 +137,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
         public void IdsNamesAndPaths()
         {
             ELORepositoryNode a = NewFolder("1", "P1");
-            ELORepositoryNode b = NewFolder(a.ID.ToString(), "P2");
+            ELORepositoryNode b = NewFolder(a.GUID, "P2");
             Assert.Equal(a.GUID, IX.GetParentID(b.GUID));
             Assert.Equal(a.ID.ToString(), IX.GetParentID(b.GUID, false));
             Assert.Equal(b.ID, IX.GetSordID(b.GUID));
@@ -130,6 +168,10 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             Assert.Throws<ArgumentException>(() => IX.SetShortDescription(unknown, "x"));
             Assert.Throws<ArgumentException>(() => IX.CreateReference(unknown, "1"));
             Assert.Empty(IX.GetReferencePaths(unknown));
+            Assert.False(IX.TestReference(unknown, "1"));
+            Assert.Equal("", IX.GetShortDescription(unknown));
+            Assert.Throws<ArgumentException>(() => IX.LookupRepositoryPath("/A", "/", true, null, null, unknown));
+            Assert.Throws<ArgumentException>(() => IX.DeleteReference("1", "(E10E1000-E100-E100-E100-E10E10E10E40)"));
         }
 
         [Fact]
@@ -138,11 +180,13 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             ELORepositoryNode a = NewFolder("1", "R1");
             ELORepositoryNode b = NewFolder("1", "R2");
             ELORepositoryNode c = NewFolder("1", "R3");
-            ELORepositoryNode e = NewFolder(a.ID.ToString(), "Entry");
+            ELORepositoryNode e = NewFolder(a.GUID, "Entry");
             IX.CreateReference(e.GUID, b.GUID);
             Assert.True(IX.TestReference(e.GUID, b.GUID));
+            Assert.Equal(new[] { "Entry" }, IX.CollectChildList(b.GUID, null, true, true).Select(n => n.ShortName));
             Assert.Equal(new[] { "¶R1", "¶R2" }, IX.GetReferencePaths(e.GUID).Select(p => p.pathAsString).OrderBy(s => s));
-            IX.MoveReference(e.GUID, b.GUID, c.GUID);
+            IX.MoveReference(e.GUID, b.GUID, c.GUID, 3);
+            Assert.Equal(3, repo.Database.Scalar($"select ordinal from relation where objectid = {e.ID} and parentid = {c.ID}"));
             Assert.False(IX.TestReference(e.GUID, b.GUID));
             Assert.True(IX.TestReference(e.GUID, c.GUID));
             IX.DeleteReference(e.GUID, c.GUID);

@@ -59,6 +59,13 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             int[] readable = ix.GetReadableAclIdsForActiveUser();
             Assert.Contains((int)salesAcl, readable);
             Assert.DoesNotContain((int)bertAcl, readable);
+
+            ELOUserInfo support = NewUser("Support", isGroup: true);
+            anna.GroupListString = new[] { "Support" };
+            repo.IX.WriteUser(anna);
+            ix.InvalidateUserCache();
+            Assert.Equal(new[] { support.ID, 9999 }.Order(), ix.GetActiveUserGroupIds().Order());
+            Assert.False(ix.HasAccess(ix.GetUserInfo("anna"), salesFolder).ReadAccess);
         }
 
         [Fact]
@@ -73,9 +80,10 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
 
             ELOUserInfo read = repo.IX.GetUserInfo("carl");
             read.Email = "carl@example.org";
+            read.Postbox = "carl-box";
             repo.IX.WriteUser(read);
-            repo.IX.InvalidateUserCache();
-            Assert.Equal("carl@example.org", repo.IX.GetUserInfo("carl").Email);
+            repo.IX.WriteUser(repo.IX.GetUserInfo("carl")); // written back as read, nothing is lost
+            Assert.Equal(("carl@example.org", "carl-box"), (repo.IX.GetUserInfo("carl").Email, repo.IX.GetUserInfo("carl").Postbox));
             Assert.Equal(1, repo.Database.Scalar("select count(*) from userdata where username = 'carl'"));
 
             Assert.Contains(repo.IX.GetUserInfos(), u => u.UserName == "Administrator");
@@ -106,6 +114,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             Assert.Throws<Exception>(() => repo.IX.SetUserPassword("nobody", "x"));
             Assert.Throws<ArgumentException>(() => repo.IX.DeleteUserProfile("nobody", true));
             Assert.Throws<ArgumentException>(() => repo.IX.DeleteUserProfile("nobody"));
+            Assert.Throws<ArgumentException>(() => repo.IX.ReadUserProfile("nobody"));
         }
 
         [Fact]
@@ -136,6 +145,10 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
 
             repo.IX.DeleteUserProfile("paula", true);
             Assert.Empty(repo.IX.ReadUserProfile("paula").Options);
+
+            repo.IX.UserProfile.ChangedValues["Theme"] = new KeyValue("Theme", "light");
+            repo.IX.WriteUserProfile();
+            Assert.Equal("Theme=light", string.Join(";", repo.IX.ReadUserProfile("Administrator").Options.Select(o => o.Key + "=" + o.Value)));
         }
     }
 }

@@ -78,11 +78,14 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
                 Assert.Equal(template.ID, IX.GetWorkflowDiagram(key, WorkflowType.Template).ID);
             }
 
-            // written again by id: the same template with the changed node
+            // written again: the same template with the changed node, without the removed one
             read.Nodes[1].Comment = "check the amount";
+            read.Nodes.RemoveAt(2);
             IX.WriteWorkflowDiagram(read);
             Assert.Equal(template.ID, read.ID);
-            Assert.Equal("check the amount", IX.GetWorkflowDiagram(template.Guid, WorkflowType.Template).Nodes[1].Comment);
+            ELOWorkflowDiagram again = IX.GetWorkflowDiagram(template.Guid, WorkflowType.Template);
+            Assert.Equal("check the amount", again.Nodes[1].Comment);
+            Assert.Equal(2, again.Nodes.Count);
             Assert.Single(IX.GetWorkflowTemplates(name));
         }
 

@@ -550,7 +550,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 maskLine.maxtextlength = docMaskLine.MaxTextLength;
                 maskLine.Save();
             }
-            foreach (var staleLine in existingLines.Where(i => !retainedLineKeys.Contains(i.CompoundKey1.linekey)).ToArray())
+            foreach (var staleLine in existingLines.Where(i => !mergeLines && !retainedLineKeys.Contains(i.CompoundKey1.linekey)).ToArray())
             {
                 staleLine.Delete();
             }

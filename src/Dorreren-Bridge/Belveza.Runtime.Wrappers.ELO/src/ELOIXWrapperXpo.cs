@@ -600,6 +600,14 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 nodeIdList.Add(wfNode.Id);
             }
 
+            // nodes no longer in the diagram are removed
+            foreach (XPLiteObject oldNode in new XPCollection(aSession, wfNowType, CriteriaOperator.Parse("CompoundKey1.wf_flowid = ?", newwfflowid)).Cast<XPLiteObject>().ToList())
+            {
+                object oldKey = oldNode.GetMemberValue("CompoundKey1");
+                if (!nodeIdList.Contains((int)oldKey.GetType().GetProperty("wf_nodeid").GetValue(oldKey)))
+                    oldNode.Delete();
+            }
+
             if (aSession.InTransaction)
                 aSession.CommitTransaction();
         }

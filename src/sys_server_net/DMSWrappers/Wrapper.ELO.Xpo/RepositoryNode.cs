@@ -129,7 +129,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo {
         public override int ChildCount { get { return m_innerSord.childCount; } set { m_innerSord.childCount = value; m_obj.objchildcount = value; } }
         public override int ColorID { get { return m_innerSord.kind; } set { m_innerSord.kind = value; m_obj.objkind = value; } }
         public override DateTime ExternalDate { get { return ELOTools.ConvertELODate(m_obj.objxdate); } set => base.ExternalDate = value; }
-        public override DateTime InsertDate { get { return ELOTools.ConvertELODate(m_obj.objxdate); } set => base.InsertDate = value; }
+        public override DateTime InsertDate { get { return ELOTools.ConvertELODate(m_obj.objidate); } set => base.InsertDate = value; }
         public override string GUID { get { return m_innerSord.guid; } set { m_innerSord.guid = value; m_obj.objguid = value; } }
         public override int HistCount { get { return m_innerSord.histCount; } set { m_innerSord.histCount = value; m_obj.objhistcount = value; } }
         public override int ID { get { return m_innerSord.id; } set { m_innerSord.id = value; m_obj.objid = value; } }

@@ -638,6 +638,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             }
             else
             {
+                counter = item.counterid;
                 if (increment)
                 {
                     item.counterid += 1;
@@ -686,7 +687,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             int rc = -1;
             object lastDocId = m_arcDbConnection.Session.Evaluate(typeof(elodmdocs), CriteriaOperator.Parse("Max(docid)"), null);
             if (lastDocId != null)
-                rc = -1;
+                rc = Convert.ToInt32(lastDocId);
             return rc;
         }
 
