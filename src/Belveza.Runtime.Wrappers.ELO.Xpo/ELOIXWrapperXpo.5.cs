@@ -798,6 +798,20 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         public ELOFindResult FindNextTasks(ELOFindResult findResult, int startIndex, int pageSize)
         {
+            // The active user's open reminders, then the active workflow nodes of the user or of one of his groups
+            var tasks = new List<ELOTaskInfo>();
+            foreach (ELOReminder reminder in GetRemindersForUser(m_activeUserId))
+                tasks.Add(new ELOTaskInfo { Reminder = reminder });
+            var receivers = new List<int>(GetActiveUserGroupIds()) { m_activeUserId };
+            CriteriaOperator crit = CriteriaOperator.And(CriteriaOperator.Parse("wf_is_next = ?", 1), new InOperator("wf_department", receivers));
+            var nodes = new XPCollection<workflowactivedoc>(m_arcDbConnection.Session, crit,
+                new SortProperty("CompoundKey1.wf_flowid", SortingDirection.Ascending), new SortProperty("CompoundKey1.wf_nodeid", SortingDirection.Ascending));
+            foreach (workflowactivedoc node in nodes)
+                tasks.Add(new ELOTaskInfo { WorkflowNode = GetWorkflowNode(node.CompoundKey1.wf_flowid, node.CompoundKey1.wf_nodeid) });
+
+            findResult.Tasks = new ELOTaskInfoCollection();
+            findResult.Tasks.AddRange(tasks.Skip(startIndex).Take(pageSize));
+            findResult.MoreResults = tasks.Count > startIndex + findResult.Tasks.Count;
             return findResult;
         }
 
@@ -805,7 +819,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         {
             ELOFindResult rc = new ELOFindResult();
             rc.Tasks = new ELOTaskInfoCollection();
-            return rc;
+            return FindNextTasks(rc, 0, options.FindStep);
 
         }
 

@@ -72,9 +72,17 @@ namespace Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects
 {
     public class ELOFindTaskOptions
     {
+        public int FindStep { get; set; } = 1000;
     }
 
-    public class ELOTaskInfoCollection
+    /// <summary>A task of the active user: a reminder or an active workflow node.</summary>
+    public class ELOTaskInfo
+    {
+        public ELOReminder Reminder { get; set; }
+        public ELOWorkflowNode WorkflowNode { get; set; }
+    }
+
+    public class ELOTaskInfoCollection : System.Collections.Generic.List<ELOTaskInfo>
     {
     }
 
@@ -84,7 +92,10 @@ namespace Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects
         public int DocId { get; set; }
     }
 
+    /// <summary>A value of an index field and the number of entries holding it.</summary>
     public class ELOContextTerm
     {
+        public string Term { get; set; }
+        public int Count { get; set; }
     }
 }

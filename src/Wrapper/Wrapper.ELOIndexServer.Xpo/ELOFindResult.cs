@@ -48,7 +48,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         {
             if (cnt == -1) cnt = this.FindOptions.FindStep;
             this.Nodes.Clear();
-            if (startIndex>0 && startIndex != m_totalIndex)
+            if (startIndex != m_totalIndex)
             {
                 m_enuObjColl = m_objCollection.Skip(startIndex).GetEnumerator();    
             }
@@ -63,7 +63,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 this.Nodes.Add(new ELORepositoryNodeXpo(m_enuObjColl.Current, m_wrapper));
             }
             this.MoreResults = m_objCollection.Count > startIndex + Nodes.Count;
-            m_totalIndex += this.Nodes.Count;
+            m_totalIndex = startIndex + this.Nodes.Count;
         }
 
     }

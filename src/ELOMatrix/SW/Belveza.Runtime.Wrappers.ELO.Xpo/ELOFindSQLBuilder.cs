@@ -62,13 +62,14 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                     int id;
                     if (!int.TryParse(options.MaskIDList[i], out id))
                     {
+                        id = -1;
                         var mask = m_ixWrapper.MaskCache[options.MaskIDList[i]];
                         if (mask != null)
                         {
                             id = mask.Number;
                         }
                     }
-                    if (id > 0)
+                    if (id >= 0)
                     {
                         maskIds.Add(id);
                     }

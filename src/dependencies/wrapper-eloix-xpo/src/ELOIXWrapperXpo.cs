@@ -105,7 +105,16 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         public Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.ELOContextTerm[] GetContextTerms(Belveza.Runtime.Wrappers.ELOIndexServerBS.ELOFindOptions fo, string field, int maxTerms = 100)
         {
-            return new Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.ELOContextTerm[0];
+            // The values of the field among the entries the search finds, the most frequent first
+            XPCollection<objekte> hits = new ELOFindSQLBuilder(this).BuildXPCollection(fo, m_arcDbConnection.Session);
+            CriteriaOperator crit = CriteriaOperator.And(CriteriaOperator.Parse("okeyname = ?", field), new InOperator("CompoundKey1.parentid", hits.Select(o => o.objid).ToList()));
+            return new XPCollection<objkeys>(m_arcDbConnection.Session, crit)
+                .Where(k => !string.IsNullOrEmpty(k.okeydata))
+                .GroupBy(k => k.okeydata)
+                .Select(g => new Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.ELOContextTerm { Term = g.Key, Count = g.Count() })
+                .OrderByDescending(t => t.Count).ThenBy(t => t.Term, StringComparer.Ordinal)
+                .Take(maxTerms)
+                .ToArray();
         }
 
         public override void DeleteNotes(string[] noteIds)

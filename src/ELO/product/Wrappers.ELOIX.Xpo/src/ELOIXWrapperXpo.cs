@@ -601,6 +601,10 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             foption.MaskID = maskName;
             foption.SetKeyCriteria(indexFieldName, indexData);
 
+            using (ELOFindResult result = FindFirstSords(foption))
+            {
+                if (result.Nodes.Count > 0) return result.Nodes[0].GUID;
+            }
             return "";
         }
 
