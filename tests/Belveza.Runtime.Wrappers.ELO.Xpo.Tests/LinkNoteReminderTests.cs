@@ -61,6 +61,9 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             repo.IX.AddLink(a.GUID, new[] { b.GUID, c.GUID });
             Assert.Equal(new[] { b.GUID, c.GUID }.OrderBy(x => x), repo.IX.CollectLinks(a.GUID).OrderBy(x => x));
             Assert.Equal(new[] { a.ID.ToString() }, repo.IX.CollectLinks(b.ID.ToString(), true));
+            // a multi-value line read and written back keeps all its values
+            repo.IX.WriteNode(repo.IX.ReadNode(a.GUID, ReadNodeFlags.None));
+            Assert.Equal(2, repo.IX.CollectLinks(a.GUID).Count());
             Assert.Throws<ArgumentException>(() => repo.IX.AddLink(a.GUID, "999999"));
         }
 

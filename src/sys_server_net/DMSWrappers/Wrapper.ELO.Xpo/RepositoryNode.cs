@@ -26,13 +26,14 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo {
                 mask = wrapper.MaskCache[obj.objmask.ToString()];
             }
 
-            foreach (objkeys key in obj.objkeysCollection)
+            // the values of a multi-value line stand in several rows of one name: one key holds them all
+            foreach (var key in obj.objkeysCollection.OrderBy(k => k.CompoundKey1.okeyno).GroupBy(k => k.okeyname))
             {
                 Keys.Add(new ELOObjectKey
                 {
-                    Index = key.CompoundKey1.okeyno,
-                    Name = key.okeyname,
-                    Data = new string[] { key.okeydata }
+                    Index = key.First().CompoundKey1.okeyno,
+                    Name = key.Key,
+                    Data = key.Select(k => k.okeydata).ToArray()
                 });
             }
 
