@@ -19,7 +19,8 @@ var config = new ELOIXConfigXpo
     ConnectionStringArchive = connectionString,
     ConnectionStringAccessManager = connectionString,
     ArcName = "QuickStart",
-    DocBasePath = Path.Combine(Path.GetTempPath(), "elo-quickstart"),
+    // where a new repository lays out its document paths (an existing one keeps those it has stored)
+    DocBasePath = Path.Combine(Path.GetTempPath(), "elo-quickstart-" + Guid.NewGuid().ToString("N")),
     UserName = "Administrator",
     Password = "elo",
 };
