@@ -128,14 +128,12 @@ namespace Belveza.Runtime.Wrappers.ELOIndexServerBS
 
         /// <summary>
         /// Stores a document below the parent; a signature file is added as the document's attachment.
+        /// The stored entry takes its ACL from its parent (StoreDocument has no place for aclItems).
         /// </summary>
         public string StoreDocument(string docFileName, string sigFileName, string shortName, string memoText,
             DateTime insertDate, DateTime externalDate, string keywordingFormName, string[] keywordingFormIndexes,
             string[] keywordingFormValues, string parentGuid, string aclItems, ELOTransferStatus transferStatus = null)
         {
-            if (!string.IsNullOrEmpty(aclItems))
-                throw new NotSupportedException("ACL items cannot be given when storing a document; set the ACL of the stored entry instead.");
-
             var parameters = new ELOStoreDocumentParameters
             {
                 DocFileName = docFileName,
