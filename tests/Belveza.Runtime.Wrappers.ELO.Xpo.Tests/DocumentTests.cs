@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -25,14 +27,14 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             return file;
         }
 
-        private string StoreText(string name, string text)
+        private string StoreText(string name, string text, string extension = ".txt")
         {
             ELORepositoryNode folder = IX.CreateNode("1");
             folder.ShortName = "Docs " + Guid.NewGuid().ToString("N");
             IX.WriteNode(folder);
             return IX.StoreDocument(new ELOStoreDocumentParameters
             {
-                ParentGuid = folder.GUID, ShortName = name, DocFileName = name + ".txt",
+                ParentGuid = folder.GUID, ShortName = name, DocFileName = name + extension,
                 DocFileStream = new MemoryStream(Encoding.UTF8.GetBytes(text)), VersionNumber = "1", VersionComment = "first",
             });
         }
@@ -77,6 +79,21 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             ELOPublicDownload pd = IX.RegisterPublicDownload(new ELOPublicDownloadOptions { ObjId = guid, FileNameFromSordName = true, ContentDispositionAttachment = true });
             ELOPublicDownload listed = Assert.Single(IX.GetPublicDownloads(), d => d.GUID == pd.GUID);
             Assert.Equal(("test.txt", versions[1].DocumentID, "attachment"), (listed.FileName, listed.DocId, listed.AttachmentCode));
+        }
+
+        [Fact]
+        public void StoredDocumentsTakeTheSordTypeOfTheirExtension()
+        {
+            IList<ELOSordType> types = IX.GetSordTypes();
+            Assert.Equal(types.Count, IX.EnsureSordTypes());
+            ELOSordType pdf = Assert.Single(types, t => t.HasExtension(".pdf")), txt = Assert.Single(types, t => t.HasExtension("txt"));
+            Assert.Contains(types, t => t.ID < 254);
+            Assert.Equal(CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "de" ? "PDF-Dokument" : "PDF document", pdf.DisplayName);
+            Assert.Equal(pdf.ID, IX.ReadNode(StoreText("typed", "%PDF", ".pdf")).Type);
+            Assert.Equal(txt.ID, IX.ReadNode(StoreText("typed", "text")).Type);
+
+            IX.WriteSordType(new ELOSordType { ID = 300, Name = "Drawing", DisplayName = "Drawing", Extensions = new[] { "dwg" } });
+            Assert.Equal(types.Select(t => t.ID).Append(300), IX.GetSordTypes().Select(t => t.ID));
         }
 
         [Fact]
