@@ -52,6 +52,30 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
         }
 
         [Fact]
+        public void NumberLinesReadBackAsWrittenAndWriteBack()
+        {
+            var mask = new ELODocMask { Number = -1, Name = "Amounts", Flags = DocMaskFlags.DOCSORD | DocMaskFlags.SEARCHSORD };
+            mask.Lines.Add(new ELODocMaskLine { Name = "AMOUNT", Type = LineType.Numeric, Max = 20 });
+            IX.WriteMask(mask);
+            ELORepositoryNode parent = NewFolder("1", "Amounts " + Guid.NewGuid().ToString("N"));
+            foreach (string amount in new[] { "5000", "12" })
+            {
+                ELORepositoryNode node = IX.CreateNode(parent.GUID);
+                node.ShortName = "Amount " + amount;
+                node.MaskID = mask.Number;
+                node.Keys.SetValue("AMOUNT", amount);
+                IX.WriteNode(node);
+
+                ELORepositoryNode read = IX.ReadNode(node.GUID);
+                Assert.Equal(amount, read.Keys.GetValue("AMOUNT"));
+                read.ShortName = "Renamed " + amount;
+                IX.WriteNode(read);
+                Assert.Equal(amount, IX.ReadNode(node.GUID).Keys.GetValue("AMOUNT"));
+            }
+            Assert.Equal(new[] { "12", "5000" }, IX.GetContextTerms(new ELOFindOptions { ParentID = parent.GUID }, "AMOUNT").Select(t => t.Term));
+        }
+
+        [Fact]
         public void ReadNodeWithFlags()
         {
             ELORepositoryNode folder = NewFolder("1", "Flags");

@@ -61,6 +61,36 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
         }
 
         [Fact]
+        public void ConditionOnANumberLineChoosesTheBranch()
+        {
+            var mask = new ELODocMask { Number = -1, Name = "Order", Flags = DocMaskFlags.DOCSORD | DocMaskFlags.SEARCHSORD };
+            mask.Lines.Add(new ELODocMaskLine { Name = "AMOUNT", Type = LineType.Numeric, Max = 20 });
+            IX.WriteMask(mask);
+            // Start -> Review -> AMOUNT>1000 ? Large : Small
+            string name = NewName();
+            var diagram = new ELOWorkflowDiagram { Name = name, Type = WorkflowType.Template };
+            diagram.Nodes.Add(new ELOWorkflowNode { Id = 0, Name = "Start" });
+            diagram.Nodes.Add(new ELOWorkflowNode { Id = 1, Name = "Review", UserName = "Administrator" });
+            diagram.Nodes.Add(new ELOWorkflowNode { Id = 2, Name = "Check", NodeType = (int)WorkflowNodeType.Condition, YesNoCondition = "AMOUNT>1000" });
+            diagram.Nodes.Add(new ELOWorkflowNode { Id = 3, Name = "Large", UserName = "Administrator" });
+            diagram.Nodes.Add(new ELOWorkflowNode { Id = 4, Name = "Small", UserName = "Administrator" });
+            diagram.InnerDiagram.matrix = new WFNodeMatrix { assocs = new[] { (0, 1), (1, 2), (2, 3), (2, 4) }.Select(a => new WFNodeAssoc { nodeFrom = a.Item1, nodeTo = a.Item2 }).ToArray() };
+            IX.WriteWorkflowDiagram(diagram);
+
+            foreach ((string amount, int branch) in new[] { ("5000", 3), ("12", 4) })
+            {
+                ELORepositoryNode node = IX.CreateNode("1");
+                node.ShortName = "Order " + amount;
+                node.MaskID = mask.Number;
+                node.Keys.SetValue("AMOUNT", amount);
+                IX.WriteNode(node);
+                int flow = IX.StartWorkflow(node.GUID, name, null);
+                IX.ConfirmWorkflow(flow.ToString(), "1");
+                Assert.Equal(new[] { branch }, IX.GetNextWorkflowNodeIds(flow.ToString()));
+            }
+        }
+
+        [Fact]
         public void TemplateIsStoredWithNodesAndSuccessorsAndFoundEveryWay()
         {
             string name = NewName();
