@@ -314,6 +314,11 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         public void Login(IELOIXConfig config, bool initInitialSeed)
         {
             DevExpress.Xpo.Session.GlobalSuppressExceptionOnReferredObjectAbsentInDataStore = true;
+            if (m_ixConfig == null)
+            {
+                m_ixConfig = config;
+                LoadCustomOptions();
+            }
             Init(true);
             
             var c = CriteriaOperator.Parse("lower(username) = ? or lower(prop1) = ?", config.UserName.ToLower(), config.UserName.ToLower());
@@ -337,13 +342,17 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 else
                 {
                     success = VerifyUserPassword(user.userpwd, config.Password);
-                    m_activeUserId = user.userid;
                 }
             }
 
             if (config.UseSSO) success = true;
             if (!success)
                 throw new Exception("Error while logging in user " + config.UserName);
+            if (user != null)
+            {
+                m_activeUserId = user.userid;
+                m_activeUserName = user.username;
+            }
 
 
             if (m_arcDbConnection == null)

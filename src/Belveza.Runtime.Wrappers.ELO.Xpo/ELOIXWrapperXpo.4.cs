@@ -769,6 +769,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 obj.objacl = "75PYJA";
             }
             obj.Save();
+            m_arcName = arcName;
         }
 
         /// <summary>

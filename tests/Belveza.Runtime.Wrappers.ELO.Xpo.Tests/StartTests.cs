@@ -17,13 +17,27 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             Assert.True(repo.IX.TestObject("(E10E1000-E100-E100-E100-E10E10E10E40)"));
             Assert.True(repo.IX.TestMask("Basic entry"));
             Assert.True(repo.IX.IsActiveUserAdmin());
+            Assert.Equal("Administrator", repo.IX.CreateNode("1").UserName);
         }
 
         [Fact]
-        public void WrongPasswordIsRefused()
+        public void WrongPasswordIsRefusedAndLeavesNoUserActive()
         {
             using var ix = new ELOIXWrapperXpo(repo.NewConfig("Administrator", "wrong"));
             Assert.Throws<Exception>(() => ix.Login());
+            Assert.Equal(0, ix.ActiveUserId);
+            Assert.False(ix.IsActiveUserAdmin());
+
+            var sso = repo.NewConfig("Administrator", null);
+            sso.UseSSO = true;
+            using var ssoIx = new ELOIXWrapperXpo(sso);
+            ssoIx.Login();
+            Assert.True(ssoIx.IsActiveUserAdmin());
+
+            // a wrapper made without a config takes the one Login is given
+            using var later = new ELOIXWrapperXpo();
+            later.Login(repo.NewConfig("Administrator", Repository.AdminPassword));
+            Assert.Equal("Administrator", later.ActiveUserName);
         }
 
         [Fact]
@@ -45,6 +59,9 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             repo.Database.Scalar("insert into amoptions (instancename, optid, optval) values ('AM', 3000, 'Archive1'), ('AM', 3001, 'NotAName') returning 1");
             Assert.Equal(new[] { "Archive1" }, ix.GetArchiveNames());
             Assert.True(ix.IsActiveUserAdmin());
+            ix.SetArcName("Other");
+            Assert.Equal("Other", ix.GetArcName());
+            ix.SetArcName("TestRepository");
             ix.Logout();
             Assert.False(ix.IsActiveUserAdmin());
         }
