@@ -190,7 +190,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         /// <param name="targetId">Must be ObjectId</param>
         /// <param name="fileName"></param>
-        public void AddSignature(string targetId, string fileName)
+        public override void AddSignature(string targetId, string fileName)
         {
             var obj = getObjById(targetId);
             if (obj == null)

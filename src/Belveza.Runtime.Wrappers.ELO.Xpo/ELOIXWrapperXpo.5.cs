@@ -662,7 +662,9 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                         totalBytes += readBytes;
                     }
                     md5.TransformFinalBlock(new byte[0], 0, 0);
-                    elodmd.md5 = BitConverter.ToString(md5.Hash).Replace("-", "").ToUpper();
+                    // a rendition (fulltext, preview, thumbnail) leaves the document's md5 as it is
+                    if (renditionPrefix.Length == 0)
+                        elodmd.md5 = BitConverter.ToString(md5.Hash).Replace("-", "").ToUpper();
                 }
 
 
@@ -759,14 +761,15 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             foreach (swl entry in new XPCollection<swl>(session, CriteriaOperator.Parse("CompoundKey1.groupid = ?", groupId)).ToArray())
                 entry.Delete();
 
-            // parents before their children: GetKeyword hangs each entry below the one whose id starts its own
+            // parents before their children: GetKeyword hangs each entry below the one whose id starts its own,
+            // so the ids of one level have one width, wide enough for all of them
             void write(ELOKeyword parent)
             {
                 for (int i = 0; i < parent.Children.Count; i++)
                 {
                     ELOKeyword kwd = parent.Children[i];
                     if (string.IsNullOrEmpty(kwd.ID))
-                        kwd.ID = (parent == kwList ? string.Empty : parent.ID) + i.ToString("D2");
+                        kwd.ID = (parent == kwList ? string.Empty : parent.ID) + i.ToString("D" + Math.Max(2, (parent.Children.Count - 1).ToString().Length));
                     swl entry = new swl(session);
                     entry.CompoundKey1 = new swl.CompoundKey1Struct { groupid = grp, orderid = kwd.ID };
                     entry.entry = kwd.Text;

@@ -28,6 +28,7 @@ namespace Belveza.Runtime.Wrappers.ELOIndexServerBS
         public abstract string StoreDocument(ELOStoreDocumentParameters parameters);
         public abstract string StoreDocumentVersion(ELOStoreDocumentOptions options, ELOTransferStatus transferStatus);
         public abstract void AddAttachment(string targetId, string fileName, Stream inputStream, string comment, string version);
+        public abstract void AddSignature(string targetId, string fileName);
         public abstract string GetFulltextContent(string guid, string docId, ref EditInfo einfo);
         public abstract Hashtable GetKeywordingFormNames(bool documentForms, bool structureForms, bool searchForms);
         public abstract ELOKeyword GetKeyword(string groupName, bool useCache);
@@ -127,7 +128,7 @@ namespace Belveza.Runtime.Wrappers.ELOIndexServerBS
         }
 
         /// <summary>
-        /// Stores a document below the parent; a signature file is added as the document's attachment.
+        /// Stores a document below the parent; a signature file is added as the document's signature.
         /// The stored entry takes its ACL from its parent (StoreDocument has no place for aclItems).
         /// </summary>
         public string StoreDocument(string docFileName, string sigFileName, string shortName, string memoText,
@@ -152,12 +153,12 @@ namespace Belveza.Runtime.Wrappers.ELOIndexServerBS
             EndTransfer(transferStatus);
 
             if (!string.IsNullOrEmpty(sigFileName))
-                AddAttachment(guid, sigFileName);
+                AddSignature(guid, sigFileName);
             return guid;
         }
 
         /// <summary>
-        /// Stores a new work version of a document; a signature file is added as its attachment.
+        /// Stores a new work version of a document; a signature file is added as its signature.
         /// </summary>
         public string StoreDocumentVersion(string guidObject, string docFileName, string sigFileName, ELOTransferStatus transferStatus = null)
         {
@@ -166,7 +167,7 @@ namespace Belveza.Runtime.Wrappers.ELOIndexServerBS
             EndTransfer(transferStatus);
 
             if (!string.IsNullOrEmpty(sigFileName))
-                AddAttachment(guid, sigFileName);
+                AddSignature(guid, sigFileName);
             return guid;
         }
 

@@ -91,9 +91,6 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             Assert.Equal(CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "de" ? "PDF-Dokument" : "PDF document", pdf.DisplayName);
             Assert.Equal(pdf.ID, IX.ReadNode(StoreText("typed", "%PDF", ".pdf")).Type);
             Assert.Equal(txt.ID, IX.ReadNode(StoreText("typed", "text")).Type);
-
-            IX.WriteSordType(new ELOSordType { ID = 300, Name = "Drawing", DisplayName = "Drawing", Extensions = new[] { "dwg" } });
-            Assert.Equal(types.Select(t => t.ID).Append(300), IX.GetSordTypes().Select(t => t.ID));
         }
 
         [Fact]
@@ -108,6 +105,12 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             int sigId = (int)repo.Database.Scalar($"select docsignature from dochistory where documentid = {IX.GetDocumentWorkVersion(guid).DocumentID}");
             Assert.Equal("signature", Download(guid, sigId));
             Assert.Throws<ArgumentException>(() => IX.AddSignature("(00000000-0000-0000-0000-000000000000)", Scratch("x.sig", "x")));
+
+            string stored = IX.StoreDocument(Scratch("doc.txt", "signed content"), Scratch("doc.sig", "its signature"), "stored signed", null,
+                DateTime.Now, DateTime.Now, "Basic entry", null, null, "1", null);
+            int workId = Assert.Single(IX.GetDocumentVersions(stored)).DocumentID;
+            sigId = (int)repo.Database.Scalar($"select docsignature from dochistory where documentid = {workId}");
+            Assert.Equal("its signature", Download(stored, sigId));
         }
 
         [Fact]
@@ -126,6 +129,9 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
 
             IX.WriteDocument("ft" + docId + ".txt", "1", null, new MemoryStream(Encoding.UTF8.GetBytes("SOME WORDS")), docId);
             Assert.Equal("SOME WORDS", IX.GetFulltextContent(guid, docId.ToString()));
+            string ext = null, md5 = null;
+            IX.DownloadDocument(guid, new MemoryStream(), ref ext, new ELOTransferStatus(), ref docId, ref md5);
+            Assert.Equal(Md5("some words"), md5);
             Assert.Equal("some words", Download(guid));
             Assert.DoesNotContain(IX.FindDocsForPreviewThumbFulltextCreation("SizeEmpty").Cast<elodmdocs>(), d => d.docid == docId);
             IX.SetFulltextFlag(guid);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects;
@@ -119,12 +120,19 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             Assert.Empty(IX.GetKeyword("NOLIST").Children);
             IX.WriteKeyword(new ELOKeyword { GroupName = "COLORS", Children = { new ELOKeyword { Text = "grey" } } });
             Assert.Equal(new[] { "grey" }, IX.GetKeyword("COLORS").Children.Select(i => i.Text));
+
+            var many = new ELOKeyword { GroupName = "NUMBERS" };
+            for (int i = 0; i < 120; i++) many.Children.Add(new ELOKeyword { Text = "n" + i });
+            IX.WriteKeyword(many);
+            Assert.Equal(many.Children.Select(i => i.Text), IX.GetKeyword("NUMBERS").Children.Select(i => i.Text));
         }
 
         [Fact]
         public void WriteSordTypeAndGetSordTypes()
         {
+            IList<ELOSordType> builtIn = IX.GetSordTypes();
             IX.WriteSordType(new ELOSordType { ID = 9001, Name = "Drawing", Type = (SordTypeEnum)2, Extensions = new[] { "dwg", "dxf" } });
+            Assert.Equal(builtIn.Select(i => i.ID).Append(9001), IX.GetSordTypes().Select(i => i.ID));
             ELOSordType read = IX.GetSordTypes().Single(i => i.ID == 9001);
             Assert.Equal("Drawing", read.Name);
             Assert.True(read.HasExtension(".dxf"));
