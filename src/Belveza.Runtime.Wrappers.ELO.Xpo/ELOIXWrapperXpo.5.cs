@@ -765,11 +765,12 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             // so the ids of one level have one width, wide enough for all of them
             void write(ELOKeyword parent)
             {
+                string idFormat = "D" + Math.Max(2, (parent.Children.Count - 1).ToString().Length);
                 for (int i = 0; i < parent.Children.Count; i++)
                 {
                     ELOKeyword kwd = parent.Children[i];
                     if (string.IsNullOrEmpty(kwd.ID))
-                        kwd.ID = (parent == kwList ? string.Empty : parent.ID) + i.ToString("D" + Math.Max(2, (parent.Children.Count - 1).ToString().Length));
+                        kwd.ID = (parent == kwList ? string.Empty : parent.ID) + i.ToString(idFormat);
                     swl entry = new swl(session);
                     entry.CompoundKey1 = new swl.CompoundKey1Struct { groupid = grp, orderid = kwd.ID };
                     entry.entry = kwd.Text;

@@ -52,6 +52,11 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo {
             }
         }
         
+        /// <summary>The value as a caller reads it: a number is stored padded with '&amp;', its value stands in okeydouble.</summary>
+        public string ReadValue() {
+            return okeydata != null && okeydata.StartsWith('&') ? okeydouble.ToString(System.Globalization.CultureInfo.CurrentCulture) : okeydata;
+        }
+        
         public struct CompoundKey1Struct {
             
             [AssociationAttribute("objkeysReferencesobjekte")]

@@ -110,7 +110,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             CriteriaOperator crit = CriteriaOperator.And(CriteriaOperator.Parse("okeyname = ?", field), new InOperator("CompoundKey1.parentid", hits.Select(o => o.objid).ToList()));
             return new XPCollection<objkeys>(m_arcDbConnection.Session, crit)
                 .Where(k => !string.IsNullOrEmpty(k.okeydata))
-                .GroupBy(k => k.okeydata.StartsWith("&") ? k.okeydouble.ToString(CultureInfo.CurrentCulture) : k.okeydata)
+                .GroupBy(k => k.ReadValue())
                 .Select(g => new Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.ELOContextTerm { Term = g.Key, Count = g.Count() })
                 .OrderByDescending(t => t.Count).ThenBy(t => t.Term, StringComparer.Ordinal)
                 .Take(maxTerms)

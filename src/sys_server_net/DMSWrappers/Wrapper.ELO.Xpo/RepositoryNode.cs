@@ -26,15 +26,14 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo {
                 mask = wrapper.MaskCache[obj.objmask.ToString()];
             }
 
-            // the values of a multi-value line stand in several rows of one name: one key holds them all;
-            // a number is stored padded with '&', its value stands in okeydouble
+            // the values of a multi-value line stand in several rows of one name: one key holds them all
             foreach (var key in obj.objkeysCollection.OrderBy(k => k.CompoundKey1.okeyno).GroupBy(k => k.okeyname))
             {
                 Keys.Add(new ELOObjectKey
                 {
                     Index = key.First().CompoundKey1.okeyno,
                     Name = key.Key,
-                    Data = key.Select(k => k.okeydata != null && k.okeydata.StartsWith("&") ? k.okeydouble.ToString(System.Globalization.CultureInfo.CurrentCulture) : k.okeydata).ToArray()
+                    Data = key.Select(k => k.ReadValue()).ToArray()
                 });
             }
 
