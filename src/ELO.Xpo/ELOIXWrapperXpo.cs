@@ -570,7 +570,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                                     _okeyData = _okeyDouble.ToString(_longF, lCI);
                                     _okeyData = _okeyData.PadLeft(_len, _fc);
                                 }
-                                else if (_maskLine.IsISODate)
+                                else if (_maskLine.IsISODate && !DateTime.TryParseExact(_okeyData, lDateTimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out _))
                                 {
                                     _okeyData = DateTime.Parse(_okeyData, _oKey.CultureInfo).ToString(lDateTimeFormat);
                                 }

@@ -56,21 +56,26 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
         {
             var mask = new ELODocMask { Number = -1, Name = "Amounts", Flags = DocMaskFlags.DOCSORD | DocMaskFlags.SEARCHSORD };
             mask.Lines.Add(new ELODocMaskLine { Name = "AMOUNT", Type = LineType.Numeric, Max = 20 });
+            mask.Lines.Add(new ELODocMaskLine { Name = "SIGNED", Type = LineType.Date, Max = 20 });
             IX.WriteMask(mask);
             ELORepositoryNode parent = NewFolder("1", "Amounts " + Guid.NewGuid().ToString("N"));
-            foreach (string amount in new[] { "5000", "12" })
+            foreach (var (amount, signed, stored) in new[] { ("5000", "2024-05-01", "20240501000000"), ("12", "2023-02-03 10:30", "20230203103000") })
             {
                 ELORepositoryNode node = IX.CreateNode(parent.GUID);
                 node.ShortName = "Amount " + amount;
                 node.MaskID = mask.Number;
                 node.Keys.SetValue("AMOUNT", amount);
+                node.Keys.SetValue("SIGNED", signed);
                 IX.WriteNode(node);
 
                 ELORepositoryNode read = IX.ReadNode(node.GUID);
                 Assert.Equal(amount, read.Keys.GetValue("AMOUNT"));
+                Assert.Equal(stored, read.Keys.GetValue("SIGNED"));
                 read.ShortName = "Renamed " + amount;
                 IX.WriteNode(read);
-                Assert.Equal(amount, IX.ReadNode(node.GUID).Keys.GetValue("AMOUNT"));
+                read = IX.ReadNode(node.GUID);
+                Assert.Equal(amount, read.Keys.GetValue("AMOUNT"));
+                Assert.Equal(stored, read.Keys.GetValue("SIGNED"));
             }
             Assert.Equal(new[] { "12", "5000" }, IX.GetContextTerms(new ELOFindOptions { ParentID = parent.GUID }, "AMOUNT").Select(t => t.Term));
         }
