@@ -345,7 +345,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 }
             }
 
-            if (config.UseSSO) success = true;
+            if (config.UseSSO) success = user != null;
             if (!success)
                 throw new Exception("Error while logging in user " + config.UserName);
             if (user != null)

@@ -13,8 +13,10 @@ namespace Belveza.Parsers.Expressions
         public static bool IIfOperator(object compareValue, string op, object value)
         {
             int cmp;
-            if (compareValue is IComparable && value != null && compareValue.GetType() == value.GetType())
+            if (compareValue is IComparable && compareValue is not string && value != null && compareValue.GetType() == value.GetType())
                 cmp = ((IComparable)value).CompareTo(compareValue);
+            else if (IsNumber(compareValue) && IsNumber(value))
+                cmp = Convert.ToDouble(value).CompareTo(Convert.ToDouble(compareValue));
             else
                 cmp = string.Compare(Convert.ToString(value, CultureInfo.InvariantCulture), Convert.ToString(compareValue, CultureInfo.InvariantCulture), StringComparison.OrdinalIgnoreCase);
 
@@ -29,5 +31,8 @@ namespace Belveza.Parsers.Expressions
                 default: throw new ArgumentException("Unknown operator " + op, nameof(op));
             }
         }
+
+        private static bool IsNumber(object value) =>
+            value is sbyte or byte or short or ushort or int or uint or long or ulong or float or double or decimal;
     }
 }

@@ -664,7 +664,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             string xLINK = "ELO_XLINK";
 
             // forward link entry
-            CriteriaOperator crit = CriteriaOperator.Parse("parentid = ? And okeyname = ?", obj.objid, xLINK);
+            CriteriaOperator crit = CriteriaOperator.Parse("CompoundKey1.parentid = ? And okeyname = ?", obj.objid, xLINK);
             XPCollection<objkeys> coll = new XPCollection<objkeys>(m_arcDbConnection.Session, crit);
             foreach (objkeys key in coll)
             {

@@ -435,7 +435,9 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         {
             string result = null;
             objekte obj = getObjById(objId);
-            objekte parent = obj.objparent;
+            objekte parent = obj?.objparent;
+            if (parent == null)
+                return result;
             if (returnGuid)
             {
                 result = GetSordGuid(parent.objid);                
@@ -498,6 +500,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                     {
                         throw new ArgumentException("Invalid parent "+parentId);
                     }
+                    parentNum = parent.objid;
                 }
             }
             objekte obj = null;
@@ -566,7 +569,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             if (session == null) session = m_arcDbConnection;
             objekte obj = getObjById(objectIdOrGuid, session);
             objekte parent = getObjById(parentIdOrGuid, session);
-            CriteriaOperator filter = CriteriaOperator.Parse("objectid = ? and parentid = ?", obj.objid, parent.objid);
+            CriteriaOperator filter = CriteriaOperator.Parse("CompoundKey1.objectid = ? and CompoundKey1.parentid = ?", obj.objid, parent.objid);
             rel = session.FindObject<relation>(filter);
             return rel;
         }

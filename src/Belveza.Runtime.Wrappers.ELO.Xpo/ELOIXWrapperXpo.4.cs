@@ -30,7 +30,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             if (flags.HasFlag(GetDocumentPathFlags.ObjectId))
             {
                 var
-                    obj = getObjById(guidObject);
+                    obj = getObjById(guidObject) ?? throw new ArgumentException("Invalid object with id " + guidObject);
                 docId = obj.objdoc;
             }
             else if (flags.HasFlag(GetDocumentPathFlags.DocumentId))
@@ -111,10 +111,16 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         public void DownloadDocument(string guidObject, ref string fileName, ELOTransferStatus transferStatus)
         {
             string extension = "";
-            var fs = System.IO.File.OpenWrite(fileName);
-            DownloadDocument(guidObject, fs, ref extension, transferStatus);
-            fs.Flush();
-            fs.Close();
+            var fs = System.IO.File.Create(fileName);
+            try
+            {
+                DownloadDocument(guidObject, fs, ref extension, transferStatus);
+                fs.Flush();
+            }
+            finally
+            {
+                fs.Close();
+            }
 
             if (!extension.StartsWith("."))
                 extension = "." + extension;
@@ -123,6 +129,8 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             var fileNameOnly = Path.GetFileNameWithoutExtension(fileName);
             var newFileName = Path.Combine(dirName, fileNameOnly) + extension;
 
+            if (Path.GetFullPath(newFileName) == Path.GetFullPath(fileName))
+                return; // the name already carries the extension
             if (File.Exists(newFileName))
             {
                 try
@@ -135,8 +143,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                     int i = 0;
                     while (true)
                     {
-                        fileNameOnly = fileNameOnly + "_" + i.ToString("0000");
-                        newFileName = Path.Combine(dirName, fileNameOnly) + extension;
+                        newFileName = Path.Combine(dirName, fileNameOnly + "_" + i.ToString("0000")) + extension;
                         if (!File.Exists(newFileName))
                         {
                             break;

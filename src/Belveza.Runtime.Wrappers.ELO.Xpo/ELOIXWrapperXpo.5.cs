@@ -85,6 +85,9 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             objekte objSord = getObjById(sordId);
             if (objSord != null)
             {
+                // another user's lock stays unless forced
+                if (!force && GetConflictingLockUserId(objSord).HasValue)
+                    return;
                 objSord.doclock = -1;
                 objSord.objlock = -1;
                 objSord.Save();
@@ -479,7 +482,8 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 rc.GroupName = groupName;
                 node = rc;
 
-                XPCollection<swl> entries = new XPCollection<swl>(m_arcDbConnection.Session, CriteriaOperator.Parse("CompoundKey1.groupid = ?", grp.swlgroupid));
+                // by id, so that each parent comes before its children
+                XPCollection<swl> entries = new XPCollection<swl>(m_arcDbConnection.Session, CriteriaOperator.Parse("CompoundKey1.groupid = ?", grp.swlgroupid), new SortProperty("CompoundKey1.orderid", SortingDirection.Ascending));
 
                 foreach (swl entry in entries)
                 {
@@ -692,7 +696,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                         System.IO.Directory.CreateDirectory(destDir);
                 }
 
-                System.IO.File.Move(tempFilePath, destFilePath);
+                System.IO.File.Move(tempFilePath, destFilePath, mayOverWrite);
 
                 // set file props, depend on type file
                 if (fileLen.HasValue)

@@ -214,9 +214,10 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                     .ToArray();
 
                 var joined = string.Join(",", readIdStrings);
+                // cut at the last whole id that fits
                 return joined.Length <= MaxAclReadIdListLength
                     ? joined
-                    : joined.Substring(0, MaxAclReadIdListLength);
+                    : joined.Substring(0, Math.Max(0, joined.LastIndexOf(',', MaxAclReadIdListLength)));
             }
             catch
             {

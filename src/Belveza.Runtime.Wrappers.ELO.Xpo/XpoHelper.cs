@@ -49,6 +49,11 @@ public class XpoHelper
                 catch (Exception ex) when (ELOIXWrapperXpo.ShouldIgnoreSequenceInitializationException(ex))
                 {
                 }
+                catch
+                {
+                    conn.Dispose();
+                    throw;
+                }
             }
 
             // Also ensure new columns in schema if NoSchemaUpdateWithStoredProcedures is requested

@@ -47,20 +47,17 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             }
         }
 
-        private static object NormalizeAspectValueForStorage(IndexValue indexValue)
+        private static object NormalizeAspectValueForStorage(IndexValue indexValue, Type columnType)
         {
             if ((object)indexValue == null)
                 return null;
 
-            switch (indexValue.type)
-            {
-                case 1:
-                    return indexValue.intValue;
-                case 2:
-                    return indexValue.doubleValue;
-                default:
-                    return string.IsNullOrWhiteSpace(indexValue.stringValue) ? null : indexValue.stringValue;
-            }
+            // the value that fits the line's column (GetAspectValueColumnType)
+            if (columnType == typeof(int))
+                return indexValue.intValue;
+            if (columnType == typeof(double))
+                return indexValue.doubleValue;
+            return string.IsNullOrWhiteSpace(indexValue.stringValue) ? null : indexValue.stringValue;
         }
 
         private static object NormalizeMaskLineValueForStorage(ELODocMaskLine maskLine, object rawValue, CultureInfo cultureInfo)
@@ -77,8 +74,15 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                     return null;
             }
 
+            if (maskLine.IsISODate && rawValue is string dateText && !string.IsNullOrWhiteSpace(dateText))
+                rawValue = DateTime.TryParseExact(dateText, "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime storedDate) ? storedDate : DateTime.Parse(dateText, cultureInfo);
+
             if (rawValue is DateTime)
-                return ((DateTime)rawValue).ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
+            {
+                string isoDate = ((DateTime)rawValue).ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
+                // a date line's column holds the date as a number (float)
+                return maskLine.IsISODate ? double.Parse(isoDate, CultureInfo.InvariantCulture) : isoDate;
+            }
 
             if (maskLine.IsNumberType)
             {
@@ -347,7 +351,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                             }
                         }
 
-                        dto.SetMemberValue(valueColumnName, NormalizeAspectValueForStorage(indexValue));
+                        dto.SetMemberValue(valueColumnName, NormalizeAspectValueForStorage(indexValue, GetAspectValueColumnType(aspectLine.Type, aspectLine.SubType, out _)));
                     }
 
                     dto.Save();

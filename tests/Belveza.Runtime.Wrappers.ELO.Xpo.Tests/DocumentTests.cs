@@ -72,6 +72,8 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             IX.DownloadDocument(guid, ref target, new ELOTransferStatus());
             Assert.Equal(".txt", Path.GetExtension(target));
             Assert.Equal("version two", File.ReadAllText(target));
+            IX.DownloadDocument(guid, ref target, new ELOTransferStatus()); // the name already has the extension
+            Assert.Equal("version two", File.ReadAllText(target));
 
             ELOFindMD5Entry hit = Assert.Single(IX.FindMD5Entries(Md5("version one").ToLower()));
             Assert.Equal((IX.GetSordID(guid), versions[0].DocumentID), (hit.SordId, hit.DocId));
@@ -163,6 +165,12 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
 
             IX.WriteDocumentPath(new ELODocPath { Name = "extra", Path = dir, PreviewPath = "prev", ScatterInfo = 3 });
             Assert.Equal(1, repo.Database.Scalar($"select count(*) from elodmpath where pathname = 'extra' and previewpath = '{Path.Combine(dir, "prev")}'"));
+
+            // scattered by MD5: the same content written again over its file
+            IX.WriteDocumentPath(new ELODocPath { Name = "md5", Path = dir, ScatterInfo = 4 });
+            elodmdocs md5Doc = IX.WriteDocument(Scratch("m.txt", "same"), "md5");
+            IX.WriteDocument(Scratch("m.txt", "same"), "md5", docId: md5Doc.docid, mayOverWrite: true);
+            Assert.Equal("same", Download("1", md5Doc.docid));
         }
 
         [Fact]
@@ -199,6 +207,8 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             File.Delete(IX.GetDocumentPath(guid));
             Assert.Null(IX.GetDocumentPath(guid, GetDocumentPathFlags.ObjectId | GetDocumentPathFlags.MustExist));
             Assert.False(IX.TryResolveDocumentFile(guid, out _));
+            Assert.Throws<FileNotFoundException>(() => Download(guid));
+            Assert.ThrowsAny<Exception>(() => ELOSharedFolderHelper.CreateSharedFolder(repo.Config.DocBasePath, "elo")); // no share here: said, not hidden
         }
     }
 }

@@ -137,6 +137,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             Assert.Equal(other.ID, repo.Database.Scalar(objlock));
             Assert.Throws<InvalidOperationException>(() => repo.IX.LockSord(a.GUID, throwIfLockedByOtherUser: true));
             repo.IX.LockSord(a.GUID);
+            repo.IX.UnlockSord(a.GUID);
             Assert.Equal(other.ID, repo.Database.Scalar(objlock));
             repo.IX.LockSord(a.GUID, force: true);
             Assert.Equal(1, repo.Database.Scalar(objlock));

@@ -89,18 +89,37 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             var aspect = new ELOAspect { Name = "Address" };
             aspect.Lines["STREET"] = new ELOAspectLine("STREET") { Type = (AspectLineType)3000, MaxTextLength = 80 };
             aspect.Lines["ZIP"] = new ELOAspectLine("ZIP") { Type = AspectLineType.ALTNUMBER };
+            aspect.Lines["NOTE"] = new ELOAspectLine("NOTE") { Type = AspectLineType.ESALPLAINTEXT };
             IX.WriteAspect(aspect);
             Assert.True(aspect.Id > 0);
             ELOAspect read = IX.ReadAspect(aspect.Guid);
             Assert.Equal("Address", read.Name);
-            Assert.Equal(new[] { "STREET", "ZIP" }, read.Lines.Keys.OrderBy(i => i));
+            Assert.Equal(new[] { "NOTE", "STREET", "ZIP" }, read.Lines.Keys.OrderBy(i => i));
             Assert.Equal(AspectLineType.ALTNUMBER, read.Lines["ZIP"].Type);
             Assert.Equal(80, IX.ReadAspect("Address").Lines["STREET"].MaxTextLength);
+
+            // an entry of a mask with the aspect keeps its text and number values
+            var mask = new ELODocMask { Number = -1, Name = "Addressed", Flags = DocMaskFlags.DOCSORD | DocMaskFlags.SEARCHSORD };
+            mask.AspectAssocs["home"] = new AspectAssoc { aspectId = aspect.Id };
+            IX.WriteMask(mask);
+            ELORepositoryNode node = IX.CreateNode("1");
+            node.ShortName = "Addressed";
+            node.MaskID = mask.Number;
+            var values = new Dictionary<string, IndexValue> { ["NOTE"] = new IndexValue(), ["ZIP"] = new IndexValue() };
+            values["NOTE"].SetIndexValue("back door");
+            values["ZIP"].SetIndexValue(12345);
+            ((Sord)node).aspects = new Dictionary<string, IList<IDictionary<string, IndexValue>>> { ["home"] = new List<IDictionary<string, IndexValue>> { values } };
+            IX.WriteNode(node);
+            var row = ((Sord)IX.ReadNode(node.GUID, ReadNodeFlags.ReturnAspects)).aspects["HOME"].Single();
+            Assert.Equal(("back door", "12345"), (row["NOTE"].stringValue, row["ZIP"].stringValue));
+            mask.AspectAssocs.Clear(); // the last association removed
+            IX.WriteMask(mask);
+            Assert.Equal(0, repo.Database.Scalar($"select count(*) from aspectassoc where maskid = {mask.Number}"));
 
             var update = new ELOAspect { Id = aspect.Id, Name = "Address" };
             update.Lines["CITY"] = new ELOAspectLine("CITY") { Type = (AspectLineType)3000 };
             IX.WriteAspect(update, mergeLines: true);
-            Assert.Equal(new[] { "CITY", "STREET", "ZIP" }, IX.ReadAspect(aspect.Id.ToString()).Lines.Keys.OrderBy(i => i));
+            Assert.Equal(new[] { "CITY", "NOTE", "STREET", "ZIP" }, IX.ReadAspect(aspect.Id.ToString()).Lines.Keys.OrderBy(i => i));
             IX.WriteAspect(update, mergeLines: false);
             Assert.Equal(new[] { "CITY" }, IX.ReadAspect(aspect.Id.ToString()).Lines.Keys);
         }

@@ -49,6 +49,8 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             Assert.Equal("Renamed", again.ShortName);
             Assert.Equal("b.txt", again.Keys.GetValue("ELO_FNAME"));
             Assert.Equal(1, repo.Database.Scalar($"select count(*) from objkeys where parentid = {node.ID}"));
+            again.IsDeleted = true;
+            Assert.Equal(1, again.Status);
         }
 
         [Fact]
@@ -78,6 +80,20 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
                 Assert.Equal(stored, read.Keys.GetValue("SIGNED"));
             }
             Assert.Equal(new[] { "12", "5000" }, IX.GetContextTerms(new ELOFindOptions { ParentID = parent.GUID }, "AMOUNT").Select(t => t.Term));
+
+            // a mask with a table of its own (made at Init) holds the date there as a number
+            var tabled = new ELODocMask { Number = -1, Name = "Tabled", Flags = mask.Flags, DataOrg = DocMaskDataOrg.Database };
+            tabled.Lines.Add(new ELODocMaskLine { Name = "SIGNED", Type = LineType.Date, Max = 20 });
+            IX.WriteMask(tabled);
+            using var ix = new ELOIXWrapperXpo(repo.NewConfig("Administrator", Repository.AdminPassword));
+            ix.Init();
+            ix.Login();
+            ELORepositoryNode dated = ix.CreateNode(parent.GUID);
+            dated.ShortName = "Signed";
+            dated.MaskID = tabled.Number;
+            dated.Keys.SetValue("SIGNED", "2024-05-01");
+            ix.WriteNode(dated);
+            Assert.Equal(20240501000000, repo.Database.Scalar($"select signed from keywording_{tabled.Number}"));
         }
 
         [Fact]
@@ -169,6 +185,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             ELORepositoryNode b = NewFolder(a.GUID, "P2");
             Assert.Equal(a.GUID, IX.GetParentID(b.GUID));
             Assert.Equal(a.ID.ToString(), IX.GetParentID(b.GUID, false));
+            Assert.Null(IX.GetParentID("999999"));
             Assert.Equal(b.ID, IX.GetSordID(b.GUID));
             Assert.Equal(b.GUID, IX.GetSordGuid(b.ID));
             Assert.Equal(b.ID.ToString(), IX.LookupObjectId(b.GUID));

@@ -133,6 +133,12 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             Assert.Equal(new[] { "Sub", "alphabet" }, Find(new ELOFindOptions { ParentID = root.GUID, MaskID = IX.MaskCache["Folder"].Number.ToString() }));
             Assert.Equal(new[] { "Sub", "alphabet" }, Find(new ELOFindOptions { ParentID = root.GUID, MaskID = "Folder" }));
             Assert.Equal(new[] { "Alpha" }, Find(new ELOFindOptions { ParentID = root.GUID, MaskIDList = new[] { "Invoice", "Email" } }));
+            // the SQL builder reads the options alike: no deleted entries, masks by name, a wildcard value
+            long SqlCount(ELOFindOptions o) => repo.Database.Scalar($"select count(*) from ({new ELOFindSQLBuilder(IX).BuildSQL(o)}) q");
+            Assert.Equal(3, SqlCount(new ELOFindOptions { ParentID = root.GUID, MainParent = true }));
+            fo = new ELOFindOptions { ParentID = root.GUID, MainParent = true, MaskIDList = new[] { "Invoice" } };
+            fo.SetKeyCriteria("CITY", "L*");
+            Assert.Equal(1, SqlCount(fo));
 
             Assert.Equal(3, Find(new ELOFindOptions { ParentID = root.GUID, OwnerID = "1" }).Length);
             Assert.Empty(Find(new ELOFindOptions { ParentID = root.GUID, OwnerID = "2" }));

@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects;
 using Xunit;
 
 namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
@@ -33,11 +35,24 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             using var ssoIx = new ELOIXWrapperXpo(sso);
             ssoIx.Login();
             Assert.True(ssoIx.IsActiveUserAdmin());
+            var unknown = repo.NewConfig("nobody", null);
+            unknown.UseSSO = true;
+            using (var unknownIx = new ELOIXWrapperXpo(unknown))
+                Assert.Throws<Exception>(() => unknownIx.Login());
 
             // a wrapper made without a config takes the one Login is given
             using var later = new ELOIXWrapperXpo();
             later.Login(repo.NewConfig("Administrator", Repository.AdminPassword));
             Assert.Equal("Administrator", later.ActiveUserName);
+        }
+
+        [Fact]
+        public void SeedOfAnotherAssemblyTakesItsDependentRowsAndListValues()
+        {
+            var entries = ELODatabaseResourceEntry.GetEntries(typeof(StartTests));
+            ELOWorkflowDiagram flow = Assert.Single(entries["testFlows"].FilterObjects<ELOWorkflowDiagram>());
+            Assert.Equal(new[] { "Start" }, flow.Nodes.Select(n => n.Name));
+            Assert.Equal(new[] { "1", "2" }, Assert.Single(entries["testLines"].FilterObjects<ELODocMaskLine>()).AllowedMaskIdsForKeywordingRelation);
         }
 
         [Fact]

@@ -58,6 +58,15 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             Assert.Empty(IX.GetNextWorkflowNodeIds(flow.ToString()));
             Assert.Null(IX.GetNextWorkflowNode(flow));
             Assert.Equal(template.ID, IX.GetWorkflowTemplates(name).Single().ID);
+
+            // written as completed, the flow keeps its id; a new completed one takes the next
+            ELOWorkflowDiagram done = IX.GetWorkflowDiagram(flow.ToString());
+            done.Type = WorkflowType.CompletedInstance;
+            IX.WriteWorkflowDiagram(done);
+            Assert.Equal(flow, done.ID);
+            var fresh = new ELOWorkflowDiagram { Name = name, Type = WorkflowType.CompletedInstance, Nodes = { new ELOWorkflowNode { Id = 0, Name = "Start" } } };
+            IX.WriteWorkflowDiagram(fresh);
+            Assert.True(fresh.ID > flow);
         }
 
         [Fact]
@@ -65,6 +74,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
         {
             var mask = new ELODocMask { Number = -1, Name = "Order", Flags = DocMaskFlags.DOCSORD | DocMaskFlags.SEARCHSORD };
             mask.Lines.Add(new ELODocMaskLine { Name = "AMOUNT", Type = LineType.Numeric, Max = 20 });
+            mask.Lines.Add(new ELODocMaskLine { Name = "STATE", Max = 20 });
             IX.WriteMask(mask);
             // Start -> Review -> AMOUNT>1000 ? Large : Small
             string name = NewName();
@@ -75,14 +85,17 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
             diagram.Nodes.Add(new ELOWorkflowNode { Id = 3, Name = "Large", UserName = "Administrator" });
             diagram.Nodes.Add(new ELOWorkflowNode { Id = 4, Name = "Small", UserName = "Administrator" });
             diagram.InnerDiagram.matrix = new WFNodeMatrix { assocs = new[] { (0, 1), (1, 2), (2, 3), (2, 4) }.Select(a => new WFNodeAssoc { nodeFrom = a.Item1, nodeTo = a.Item2 }).ToArray() };
-            IX.WriteWorkflowDiagram(diagram);
 
-            foreach ((string amount, int branch) in new[] { ("5000", 3), ("12", 4) })
+            // a text line compares ignoring case
+            foreach ((string condition, string amount, string state, int branch) in new[] { ("AMOUNT>1000", "5000", "", 3), ("AMOUNT>1000", "12", "", 4), ("STATE=open", "12", "OPEN", 3) })
             {
+                diagram.Nodes[2].YesNoCondition = condition;
+                IX.WriteWorkflowDiagram(diagram);
                 ELORepositoryNode node = IX.CreateNode("1");
                 node.ShortName = "Order " + amount;
                 node.MaskID = mask.Number;
                 node.Keys.SetValue("AMOUNT", amount);
+                node.Keys.SetValue("STATE", state);
                 IX.WriteNode(node);
                 int flow = IX.StartWorkflow(node.GUID, name, null);
                 IX.ConfirmWorkflow(flow.ToString(), "1");

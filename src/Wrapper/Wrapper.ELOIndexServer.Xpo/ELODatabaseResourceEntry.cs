@@ -57,7 +57,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             return ret;
         }
 
-        static void deserializeArray(IEnumerable array, Type targetType, IList targetList, string resName, List<string> resNames)
+        static void deserializeArray(IEnumerable array, Type targetType, IList targetList, string resName, List<string> resNames, Assembly ass)
         {
             foreach (JObject obj in array)
             {
@@ -77,7 +77,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                         depResName = resNames.FirstOrDefault(i => i.StartsWith(litResNamePart));
                         if (!string.IsNullOrEmpty(depResName))
                         {
-                            dependentArray = fromResource(depResName, typeof(ELODatabaseResourceEntry).Assembly);
+                            dependentArray = fromResource(depResName, ass);
                         }
 
                     }
@@ -101,7 +101,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                                     if (matchValue != null)
                                     {
                                         var linkedObjs = dependentArray.Where(i => matchValue.Equals(i.Value<object>(keyProp)));
-                                        deserializeArray(linkedObjs, listItemType, targetL, depResName, resNames);
+                                        deserializeArray(linkedObjs, listItemType, targetL, depResName, resNames, ass);
                                         break;
                                     }
                                 }
@@ -130,14 +130,14 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                                             separator = obj[prop.Name + ".Separator"].Value<string>();
                                         }
                                         var items = val.Split(new string[] { separator }, StringSplitOptions.None);
-                                        var targetArray = Array.CreateInstance(pt.GetElementType(), items.Length);
-                                        var enumType = pt.GetElementType();
+                                        var enumType = listItemType ?? pt.GetElementType();
+                                        var targetArray = Array.CreateInstance(enumType, items.Length);
                                         for (int i = 0; i < items.Length; i++)
                                         {
-                                            targetArray.SetValue(Convert.ChangeType(items[i],enumType), i);
+                                            targetArray.SetValue(enumType.IsEnum ? Enum.Parse(enumType, items[i]) : Convert.ChangeType(items[i],enumType), i);
                                         }
 
-                                        prop.SetValue(it, targetArray);
+                                        prop.SetValue(it, isArray ? targetArray : Activator.CreateInstance(typeof(List<>).MakeGenericType(enumType), targetArray));
                                     }
                                 }
                             }
@@ -190,7 +190,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                         entry.ObjType = objName;
                         entry.Key= key;
                         ret[key] = entry;
-                        deserializeArray(def, objType, entry.Objects, item, refNames);
+                        deserializeArray(def, objType, entry.Objects, item, refNames, refType.Assembly);
                         
                     }                                      
                 }

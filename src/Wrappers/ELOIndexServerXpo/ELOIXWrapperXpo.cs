@@ -433,7 +433,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             {
             }
             m_docMaskCache = new ELODocMaskCache(this);
-            if (docMask.AspectAssocs != null && (docMask.AspectAssocs.Count > 0 || docMask.DataOrg == ELOIndexServerBS.DocMaskDataOrg.DM_ORG_ASPECT_ONLY))
+            if (docMask.AspectAssocs != null)
             {
                 var existingAssociations = new DevExpress.Xpo.XPCollection<aspectassoc>(session, CriteriaOperator.Parse("CompoundKey1.maskid = ?", mask.maskno), Array.Empty<SortProperty>());
                 var retainedAssociationNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);

@@ -136,17 +136,11 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 }
 
                 // remove all other groups
-                try
-                {
-                    CriteriaOperator crit = CriteriaOperator.Parse(
-                        "CompoundKey1.userid = ?", user.userid);
-                    crit = CriteriaOperator.And(crit, CriteriaOperator.Parse(
-                        "CompoundKey1.parentid Not In (?)", grps.ToArray()));
-                    m_userDbConnection.Connection.Delete<userrel>(crit, uSession);
-                }
-                catch (Exception)
-                {
-                }
+                CriteriaOperator staleCrit = CriteriaOperator.Parse(
+                    "CompoundKey1.userid = ?", user.userid);
+                staleCrit = CriteriaOperator.And(staleCrit, new UnaryOperator(UnaryOperatorType.Not,
+                    new InOperator("CompoundKey1.parentid", grps)));
+                m_userDbConnection.Connection.Delete<userrel>(staleCrit, uSession);
             }
         }
 
@@ -356,6 +350,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             {
                 wfNowType = typeof(workflowcompletiondoc);
                 nType = 2;
+                seqname = "workflowactivedoc_wf_flowid"; // a completed workflow keeps the id it had while active
             }
             else if (wfDiag.Type == WorkflowType.Template)
             {
@@ -425,7 +420,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 oldwftype = (int)wfHead.GetMemberValue("wftype");
             }
 
-            if (oldwftype == -1 || !(oldwftype == nType))
+            if (oldwftype == -1 || !(oldwftype == nType || oldwftype == 1 && nType == 2))
             {
                 if (!string.IsNullOrEmpty(seqname))
                 {
@@ -672,9 +667,10 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                             transferStatus.BytesTransferred += hope;
                         }
                     }
-                    break;
+                    return;
                 }
             }
+            throw new FileNotFoundException("Cannot find the file of document " + documentid);
         }
 
         #endregion

@@ -487,6 +487,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 {
                     int id;
                     if (int.TryParse(maskId, out id)) maskIds.Add(id);
+                    else if (m_ixWrapper.MaskCache[maskId] != null) maskIds.Add(m_ixWrapper.MaskCache[maskId].Number);
                 }
                 if (maskIds.Count > 0)
                 {
@@ -503,9 +504,14 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                     string keyValue = escapeString(key);
                     string value = escapeString(options.KeyCriteria[key]);
                     primary.Add("inner join objkeys " + alias + " on " + alias + ".parentid = obj.objid");
-                    primary.Add("and " + alias + ".okeyname = " + keyValue + " and " + alias + ".okeydata = " + value);
+                    primary.Add("and " + alias + ".okeyname = " + keyValue + " and " + alias + ".okeydata " + (value.Contains('%') ? "like " : "= ") + value);
                     counter++;
                 }
+            }
+
+            if (options.IncludeDeleted == null || !options.IncludeDeleted.Value)
+            {
+                where.Add("obj.objstatus = 0");
             }
 
             if (options.ShortName != null && options.ShortName != "")

@@ -580,7 +580,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         public void TakeWorkflowNode(int flowId, int nodeId, string userId = null, bool doLock = false)
         {
-            CriteriaOperator criteria = CriteriaOperator.Parse("wf_flowid = ?  and wf_nodeid = ?",flowId, nodeId);            
+            CriteriaOperator criteria = CriteriaOperator.Parse("CompoundKey1.wf_flowid = ?  and CompoundKey1.wf_nodeid = ?",flowId, nodeId);            
             workflowactivedoc node = m_arcDbConnection.Session.FindObject<workflowactivedoc>(criteria);
             if (node == null)
                 throw new ArgumentException("Invalid node id " + nodeId);

@@ -180,13 +180,10 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo {
             foreach (ELODocVersion version in versions.Where(v => v != null))
             {
                 m_docVersions.Add(version);
-                if (active == null || version.IsWorkVersion)
+                // the first version, until the work version is met; all versions stay in the list
+                if (active == null || version.IsWorkVersion && !active.IsWorkVersion)
                 {
                     active = version;
-                    if (version.IsWorkVersion)
-                    {
-                        break;
-                    }
                 }
             }
 
@@ -234,6 +231,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo {
                     m_obj.objstatus = 1;
                 else
                     m_obj.objstatus = 0;
+                m_innerSord.deleted = value;
             }
         }
 

@@ -25,49 +25,43 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
 		public static void CreateSharedFolder(string FolderPath, string ShareName, string Description = null, SharePermission[] permissions = null)
 		{
-			try
+			ManagementClass managementClass = new ManagementClass("Win32_Share");
+			ManagementBaseObject methodParameters = managementClass.GetMethodParameters("Create");
+			if (!string.IsNullOrEmpty(Description))
 			{
-				ManagementClass managementClass = new ManagementClass("Win32_Share");
-				ManagementBaseObject methodParameters = managementClass.GetMethodParameters("Create");
-				if (!string.IsNullOrEmpty(Description))
-				{
-					methodParameters["Description"] = Description;
-				}
-
-				methodParameters["Name"] = ShareName;
-				methodParameters["Path"] = FolderPath;
-				methodParameters["Type"] = 0;
-				if (permissions != null && permissions.Length != 0)
-				{
-					ManagementClass managementClass2 = new ManagementClass("Win32_SecurityDescriptor");
-					List<object> list = new List<object>();
-					SharePermission[] array = permissions;
-					foreach (SharePermission sharePermission in array)
-					{
-						ManagementClass managementClass3 = new ManagementClass("Win32_Trustee");
-						ManagementClass managementClass4 = new ManagementClass("Win32_ACE");
-						managementClass3["Name"] = sharePermission.UserName;
-						managementClass3["Domain"] = sharePermission.Domain;
-						managementClass4["AccessMask"] = sharePermission.AccessFlags;
-						managementClass4["AceFlags"] = 3;
-						managementClass4["AceType"] = 0;
-						managementClass4["Trustee"] = managementClass3;
-						list.Add(managementClass4);
-					}
-
-					managementClass2["ControlFlags"] = 4;
-					managementClass2["DACL"] = list.ToArray();
-					methodParameters["Access"] = managementClass2;
-				}
-
-				ManagementBaseObject managementBaseObject = managementClass.InvokeMethod("Create", methodParameters, null);
-				if ((uint)managementBaseObject.Properties["ReturnValue"].Value != 0)
-				{
-					throw new Exception("Unable to share directory.");
-				}
+				methodParameters["Description"] = Description;
 			}
-			catch (Exception)
+
+			methodParameters["Name"] = ShareName;
+			methodParameters["Path"] = FolderPath;
+			methodParameters["Type"] = 0;
+			if (permissions != null && permissions.Length != 0)
 			{
+				ManagementClass managementClass2 = new ManagementClass("Win32_SecurityDescriptor");
+				List<object> list = new List<object>();
+				SharePermission[] array = permissions;
+				foreach (SharePermission sharePermission in array)
+				{
+					ManagementClass managementClass3 = new ManagementClass("Win32_Trustee");
+					ManagementClass managementClass4 = new ManagementClass("Win32_ACE");
+					managementClass3["Name"] = sharePermission.UserName;
+					managementClass3["Domain"] = sharePermission.Domain;
+					managementClass4["AccessMask"] = sharePermission.AccessFlags;
+					managementClass4["AceFlags"] = 3;
+					managementClass4["AceType"] = 0;
+					managementClass4["Trustee"] = managementClass3;
+					list.Add(managementClass4);
+				}
+
+				managementClass2["ControlFlags"] = 4;
+				managementClass2["DACL"] = list.ToArray();
+				methodParameters["Access"] = managementClass2;
+			}
+
+			ManagementBaseObject managementBaseObject = managementClass.InvokeMethod("Create", methodParameters, null);
+			if ((uint)managementBaseObject.Properties["ReturnValue"].Value != 0)
+			{
+				throw new Exception("Unable to share directory.");
 			}
 		}
 

@@ -108,8 +108,8 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                         int maxlength = 255; //default length
                         if (maskLine.linemax > 0) maxlength = maskLine.linemax;
                         newcol.ExtendedProperties["MaxLength"] = maxlength;
-                        if (!string.IsNullOrEmpty(colsqltype)) newcol.ExtendedProperties["SqlType"] = colsqltype;
                     }
+                    if (!string.IsNullOrEmpty(colsqltype)) newcol.ExtendedProperties["SqlType"] = colsqltype;
                 }
                 additionalTables.Add(dt);
             }
