@@ -631,7 +631,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         public void DownloadDocument(string guidObject, Stream docStream, ref string docExtension, ELOTransferStatus transferStatus, ref int documentid, ref string documentmd5)
         {
             objekte theDocument = getObjById(guidObject, null);
-            if (documentid <= 0) documentid = theDocument.objdoc;
+            if (documentid <= 0) documentid = (theDocument ?? throw new ArgumentException("Invalid object with id " + guidObject)).objdoc;
 
             var sess = this.m_arcDbConnection.Session;
             var edod = sess.GetObjectByKey<elodmdocs>(documentid);
