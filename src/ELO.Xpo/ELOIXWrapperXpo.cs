@@ -570,9 +570,9 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                                     _okeyData = _okeyDouble.ToString(_longF, lCI);
                                     _okeyData = _okeyData.PadLeft(_len, _fc);
                                 }
-                                else if (_maskLine.IsISODate && !DateTime.TryParseExact(_okeyData, lDateTimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out _))
+                                else if (_maskLine.IsISODate)
                                 {
-                                    _okeyData = DateTime.Parse(_okeyData, _oKey.CultureInfo).ToString(lDateTimeFormat);
+                                    _okeyData = ToStoredDate(_okeyData, _oKey.CultureInfo);
                                 }
 
                                 if (lIdx != 0)

@@ -60,6 +60,14 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             return string.IsNullOrWhiteSpace(indexValue.stringValue) ? null : indexValue.stringValue;
         }
 
+        /// <summary>A date line's text in the stored form yyyyMMddHHmmss: taken as it is when already in that form, else parsed in the given culture.</summary>
+        private static string ToStoredDate(string text, CultureInfo cultureInfo)
+        {
+            return DateTime.TryParseExact(text, "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out _)
+                ? text
+                : DateTime.Parse(text, cultureInfo).ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
+        }
+
         private static object NormalizeMaskLineValueForStorage(ELODocMaskLine maskLine, object rawValue, CultureInfo cultureInfo)
         {
             Array array;
@@ -74,13 +82,13 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                     return null;
             }
 
+            // a date line's column holds the date as a number (float)
             if (maskLine.IsISODate && rawValue is string dateText && !string.IsNullOrWhiteSpace(dateText))
-                rawValue = DateTime.TryParseExact(dateText, "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime storedDate) ? storedDate : DateTime.Parse(dateText, cultureInfo);
+                return double.Parse(ToStoredDate(dateText, cultureInfo), CultureInfo.InvariantCulture);
 
             if (rawValue is DateTime)
             {
                 string isoDate = ((DateTime)rawValue).ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
-                // a date line's column holds the date as a number (float)
                 return maskLine.IsISODate ? double.Parse(isoDate, CultureInfo.InvariantCulture) : isoDate;
             }
 

@@ -487,7 +487,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 {
                     int id;
                     if (int.TryParse(maskId, out id)) maskIds.Add(id);
-                    else if (m_ixWrapper.MaskCache[maskId] != null) maskIds.Add(m_ixWrapper.MaskCache[maskId].Number);
+                    else if (m_ixWrapper.MaskCache[maskId] is ELODocMask mask) maskIds.Add(mask.Number);
                 }
                 if (maskIds.Count > 0)
                 {
