@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
 {
-    /// <summary>Jobs 5-7 and 26: documents and versions, reading them back, document paths, public downloads and postbox.</summary>
+    /// <summary>Documents and versions, reading them back, document paths, public downloads and postbox.</summary>
     public class DocumentTests : IClassFixture<Repository>
     {
         private readonly Repository repo;

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
 {
-    /// <summary>Jobs 12-16: links, notes, reminders, locks, history.</summary>
+    /// <summary>Links, notes, reminders, locks, history.</summary>
     public class LinkNoteReminderTests : IClassFixture<Repository>
     {
         private readonly Repository repo;

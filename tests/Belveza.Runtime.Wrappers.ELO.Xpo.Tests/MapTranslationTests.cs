@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
 {
-    /// <summary>Jobs 23-25: maps, translations, configuration entries.</summary>
+    /// <summary>Maps, translations, configuration entries.</summary>
     public class MapTranslationTests : IClassFixture<Repository>
     {
         private readonly Repository repo;

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
 {
-    /// <summary>Jobs 8-10: masks, aspects, keyword lists, sord types, colours, counters, icons.</summary>
+    /// <summary>Masks, aspects, keyword lists, sord types, colours, counters, icons.</summary>
     public class MaskTests : IClassFixture<Repository>
     {
         private readonly Repository repo;

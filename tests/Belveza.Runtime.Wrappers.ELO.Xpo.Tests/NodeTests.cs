@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
 {
-    /// <summary>Jobs 2-4: folders and entries, ids and paths, references.</summary>
+    /// <summary>Folders and entries, ids and paths, references.</summary>
     public class NodeTests : IClassFixture<Repository>
     {
         private readonly Repository repo;

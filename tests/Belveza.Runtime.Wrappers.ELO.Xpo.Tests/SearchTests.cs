@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
 {
-    /// <summary>Job 11 (search) and the task search of job 14.</summary>
+    /// <summary>Search, and the search for tasks.</summary>
     public class SearchTests : IClassFixture<Repository>
     {
         private readonly Repository repo;

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
 {
-    /// <summary>Job 1: open a repository (Init, seed, Login).</summary>
+    /// <summary>Open a repository (Init, seed, Login).</summary>
     public class StartTests : IClassFixture<Repository>
     {
         private readonly Repository repo;

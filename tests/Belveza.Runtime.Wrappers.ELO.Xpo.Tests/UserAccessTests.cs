@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
 {
-    /// <summary>Jobs 17-19: users and groups, access rights, user profiles.</summary>
+    /// <summary>Users and groups, access rights, user profiles.</summary>
     public class UserAccessTests : IClassFixture<Repository>
     {
         private readonly Repository repo;

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Belveza.Runtime.Wrappers.ELO.Xpo.Tests
 {
-    /// <summary>Jobs 20-22: workflow templates and diagrams, running workflows, ELO Flows.</summary>
+    /// <summary>Workflow templates and diagrams, running workflows, ELO Flows.</summary>
     public class WorkflowTests : IClassFixture<Repository>
     {
         private readonly Repository repo;
