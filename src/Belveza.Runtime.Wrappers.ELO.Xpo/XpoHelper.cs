@@ -17,7 +17,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 /// </summary>
 public class XpoHelper
     {
-        private static void ensureColumn(string tableName, string colName, DBFieldType type, int len = 0)
+        private static void ensureColumn(string tableName, string colName, DBColumnType type, int len = 0)
         {
         }
 
@@ -59,7 +59,7 @@ public class XpoHelper
             // Also ensure new columns in schema if NoSchemaUpdateWithStoredProcedures is requested
             if (updateSchema.HasFlag(SchemaUpdateMode.NoSchemaUpdateWithStoredProcedures))
             {
-                ensureColumn("amoptions", "optblob", DBFieldType.String, 0);
+                ensureColumn("amoptions", "optblob", DBColumnType.String, 0);
             }
 
             return sessionHandle;

@@ -11,7 +11,7 @@ namespace DevExpress.Xpo.DB
 {
     public enum AutoCreateOption { DatabaseAndSchema, SchemaOnly, None, SchemaAlreadyExists }
 
-    public enum DBFieldType { String }
+    public enum DBColumnType { String }
 
     public enum SortingDirection { Ascending, Descending }
 
