@@ -32,9 +32,9 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             if (threadSafe)
             {
                 var iDataStore = XpoDefault.GetConnectionProvider(ConnectionString, autoCreateOption);
-                var d = new ReflectionDictionary();
-                d.GetDataStoreSchema(persistentTypes);
-                XpoDefault.DataLayer = new ThreadSafeDataLayer(d, iDataStore);
+                var dict = new ReflectionDictionary();
+                dict.GetDataStoreSchema(persistentTypes);
+                XpoDefault.DataLayer = new ThreadSafeDataLayer(dict, iDataStore);
             }
             else
             {

@@ -406,7 +406,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             bool includeReferences = options.MainParent == null || !options.MainParent.Value;
             int maxDepth = options.EndLevel.HasValue && options.EndLevel.Value > 0 ? options.EndLevel.Value : 1;
 
-            var ls = new HashSet<int>();
+            var childIds = new HashSet<int>();
             var levelIds = new HashSet<int>() { objectID };
             for (int depth = 0; depth < maxDepth && levelIds.Count > 0; depth++)
             {
@@ -421,7 +421,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 var children = new XPCollection<objekte>(session, CriteriaOperator.And(objectParts.ToArray()));
                 foreach (var current in children)
                 {
-                    if (ls.Add(current.objid))
+                    if (childIds.Add(current.objid))
                     {
                         nextLevelIds.Add(current.objid);
                     }
@@ -441,7 +441,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                         var child = current.CompoundKey1.objectid;
                         if (child == null) continue;
                         if ((options.IncludeDeleted == null || !options.IncludeDeleted.Value) && child.objstatus != 0) continue;
-                        if (ls.Add(child.objid))
+                        if (childIds.Add(child.objid))
                         {
                             nextLevelIds.Add(child.objid);
                         }
@@ -451,8 +451,8 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 levelIds = nextLevelIds;
             }
 
-            ls.Remove(objectID);
-            return ls;
+            childIds.Remove(objectID);
+            return childIds;
         }
    
         public string BuildSQL(ELOFindOptions options)

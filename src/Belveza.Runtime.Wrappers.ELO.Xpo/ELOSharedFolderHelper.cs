@@ -37,29 +37,28 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 			methodParameters["Type"] = 0;
 			if (permissions != null && permissions.Length != 0)
 			{
-				ManagementClass managementClass2 = new ManagementClass("Win32_SecurityDescriptor");
-				List<object> list = new List<object>();
-				SharePermission[] array = permissions;
-				foreach (SharePermission sharePermission in array)
+				ManagementClass securityDescriptor = new ManagementClass("Win32_SecurityDescriptor");
+				List<object> aceList = new List<object>();
+				foreach (SharePermission sharePermission in permissions)
 				{
-					ManagementClass managementClass3 = new ManagementClass("Win32_Trustee");
-					ManagementClass managementClass4 = new ManagementClass("Win32_ACE");
-					managementClass3["Name"] = sharePermission.UserName;
-					managementClass3["Domain"] = sharePermission.Domain;
-					managementClass4["AccessMask"] = sharePermission.AccessFlags;
-					managementClass4["AceFlags"] = 3;
-					managementClass4["AceType"] = 0;
-					managementClass4["Trustee"] = managementClass3;
-					list.Add(managementClass4);
+					ManagementClass trustee = new ManagementClass("Win32_Trustee");
+					ManagementClass ace = new ManagementClass("Win32_ACE");
+					trustee["Name"] = sharePermission.UserName;
+					trustee["Domain"] = sharePermission.Domain;
+					ace["AccessMask"] = sharePermission.AccessFlags;
+					ace["AceFlags"] = 3;
+					ace["AceType"] = 0;
+					ace["Trustee"] = trustee;
+					aceList.Add(ace);
 				}
 
-				managementClass2["ControlFlags"] = 4;
-				managementClass2["DACL"] = list.ToArray();
-				methodParameters["Access"] = managementClass2;
+				securityDescriptor["ControlFlags"] = 4;
+				securityDescriptor["DACL"] = aceList.ToArray();
+				methodParameters["Access"] = securityDescriptor;
 			}
 
-			ManagementBaseObject managementBaseObject = managementClass.InvokeMethod("Create", methodParameters, null);
-			if ((uint)managementBaseObject.Properties["ReturnValue"].Value != 0)
+			ManagementBaseObject outParameters = managementClass.InvokeMethod("Create", methodParameters, null);
+			if ((uint)outParameters.Properties["ReturnValue"].Value != 0)
 			{
 				throw new Exception("Unable to share directory.");
 			}

@@ -271,7 +271,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         {
           
             base.OnSaving();
-            string s = System.DateTime.Now.ToString("yyyyMMddHHmmss");
+            string now = System.DateTime.Now.ToString("yyyyMMddHHmmss");
             if (!(docid > 0))
             {
                 docid = XpoHelper.GetNextSequenceValue(this.Session, this.GetType());
@@ -293,10 +293,10 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             }
             if (string.IsNullOrEmpty(createdate))
             {
-                createdate = s;
+                createdate = now;
             }
-            lastupdate = s;
-            lastaccess = s;
+            lastupdate = now;
+            lastaccess = now;
             if (relfilepath == null) relfilepath = "";
        
         }

@@ -12,13 +12,13 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         protected override void OnSaving()
         {
             base.OnSaving();
-            var tmp_this = CompoundKey1;
-            if (!(tmp_this.reportid > 0))
+            var lKey = CompoundKey1;
+            if (!(lKey.reportid > 0))
             {
-                tmp_this.reportid = XpoHelper.GetNextSequenceValue(Session, "report", "reportid", "report_reportid", 0, true);
+                lKey.reportid = XpoHelper.GetNextSequenceValue(Session, "report", "reportid", "report_reportid", 0, true);
             }
-            if (!(tmp_this.acttime > 0)) tmp_this.acttime = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            CompoundKey1 = tmp_this;
+            if (!(lKey.acttime > 0)) lKey.acttime = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            CompoundKey1 = lKey;
         }
 
         private int factionno;
