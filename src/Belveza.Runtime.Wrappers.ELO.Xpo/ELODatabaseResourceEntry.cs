@@ -24,13 +24,13 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
  
 
         /// <summary>
-        /// Objects must be casted from types of DevExpress.Xpo.XPBase
+        /// Objects must be casted from types of Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects
         /// </summary>
         public List<object> Objects { get; set; } = new List<object>();
 
 
         /// <summary>
-        /// Objects must be casted from types of DevExpress.Xpo.XPBase
+        /// Objects must be casted from types of Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects
         /// </summary>
         public List<T> FilterObjects<T>()
         {
@@ -143,8 +143,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                             }
                             else
                             {
-                                var conv = value.ToObject(prop.PropertyType);                                                
-                                prop.SetValue(it, conv);
+                                prop.SetValue(it, value.ToObject(prop.PropertyType));
                             }
                         }
                     }

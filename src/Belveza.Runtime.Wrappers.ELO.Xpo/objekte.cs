@@ -117,7 +117,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo {
         protected override void OnSaving() {
             base.OnSaving();
             if((this.objid <= 0)) {
-                this.objid = XpoHelper.GetNextSequenceValue(this.Session, this.GetType());;
+                this.objid = XpoHelper.GetNextSequenceValue(this.Session, this.GetType());
             }
             if(string.IsNullOrEmpty(this.objguid)) {
                 this.objguid = Belveza.Runtime.Wrappers.ELOIndexServerBS.ELOTools.NewGuid();

@@ -147,8 +147,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo.eloam {
         {
             get
             {
-                var cfg = System.Configuration.ConfigurationManager.ConnectionStrings["dms-ix-004eloamcashpoint"]; ;
-                return cfg.ConnectionString;
+                return System.Configuration.ConfigurationManager.ConnectionStrings["dms-ix-004eloamcashpoint"].ConnectionString;
             }
         }
         
