@@ -342,7 +342,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         public ELOWorkflowDiagram GetWorkflowDiagram(string flowid, WorkflowType wfType)
         {
-            return GetWorkflowDiagram(flowid, wfType, (string)null);
+            return GetWorkflowDiagram(flowid, wfType, null);
         }
 
         public ELOWorkflowDiagram GetWorkflowDiagram(string flowid, WorkflowType wfType, string nodeId = null)
@@ -494,18 +494,18 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             }
 
             WFNode[] arrNodes = diagrams.Nodes
-                .Select((ELOWorkflowNode node) => (WFNode)node)
-                .Where((WFNode node) => node != null)
+                .Select(node => (WFNode)node)
+                .Where(node => node != null)
                 .ToArray();
 
-            HashSet<int> validNodeIds = new HashSet<int>(arrNodes.Select((WFNode node) => node.id));
+            HashSet<int> validNodeIds = new HashSet<int>(arrNodes.Select(node => node.id));
             diagrams.InnerDiagram.nodes = arrNodes;
             diagrams.InnerDiagram.matrix = new WFNodeMatrix()
             {
                 assocs = edges
-                    .Where((KeyValuePair<int, int> pair) => validNodeIds.Contains(pair.Key) && validNodeIds.Contains(pair.Value))
+                    .Where(pair => validNodeIds.Contains(pair.Key) && validNodeIds.Contains(pair.Value))
                     .Distinct()
-                    .Select((KeyValuePair<int, int> pair) => new WFNodeAssoc()
+                    .Select(pair => new WFNodeAssoc()
                     {
                         nodeFrom = pair.Key,
                         nodeTo = pair.Value,
@@ -699,8 +699,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 t.PackageName = entry.packagename;
                 sordTypes[t.ID] = t;
             }
-            var result = sordTypes.OrderBy(i => i.Key).Select(i => i.Value).ToList();
-            return result;
+            return sordTypes.OrderBy(i => i.Key).Select(i => i.Value).ToList();
 
         }
 
@@ -719,8 +718,8 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             List<InternalSordTypeJsonEntry> entries = Newtonsoft.Json.JsonConvert.DeserializeObject<List<InternalSordTypeJsonEntry>>(json) ?? new List<InternalSordTypeJsonEntry>();
             string language = ResolveInternalSordTypeLanguage();
             m_internalSordTypes = entries
-                .Select((InternalSordTypeJsonEntry entry) => ConvertInternalSordType(entry, language))
-                .Where((ELOSordType entry) => entry != null)
+                .Select(entry => ConvertInternalSordType(entry, language))
+                .Where(entry => entry != null)
                 .ToList();
             return m_internalSordTypes;
         }

@@ -44,8 +44,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             if (File.Exists(resourcesPath))
                 return resourcesPath;
 
-            string fallback = Path.Combine(baseDirectory, "internalSordTypes.json");
-            return fallback;
+            return Path.Combine(baseDirectory, "internalSordTypes.json");
         }
 
         private static string ReadInternalSordTypesJson()
@@ -99,8 +98,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         public Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.ELOMapData GetMapData(string mapSrcId, Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.ELOMapName mapName, string[] keyNames = null, bool doLock = false)
         {
-            var record = ReadMap(mapName.MapName, mapSrcId);
-            return record;
+            return ReadMap(mapName.MapName, mapSrcId);
         }
 
         public Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.ELOContextTerm[] GetContextTerms(Belveza.Runtime.Wrappers.ELOIndexServerBS.ELOFindOptions fo, string field, int maxTerms = 100)

@@ -34,8 +34,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             }
             catch
             {
-                var fallback = note?.desc;
-                return fallback ?? note?.noteText?.text ?? string.Empty;
+                return note?.desc ?? note?.noteText?.text ?? string.Empty;
             }
         }
 

@@ -612,7 +612,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         {
             if (string.IsNullOrEmpty(m_arcName))
             {
-                Session s = (Session)m_arcDbConnection;
+                Session s = m_arcDbConnection;
                 objekte obj = s.GetObjectByKey<objekte>(1);
                 if (obj != null)
                 {
@@ -656,7 +656,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         public string[] GetCounterNames()
         {
             var result = new List<string>();
-            var counter = new XPCollection<countinfo>((Session)m_userDbConnection);
+            var counter = new XPCollection<countinfo>(m_userDbConnection);
             foreach (countinfo item in counter)
             {
                 result.Add(item.counter);
@@ -672,7 +672,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         public ELOColorList GetColorList(bool bLock)
         {
             ELOColorList clist = new ELOColorList();
-            XPCollection<elocolor> colors = new XPCollection<elocolor>((Session)m_arcDbConnection, CriteriaOperator.Parse("colorstatus = 0"));
+            XPCollection<elocolor> colors = new XPCollection<elocolor>(m_arcDbConnection, CriteriaOperator.Parse("colorstatus = 0"));
 
 
             foreach (var item in colors)

@@ -49,7 +49,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         private static object NormalizeAspectValueForStorage(IndexValue indexValue, Type columnType)
         {
-            if ((object)indexValue == null)
+            if (indexValue == null)
                 return null;
 
             // the value that fits the line's column (GetAspectValueColumnType)
@@ -122,7 +122,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         private ELODocMaskLine ResolveMaskLineForObjKey(ELODocMask mask, ELOObjectKey objKey)
         {
-            if ((object)mask == null || (object)objKey == null)
+            if (mask == null || objKey == null)
                 return null;
 
             var keyName = objKey.Name ?? string.Empty;
@@ -132,20 +132,20 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             {
                 maskLine = mask.Lines.GetByIndex(objKey.Index);
 
-                if ((object)maskLine == null && m_systemMaskLines.ContainsKey(objKey.Index))
+                if (maskLine == null && m_systemMaskLines.ContainsKey(objKey.Index))
                     maskLine = m_systemMaskLines[objKey.Index];
 
-                if ((object)maskLine != null && !string.IsNullOrWhiteSpace(keyName)
+                if (maskLine != null && !string.IsNullOrWhiteSpace(keyName)
                     && !string.Equals(maskLine.Name, keyName, StringComparison.OrdinalIgnoreCase))
                 {
                     maskLine = null;
                 }
             }
 
-            if ((object)maskLine == null && !string.IsNullOrWhiteSpace(keyName))
+            if (maskLine == null && !string.IsNullOrWhiteSpace(keyName))
             {
                 maskLine = mask.Lines[keyName];
-                if ((object)maskLine == null)
+                if (maskLine == null)
                     maskLine = m_systemMaskLines.Values.FirstOrDefault(i => string.Equals(i.Name, keyName, StringComparison.OrdinalIgnoreCase));
             }
 
@@ -198,7 +198,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         private ReplSet BuildReplSet(objekte obj)
         {
-            if ((object)obj == null)
+            if (obj == null)
                 return null;
 
             return new ReplSet
@@ -222,7 +222,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 return;
 
             var sord = (Sord)repNode;
-            if ((object)sord == null)
+            if (sord == null)
                 return;
 
             sord.aspects = new Dictionary<string, IList<IDictionary<string, IndexValue>>>(StringComparer.OrdinalIgnoreCase);
@@ -231,7 +231,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             {
                 var assocName = assocPair.Key;
                 var aspect = ReadAspect(assocPair.Value.aspectId.ToString(), doLock: false, throwError: false);
-                if ((object)aspect == null)
+                if (aspect == null)
                     continue;
 
                 EnsureAspectDataTable(aspect);
@@ -303,7 +303,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             {
                 var assocName = assocPair.Key;
                 var aspect = ReadAspect(assocPair.Value.aspectId.ToString(), doLock: false, throwError: false);
-                if ((object)aspect == null)
+                if (aspect == null)
                     continue;
 
                 EnsureAspectDataTable(aspect);
@@ -372,7 +372,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             ELODocMask maskIndex = null;
 
             var mask = getMaskById(maskid);
-            if ((object)mask != null)
+            if (mask != null)
             {
                 try
                 {
@@ -415,7 +415,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                         .Where(x => !string.IsNullOrWhiteSpace(x))
                         .ToArray();
 
-                if ((object)mask.packagename != null)
+                if (mask.packagename != null)
                     maskIndex.PackageName = mask.packagename.pkname;
 
                 masklines[] maskLines;
@@ -514,7 +514,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             try
             {
                 var aspect = getAspectById(aspectIdOrGuid);
-                if ((object)aspect == null)
+                if (aspect == null)
                 {
                     if (throwError)
                         throw new ArgumentException("Aspect not found: " + aspectIdOrGuid);
@@ -577,7 +577,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         public ELONote ReadNote(string noteId, bool doLock)
         {
-            Session session = (Session)m_arcDbConnection;
+            Session session = m_arcDbConnection;
             haftnotiz note = session.GetObjectByKey<haftnotiz>(noteId);
 
             return convertToNote(note);
@@ -585,7 +585,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         private ELONote convertToNote(haftnotiz hn)
         {
-            if ((object)hn == null)
+            if (hn == null)
                 return null;
 
             var n = DeserializeStoredNote(hn.pidesc) ?? new Note();

@@ -233,7 +233,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         public void WriteNote(ELONote note)
         {
             haftnotiz lNote = null;
-            Session lSess = (Session)m_arcDbConnection;
+            Session lSess = m_arcDbConnection;
             // Get Date
             Int32? lDate = ELOTools.GetELODate(note.Date);
             if (!lDate.HasValue || lDate.Value == 0) lDate = ELOTools.GetELODateNow();
@@ -268,7 +268,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             lNote.xpos = note.XPos;
             lNote.ypos = note.YPos;
             lNote.noteacl = note.ACL;
-            lNote.notetype = (Int32)note.Type;
+            lNote.notetype = note.Type;
             lNote.hlock = note.Lock;
             lNote.notestatus = note.Status;
             lNote.notetstamp = new ELOTimestamp().ToUTCTimestamp();
@@ -298,7 +298,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         }
         protected virtual ELOWriteNodeResult WriteNodeInternal(ELORepositoryNode repNode, Session session = null, Boolean testShortName = false)
         {
-            if (session == null) session = (Session)m_arcDbConnection;
+            if (session == null) session = m_arcDbConnection;
 
             CultureInfo lCI = new CultureInfo("de-DE");
 
@@ -348,7 +348,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             {
                 Boolean lSkipGuidLookup = false;
                 // An ID of 0 denotes a node that is not stored yet
-                if (lObjRef.HasID && (Int32?)lObjRef.ID== 0)
+                if (lObjRef.HasID && lObjRef.ID == 0)
                 {
                     lSkipGuidLookup = true;
                 }
@@ -487,7 +487,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                         {
                             // Fetch object key specified by composite key
                             XPCollection<objkeys> oKeyCollection = new XPCollection<objkeys>(
-                                ((PersistentBase)lObj).Session,
+                                lObj.Session,
                                 CriteriaOperator.Parse("CompoundKey1.parentid = ? and (CompoundKey1.okeyno = ? or (CompoundKey1.okeyno >= ? and CompoundKey1.okeyno < ?))",
                                     lObj,
                                     _baseOkeyNo,
@@ -584,13 +584,13 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
                                 // Fetch object key specified by composite key
                                 CriteriaOperator lCriteria = CriteriaOperator.Parse("CompoundKey1.parentid = ? and CompoundKey1.okeyno = ?", lObj.objid, _okeyNo);
-                                objkeys lKey = ((PersistentBase)lObj).Session.FindObject<objkeys>(lCriteria);
+                                objkeys lKey = lObj.Session.FindObject<objkeys>(lCriteria);
 
                                 // Do we have an object key to handle?
                                 if (lKey == null)
                                 {
                                     // Create new object key
-                                    lKey = new objkeys(((PersistentBase)lObj).Session);
+                                    lKey = new objkeys(lObj.Session);
                                     lKey.CompoundKey1 = new objkeys.CompoundKey1Struct();
                                     lKey.CompoundKey1.parentid = lObj;
                                     lKey.CompoundKey1.okeyno = _okeyNo;
