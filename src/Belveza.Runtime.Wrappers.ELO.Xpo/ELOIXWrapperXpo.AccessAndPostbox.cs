@@ -660,7 +660,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                         continue;
 
                     members.Add(convertToUser(member));
-                    if (recursive && member.utype != 1 && visitedGroups.Add(member.userid))
+                    if (recursive && member.utype != (short)UserType.ELOUser && visitedGroups.Add(member.userid))
                         groupIds.Enqueue(member.userid);
                 }
             }

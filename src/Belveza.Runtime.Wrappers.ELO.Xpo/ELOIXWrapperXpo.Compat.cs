@@ -228,7 +228,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 selectedUser = users
                     .Cast<userdata>()
                     .OrderBy(x => x.userid)
-                    .FirstOrDefault(x => x.utype == 1);
+                    .FirstOrDefault(x => x.utype == (short)UserType.ELOUser);
 
                 selectedUser ??= users.Cast<userdata>().OrderBy(x => x.userid).FirstOrDefault();
             }

@@ -50,7 +50,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             user.userguid = userInfo.Guid;
             user.flags = userInfo.Flags;
             user.flags2 = userInfo.Flags2;
-            user.utype = userInfo.IsGroup ? (short)2 : (short)1;
+            user.utype = userInfo.IsGroup ? (short)UserType.ELOGroup : (short)UserType.ELOUser;
             user.tstamp = ELOTimestamp.Now().ToUTCTimestamp();
             user.parent = userInfo.Parent;
             user.annotation = userInfo.Annotation;

@@ -61,7 +61,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             }
 
             //KEWORDINGs
-            CriteriaOperator operator1 = CriteriaOperator.Parse("dataorg = ?", 1); //only non deleted mask items
+            CriteriaOperator operator1 = CriteriaOperator.Parse("dataorg = ?", (int)DocMaskDataOrg.Database);
             XPCollection<docmasks> masks = new XPCollection<docmasks>(m_arcDbConnection.Session, operator1, Array.Empty<SortProperty>());
             foreach (docmasks mask in masks)
             {

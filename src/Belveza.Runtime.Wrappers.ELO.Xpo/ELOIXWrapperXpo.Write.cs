@@ -19,7 +19,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 {
     /// <summary>
     /// Implementation of the base methods for the ELO IndexServer business layer
-    /// using the Database Express Xpo.
+    /// using DevExpress XPO.
     /// </summary>
     public partial class ELOIXWrapperXpo : ELOIXWrapperBase
     {
