@@ -349,7 +349,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         {
             var docFieldMappings = ELODBFieldAttribute.GetAttributes(typeof(ELOWorkflowDiagram));
             var nodeFieldMappings = ELODBFieldAttribute.GetAttributes(typeof(ELOWorkflowNode));
-            ELOWorkflowDiagram diagrams = new ELOWorkflowDiagram();
+            ELOWorkflowDiagram diagram = new ELOWorkflowDiagram();
 
             int wftype;
             Type diagramType = null;
@@ -405,9 +405,9 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             }
             else
             {
-                diagrams.Guid = currentHead.wfguid;
-                diagrams.ID = currentHead.wfflowid;
-                diagrams.Type = wfType;
+                diagram.Guid = currentHead.wfguid;
+                diagram.ID = currentHead.wfflowid;
+                diagram.Type = wfType;
                 wf_flowid = currentHead.wfflowid;
             }
 
@@ -417,7 +417,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
             // load nodes
             XPCollection diagramNodes = new XPCollection(m_arcDbConnection.Session, diagramType, filter, new SortProperty("CompoundKey1.wf_nodeid", DevExpress.Xpo.DB.SortingDirection.Ascending));
-            int wfFlowColumnIndex = 0;
+            int nodeIndex = 0;
             List<KeyValuePair<int, int>> edges = new List<KeyValuePair<int, int>>();
             foreach (XPLiteObject workflowNode in diagramNodes)
             {
@@ -429,55 +429,55 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 node.FlowId = wf_flowid;
                 node.Id = (int)nodeObj.GetType().GetProperty("wf_nodeid").GetValue(nodeObj);
 
-                if (wfFlowColumnIndex == 0)
+                if (nodeIndex == 0)
                 {
                     // update wf id and wf name
                     PropertyInfo wfFlowNameProperty = workflowNode.GetType().GetProperty("wf_flow_name");
                     string wfFlowName = wfFlowNameProperty?.GetValue(workflowNode) as string;
                     if (wfFlowName != null)
                     {
-                        diagrams.Name = wfFlowName;
+                        diagram.Name = wfFlowName;
                     }
 
                     PropertyInfo wfEloObjIdProperty = workflowNode.GetType().GetProperty("wf_eloobjid");
                     object wfEloObjectIdRaw = wfEloObjIdProperty?.GetValue(workflowNode);
-                    diagrams.ObjID = Convert.ToString(wfEloObjectIdRaw) ?? string.Empty;
+                    diagram.ObjID = Convert.ToString(wfEloObjectIdRaw) ?? string.Empty;
                 }
 
                 // map values
                 XPLiteObject[] objArr = new XPLiteObject[] { currentHead, workflowNode };
-                object[] targetArr = new object[] { diagrams, node };
-                for (int lineId = wfFlowColumnIndex == 0 ? 0 : 1; lineId < objArr.Length; lineId++)
+                object[] targetArr = new object[] { diagram, node };
+                for (int sourceIndex = nodeIndex == 0 ? 0 : 1; sourceIndex < objArr.Length; sourceIndex++)
                 {
-                    object target = targetArr[lineId];
-                    XPLiteObject o = objArr[lineId];
+                    object target = targetArr[sourceIndex];
+                    XPLiteObject o = objArr[sourceIndex];
 
                     Dictionary<ELODBFieldAttribute, System.Reflection.PropertyInfo> properties;
-                    if (lineId == 0)
+                    if (sourceIndex == 0)
                         properties = docFieldMappings;
                     else
                         properties = nodeFieldMappings;
 
                     foreach (var property in properties)
                     {
-                        var attr = property.Value;
-                        var key = property.Key;
-                        var column = o.GetType().GetProperty(key.FieldName);
+                        var targetProperty = property.Value;
+                        var attr = property.Key;
+                        var column = o.GetType().GetProperty(attr.FieldName);
                         if (column != null)
                         {
                             var value = column.GetValue(o);
-                            if (value is int && attr.PropertyType.Equals(typeof(DateTime)))
+                            if (value is int && targetProperty.PropertyType.Equals(typeof(DateTime)))
                             {
                                 value = ELOTools.ConvertELODate((int?)value);
                             }
-                            if (value is byte[] raw && attr.PropertyType == typeof(string))
+                            if (value is byte[] raw && targetProperty.PropertyType == typeof(string))
                                 value = Encoding.UTF8.GetString(raw).TrimEnd('\0');
-                            attr.SetValue(target, value);
+                            targetProperty.SetValue(target, value);
                         }
                     }
                 }
 
-                diagrams.Nodes.Add(node);
+                diagram.Nodes.Add(node);
 
                 // collect edges
                 for (int idx = 0; idx < 20; idx++)
@@ -490,17 +490,17 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                         edges.Add(new KeyValuePair<int, int>(node.Id, nextNodeIdRaw));
                     }
                 }
-                wfFlowColumnIndex++;
+                nodeIndex++;
             }
 
-            WFNode[] arrNodes = diagrams.Nodes
+            WFNode[] arrNodes = diagram.Nodes
                 .Select(node => (WFNode)node)
                 .Where(node => node != null)
                 .ToArray();
 
             HashSet<int> validNodeIds = new HashSet<int>(arrNodes.Select(node => node.id));
-            diagrams.InnerDiagram.nodes = arrNodes;
-            diagrams.InnerDiagram.matrix = new WFNodeMatrix()
+            diagram.InnerDiagram.nodes = arrNodes;
+            diagram.InnerDiagram.matrix = new WFNodeMatrix()
             {
                 assocs = edges
                     .Where(pair => validNodeIds.Contains(pair.Key) && validNodeIds.Contains(pair.Value))
@@ -515,7 +515,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                     .ToArray()
             };
 
-            return diagrams;
+            return diagram;
         }
         /// <summary>
         /// Returns existence of a reference

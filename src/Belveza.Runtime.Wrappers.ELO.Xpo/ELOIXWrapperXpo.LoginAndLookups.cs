@@ -42,45 +42,45 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             List<int> docIds = new List<int>();
 
             Dictionary<int, string> userNames = new Dictionary<int, string>();
-            foreach (dochistory tmp in dochistoryVersions)
+            foreach (dochistory history in dochistoryVersions)
             {
                 ELODocVersion v = new ELODocVersion();
-                v.Comment = tmp.histcomment;
-                v.Version = tmp.histversion;
-                v.CreateDate = getEloDate(tmp.createdate);
-                v.DocumentID = tmp.CompoundKey1.documentid;
-                v.GUID = tmp.docguid;
-                v.IsWorkVersion = (obj.objdoc == tmp.CompoundKey1.documentid);
-                v.DocumentMD5 = tmp.docmd5;
-                v.UserID = tmp.userid;
+                v.Comment = history.histcomment;
+                v.Version = history.histversion;
+                v.CreateDate = getEloDate(history.createdate);
+                v.DocumentID = history.CompoundKey1.documentid;
+                v.GUID = history.docguid;
+                v.IsWorkVersion = (obj.objdoc == history.CompoundKey1.documentid);
+                v.DocumentMD5 = history.docmd5;
+                v.UserID = history.userid;
                 v.Milestone = false;
-                v.Timestamp = tmp.doctstamp;
-                v.TimestampSync = tmp.doctstampsync;
-                v.IsDeleted = (tmp.docstatus != 0);
-                v.OwnerId = tmp.userid;
+                v.Timestamp = history.doctstamp;
+                v.TimestampSync = history.doctstampsync;
+                v.IsDeleted = (history.docstatus != 0);
+                v.OwnerId = history.userid;
 
                 string userName;
-                if (!userNames.TryGetValue(tmp.userid, out userName))
+                if (!userNames.TryGetValue(history.userid, out userName))
                 {
-                    userName = LookupUserID(tmp.userid);
-                    userNames[tmp.userid] = userName;
+                    userName = LookupUserID(history.userid);
+                    userNames[history.userid] = userName;
                 }
                 v.OwnerName = userName;
 
-                docIds.Add(tmp.CompoundKey1.documentid);
+                docIds.Add(history.CompoundKey1.documentid);
                 versions.Add(v.DocumentID, v);
             }
 
             int[] docIdArray = docIds.ToArray();
             dochistoryCriteria = new InOperator("docid", docIdArray);
             XPCollection<elodmdocs> docInfoDocuments = new XPCollection<elodmdocs>(m_arcDbConnection, dochistoryCriteria);
-            foreach (elodmdocs tmp in docInfoDocuments)
+            foreach (elodmdocs doc in docInfoDocuments)
             {
-                var version = versions[tmp.docid];
+                var version = versions[doc.docid];
                 if(version != null)
                 {
-                    version.Extension = tmp.ext;
-                    version.Size = tmp.docsize;
+                    version.Extension = doc.ext;
+                    version.Size = doc.docsize;
                 }
             }
 

@@ -147,12 +147,12 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 o.ObjectGuid = obj.objguid;
             }
 
-            userdata from = getUserById(new IdNameGuid(wv.userowner.ToString()), null);
-            userdata to = getUserById(new IdNameGuid(wv.userfrom.ToString()), null);
-            if (from != null)
-                o.ReceiverName = from.username;
-            if (to != null)
-                o.SenderName = to.username;
+            userdata receiver = getUserById(new IdNameGuid(wv.userowner.ToString()), null);
+            userdata sender = getUserById(new IdNameGuid(wv.userfrom.ToString()), null);
+            if (receiver != null)
+                o.ReceiverName = receiver.username;
+            if (sender != null)
+                o.SenderName = sender.username;
 
             return o;
         }
@@ -518,16 +518,16 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             var retainedLineKeys = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             foreach (var pair in ((IEnumerable)aspect.Lines).Cast<KeyValuePair<string, ELOAspectLine>>().OrderBy(i => i.Key.ToUpperInvariant()))
             {
-                var docMaskLine = pair.Value;
-                var lineKey = string.IsNullOrWhiteSpace(docMaskLine.Key) ? pair.Key : docMaskLine.Key;
+                var aspectLine = pair.Value;
+                var lineKey = string.IsNullOrWhiteSpace(aspectLine.Key) ? pair.Key : aspectLine.Key;
                 retainedLineKeys.Add(lineKey);
-                var lineType = (int)docMaskLine.Type - 3000;
-                var maskLine = existingLines.FirstOrDefault(i => string.Equals(i.CompoundKey1.linekey, lineKey, StringComparison.OrdinalIgnoreCase));
-                if (maskLine == null || maskLine.CompoundKey1.linetype != lineType)
+                var lineType = (int)aspectLine.Type - 3000;
+                var dbLine = existingLines.FirstOrDefault(i => string.Equals(i.CompoundKey1.linekey, lineKey, StringComparison.OrdinalIgnoreCase));
+                if (dbLine == null || dbLine.CompoundKey1.linetype != lineType)
                 {
-                    maskLine?.Delete();
-                    maskLine = new aspectlines(session);
-                    maskLine.CompoundKey1 = new aspectlines.CompoundKey1Struct
+                    dbLine?.Delete();
+                    dbLine = new aspectlines(session);
+                    dbLine.CompoundKey1 = new aspectlines.CompoundKey1Struct
                     {
                         aspectid = dbAspect.id,
                         linetype = lineType,
@@ -535,19 +535,19 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                     };
                 }
 
-                maskLine.lineflags = 0;
-                maskLine.lineext = docMaskLine.ExternalData;
-                maskLine.linedefault = docMaskLine.DefaultValue;
-                maskLine.linenametrkey = docMaskLine.NameTranslationKey;
-                maskLine.linecomment = docMaskLine.Comment;
-                maskLine.allowedrefmaskids = docMaskLine.AllowedMaskIdsForKeywordingRelation != null && docMaskLine.AllowedMaskIdsForKeywordingRelation.Count > 0
-                    ? string.Join(",", docMaskLine.AllowedMaskIdsForKeywordingRelation)
+                dbLine.lineflags = 0;
+                dbLine.lineext = aspectLine.ExternalData;
+                dbLine.linedefault = aspectLine.DefaultValue;
+                dbLine.linenametrkey = aspectLine.NameTranslationKey;
+                dbLine.linecomment = aspectLine.Comment;
+                dbLine.allowedrefmaskids = aspectLine.AllowedMaskIdsForKeywordingRelation != null && aspectLine.AllowedMaskIdsForKeywordingRelation.Count > 0
+                    ? string.Join(",", aspectLine.AllowedMaskIdsForKeywordingRelation)
                     : string.Empty;
-                maskLine.dynkeywordreference = docMaskLine.DynamicKeywordingReference;
-                maskLine.subtype = docMaskLine.SubType;
-                maskLine.linecommenttrkey = docMaskLine.CommentTranslationKey;
-                maskLine.maxtextlength = docMaskLine.MaxTextLength;
-                maskLine.Save();
+                dbLine.dynkeywordreference = aspectLine.DynamicKeywordingReference;
+                dbLine.subtype = aspectLine.SubType;
+                dbLine.linecommenttrkey = aspectLine.CommentTranslationKey;
+                dbLine.maxtextlength = aspectLine.MaxTextLength;
+                dbLine.Save();
             }
             foreach (var staleLine in existingLines.Where(i => !mergeLines && !retainedLineKeys.Contains(i.CompoundKey1.linekey)).ToArray())
             {

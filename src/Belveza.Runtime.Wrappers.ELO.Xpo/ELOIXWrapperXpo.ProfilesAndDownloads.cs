@@ -332,7 +332,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             DevExpress.Xpo.Session aSession = m_arcDbConnection.Session;
 
             // select wfdiag type
-            Type wfNowType = null;
+            Type wfNodeType = null;
             Type nwfHeadType = typeof(workflowhead);
 
             int mType = (int)wfDiag.Type;
@@ -342,19 +342,19 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
             if (wfDiag.Type == WorkflowType.Instance)
             {
-                wfNowType = typeof(workflowactivedoc);
+                wfNodeType = typeof(workflowactivedoc);
                 nType = 1;
                 seqname = "workflowactivedoc_wf_flowid";
             }
             else if (wfDiag.Type == WorkflowType.CompletedInstance)
             {
-                wfNowType = typeof(workflowcompletiondoc);
+                wfNodeType = typeof(workflowcompletiondoc);
                 nType = 2;
                 seqname = "workflowactivedoc_wf_flowid"; // a completed workflow keeps the id it had while active
             }
             else if (wfDiag.Type == WorkflowType.Template)
             {
-                wfNowType = typeof(workflowtempl);
+                wfNodeType = typeof(workflowtempl);
                 nType = 0;
                 seqname = "workflowtempl_wf_flowid";
             }
@@ -454,11 +454,11 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             {
                 CriteriaOperator nodeCrit = CriteriaOperator.Parse("CompoundKey1.wf_flowid = ? and CompoundKey1.wf_nodeid = ?", newwfflowid, wfNode.Id);
 
-                XPLiteObject wfDiagNode = (XPLiteObject)aSession.FindObject(wfNowType, nodeCrit);
+                XPLiteObject wfDiagNode = (XPLiteObject)aSession.FindObject(wfNodeType, nodeCrit);
 
                 if (wfDiagNode == null)
                 {
-                    wfDiagNode = (XPLiteObject)Activator.CreateInstance(wfNowType, aSession);
+                    wfDiagNode = (XPLiteObject)Activator.CreateInstance(wfNodeType, aSession);
 
                     if (wfDiagNode is workflowtempl) {
                         var node = (workflowtempl)wfDiagNode;
@@ -596,7 +596,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             }
 
             // nodes no longer in the diagram are removed
-            foreach (XPLiteObject oldNode in new XPCollection(aSession, wfNowType, CriteriaOperator.Parse("CompoundKey1.wf_flowid = ?", newwfflowid)).Cast<XPLiteObject>().ToList())
+            foreach (XPLiteObject oldNode in new XPCollection(aSession, wfNodeType, CriteriaOperator.Parse("CompoundKey1.wf_flowid = ?", newwfflowid)).Cast<XPLiteObject>().ToList())
             {
                 object oldKey = oldNode.GetMemberValue("CompoundKey1");
                 if (!nodeIdList.Contains((int)oldKey.GetType().GetProperty("wf_nodeid").GetValue(oldKey)))
@@ -634,37 +634,37 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             if (documentid <= 0) documentid = (theDocument ?? throw new ArgumentException("Invalid object with id " + guidObject)).objdoc;
 
             var sess = this.m_arcDbConnection.Session;
-            var edod = sess.GetObjectByKey<elodmdocs>(documentid);
-            if (edod == null) throw new Exception("Cannot find elodmdocs entry for document " + documentid);
-            var testizer = new List<int>(new[] { edod.pathid, edod.pathid2, edod.pathid3, edod.pathid4, edod.pathid5 });
-            foreach (var pathid in testizer)
+            var archiveDoc = sess.GetObjectByKey<elodmdocs>(documentid);
+            if (archiveDoc == null) throw new Exception("Cannot find elodmdocs entry for document " + documentid);
+            var pathIds = new List<int>(new[] { archiveDoc.pathid, archiveDoc.pathid2, archiveDoc.pathid3, archiveDoc.pathid4, archiveDoc.pathid5 });
+            foreach (var pathid in pathIds)
             {
                 if (pathid <= 0) continue;
 
-                var sTool = new Belveza.DMS.EloNativeClient.ELO.EloDocumentPathBuilder();
+                var pathBuilder = new Belveza.DMS.EloNativeClient.ELO.EloDocumentPathBuilder();
 
                 var curPath = this.resolveDocPath(pathid, GetDocumentPathFlags.Default);
-                var fileExt = edod.ext;
+                var fileExt = archiveDoc.ext;
 
                 if (!fileExt.StartsWith(".")) fileExt = "." + fileExt;
 
-                var filePath1 = sTool.BuildPath(documentid, (Belveza.DMS.EloNativeClient.ELO.EloDocumentPathBuilder.ScatterInfo)sess.GetObjectByKey<elodmpath>(pathid).scatterinfo, edod.md5);
+                var relativePath = pathBuilder.BuildPath(documentid, (Belveza.DMS.EloNativeClient.ELO.EloDocumentPathBuilder.ScatterInfo)sess.GetObjectByKey<elodmpath>(pathid).scatterinfo, archiveDoc.md5);
 
-                var fileName = Path.Combine(curPath, filePath1) + fileExt;
+                var fileName = Path.Combine(curPath, relativePath) + fileExt;
                 if (File.Exists(fileName))
                 {
-                    documentmd5 = edod.md5;
+                    documentmd5 = archiveDoc.md5;
                     docExtension = fileExt;
                     var buffer = new byte[65536];
-                    transferStatus.TotalBytes = edod.docsize;
-                    using (var stram = File.OpenRead(fileName))
+                    transferStatus.TotalBytes = archiveDoc.docsize;
+                    using (var fileStream = File.OpenRead(fileName))
                     {
                         while (transferStatus.Cancel == false)
                         {
-                            var hope = stram.Read(buffer, 0, buffer.Length);
-                            if (hope <= 0) break;
-                            docStream.Write(buffer, 0, hope);
-                            transferStatus.BytesTransferred += hope;
+                            var bytesRead = fileStream.Read(buffer, 0, buffer.Length);
+                            if (bytesRead <= 0) break;
+                            docStream.Write(buffer, 0, bytesRead);
+                            transferStatus.BytesTransferred += bytesRead;
                         }
                     }
                     return;

@@ -61,8 +61,8 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             }
 
             //KEWORDINGs
-            CriteriaOperator operator1 = CriteriaOperator.Parse("dataorg = ?", (int)DocMaskDataOrg.Database);
-            XPCollection<docmasks> masks = new XPCollection<docmasks>(m_arcDbConnection.Session, operator1, Array.Empty<SortProperty>());
+            CriteriaOperator criteria = CriteriaOperator.Parse("dataorg = ?", (int)DocMaskDataOrg.Database);
+            XPCollection<docmasks> masks = new XPCollection<docmasks>(m_arcDbConnection.Session, criteria, Array.Empty<SortProperty>());
             foreach (docmasks mask in masks)
             {
                 DataTable dt = new DataTable();
@@ -72,8 +72,8 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 existingColumnNames.Add("parentid");
                 dt.PrimaryKey = new DataColumn[] { dt.Columns[0] };
 
-                operator1 = CriteriaOperator.Parse("CompoundKey1.maskno = ?", mask);
-                XPCollection<masklines> maskLines = new XPCollection<masklines>(m_arcDbConnection.Session, operator1, new SortProperty[] { new SortProperty { PropertyName = "CompoundKey1.mlineno" } });
+                criteria = CriteriaOperator.Parse("CompoundKey1.maskno = ?", mask);
+                XPCollection<masklines> maskLines = new XPCollection<masklines>(m_arcDbConnection.Session, criteria, new SortProperty[] { new SortProperty { PropertyName = "CompoundKey1.mlineno" } });
 
                 foreach (masklines maskLine in maskLines)
                 {

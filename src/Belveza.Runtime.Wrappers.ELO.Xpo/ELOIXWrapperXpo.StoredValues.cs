@@ -369,7 +369,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         public ELODocMask ReadMask(string maskid)
         {
-            ELODocMask maskIndex = null;
+            ELODocMask docMask = null;
 
             var mask = getMaskById(maskid);
             if (mask != null)
@@ -388,26 +388,26 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                     posInfo = mask.maskposinfo.Substring(1).Split(new[] { ',' });
                 }
 
-                maskIndex = new ELODocMask();
-                maskIndex.Name = mask.maskname;
-                maskIndex.LockID = mask.masklock;
-                maskIndex.Number = mask.maskno;
-                maskIndex.Lifetime = mask.lifetime;
-                maskIndex.Index = mask.maskindex;
-                maskIndex.Timestamp = mask.masktstamp;
-                maskIndex.DataOrg = (DocMaskDataOrg)mask.dataorg;
-                maskIndex.Status = mask.maskstatus;
-                maskIndex.DocumentPath = mask.maskdpath.ToString();
-                maskIndex.GUID = mask.maskguid;
-                maskIndex.Barcode = mask.maskbarcode;
-                maskIndex.FlowID = mask.maskflowid;
-                maskIndex.FlowID2 = mask.maskflowid2;
-                maskIndex.Flags = (DocMaskFlags)mask.maskflags;
-                maskIndex.ACL = mask.maskacl;
-                maskIndex.DocumentACL = mask.maskdacl;
-                maskIndex.SordType = mask.sordtype;
-                maskIndex.SetAspectReader(aspectId => ReadAspect(aspectId, throwError: true));
-                maskIndex.Tabs = string.IsNullOrWhiteSpace(mask.masktext)
+                docMask = new ELODocMask();
+                docMask.Name = mask.maskname;
+                docMask.LockID = mask.masklock;
+                docMask.Number = mask.maskno;
+                docMask.Lifetime = mask.lifetime;
+                docMask.Index = mask.maskindex;
+                docMask.Timestamp = mask.masktstamp;
+                docMask.DataOrg = (DocMaskDataOrg)mask.dataorg;
+                docMask.Status = mask.maskstatus;
+                docMask.DocumentPath = mask.maskdpath.ToString();
+                docMask.GUID = mask.maskguid;
+                docMask.Barcode = mask.maskbarcode;
+                docMask.FlowID = mask.maskflowid;
+                docMask.FlowID2 = mask.maskflowid2;
+                docMask.Flags = (DocMaskFlags)mask.maskflags;
+                docMask.ACL = mask.maskacl;
+                docMask.DocumentACL = mask.maskdacl;
+                docMask.SordType = mask.sordtype;
+                docMask.SetAspectReader(aspectId => ReadAspect(aspectId, throwError: true));
+                docMask.Tabs = string.IsNullOrWhiteSpace(mask.masktext)
                     ? new string[] { }
                     : mask.masktext
                         .Split(new[] { '|' })
@@ -416,7 +416,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                         .ToArray();
 
                 if (mask.packagename != null)
-                    maskIndex.PackageName = mask.packagename.pkname;
+                    docMask.PackageName = mask.packagename.pkname;
 
                 masklines[] maskLines;
                 try
@@ -486,7 +486,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                         }
                     }
 
-                    maskIndex.Lines.Add(maskLine);
+                    docMask.Lines.Add(maskLine);
                 }
 
                 // Read aspect associations
@@ -495,7 +495,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
                 foreach (var assoc in aspectCollection)
                 {
-                    maskIndex.AspectAssocs[assoc.CompoundKey1.name] = new AspectAssoc
+                    docMask.AspectAssocs[assoc.CompoundKey1.name] = new AspectAssoc
                     {
                         name = assoc.CompoundKey1.name,
                         translationKey = assoc.translationkey,
@@ -506,7 +506,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 }
             }
 
-            return maskIndex;
+            return docMask;
         }
 
         public ELOAspect ReadAspect(string aspectIdOrGuid, bool doLock = false, bool throwError = true)

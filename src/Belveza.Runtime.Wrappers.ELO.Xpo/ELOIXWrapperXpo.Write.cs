@@ -79,7 +79,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         public void WriteMap(ELOMapData md, Session session = null)
         {
-            Boolean lOldSession = false;
+            Boolean lOwnSession = false;
 
             if (String.IsNullOrEmpty(md.DomainName)) throw new ArgumentNullException("DomainName member must have a value");
             if (String.IsNullOrEmpty(md.ID)) throw new ArgumentException("ID member of map must be provided");
@@ -92,7 +92,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 if (session == null)
                 {
                     session = m_arcDbConnection.NewUnitOfWork();
-                    lOldSession = true;
+                    lOwnSession = true;
                 }
                 session.BeginTransaction();
 
@@ -154,7 +154,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             }
             finally 
             {
-                if(lOldSession)
+                if(lOwnSession)
                     session.Dispose();
             }
 
