@@ -341,7 +341,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 repNode.MaskID = lDocMask.Number;
             }
             // Still no mask found?
-            if (lDocMask == null) throw new ArgumentException(String.Format("Invalid mask id assigned on repository node"));
+            if (lDocMask == null) throw new ArgumentException("Invalid mask id assigned on repository node");
 
             // Look for existing object to update by ID, otherwise by GUID
             if (lObjRef.IsEmpty == false)
