@@ -423,11 +423,11 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             {
                 ELOWorkflowNode node = new ELOWorkflowNode();
 
-                object nodeObj = workflowNode.GetMemberValue("CompoundKey1");
+                object nodeKey = workflowNode.GetMemberValue("CompoundKey1");
                 int wf_node_type = (int)(workflowNode.GetMemberValue("wf_node_type"));
 
                 node.FlowId = wf_flowid;
-                node.Id = (int)nodeObj.GetType().GetProperty("wf_nodeid").GetValue(nodeObj);
+                node.Id = (int)nodeKey.GetType().GetProperty("wf_nodeid").GetValue(nodeKey);
 
                 if (nodeIndex == 0)
                 {
