@@ -61,8 +61,8 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             }
 
             //KEWORDINGs
-            CriteriaOperator operator1 = CriteriaOperator.Parse("dataorg = ?", 1); //only non deleted mask items
-            XPCollection<docmasks> masks = new XPCollection<docmasks>(m_arcDbConnection.Session, operator1, Array.Empty<SortProperty>());
+            CriteriaOperator criteria = CriteriaOperator.Parse("dataorg = ?", (int)DocMaskDataOrg.Database);
+            XPCollection<docmasks> masks = new XPCollection<docmasks>(m_arcDbConnection.Session, criteria, Array.Empty<SortProperty>());
             foreach (docmasks mask in masks)
             {
                 DataTable dt = new DataTable();
@@ -72,8 +72,8 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 existingColumnNames.Add("parentid");
                 dt.PrimaryKey = new DataColumn[] { dt.Columns[0] };
 
-                operator1 = CriteriaOperator.Parse("CompoundKey1.maskno = ?", mask);
-                XPCollection<masklines> maskLines = new XPCollection<masklines>(m_arcDbConnection.Session, operator1, new SortProperty[] { new SortProperty { PropertyName = "CompoundKey1.mlineno" } });
+                criteria = CriteriaOperator.Parse("CompoundKey1.maskno = ?", mask);
+                XPCollection<masklines> maskLines = new XPCollection<masklines>(m_arcDbConnection.Session, criteria, new SortProperty[] { new SortProperty { PropertyName = "CompoundKey1.mlineno" } });
 
                 foreach (masklines maskLine in maskLines)
                 {
@@ -612,7 +612,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         {
             if (string.IsNullOrEmpty(m_arcName))
             {
-                Session s = (Session)m_arcDbConnection;
+                Session s = m_arcDbConnection;
                 objekte obj = s.GetObjectByKey<objekte>(1);
                 if (obj != null)
                 {
@@ -656,7 +656,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         public string[] GetCounterNames()
         {
             var result = new List<string>();
-            var counter = new XPCollection<countinfo>((Session)m_userDbConnection);
+            var counter = new XPCollection<countinfo>(m_userDbConnection);
             foreach (countinfo item in counter)
             {
                 result.Add(item.counter);
@@ -672,7 +672,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         public ELOColorList GetColorList(bool bLock)
         {
             ELOColorList clist = new ELOColorList();
-            XPCollection<elocolor> colors = new XPCollection<elocolor>((Session)m_arcDbConnection, CriteriaOperator.Parse("colorstatus = 0"));
+            XPCollection<elocolor> colors = new XPCollection<elocolor>(m_arcDbConnection, CriteriaOperator.Parse("colorstatus = 0"));
 
 
             foreach (var item in colors)

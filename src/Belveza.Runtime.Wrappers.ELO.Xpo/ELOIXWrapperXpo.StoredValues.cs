@@ -49,7 +49,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         private static object NormalizeAspectValueForStorage(IndexValue indexValue, Type columnType)
         {
-            if ((object)indexValue == null)
+            if (indexValue == null)
                 return null;
 
             // the value that fits the line's column (GetAspectValueColumnType)
@@ -122,7 +122,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         private ELODocMaskLine ResolveMaskLineForObjKey(ELODocMask mask, ELOObjectKey objKey)
         {
-            if ((object)mask == null || (object)objKey == null)
+            if (mask == null || objKey == null)
                 return null;
 
             var keyName = objKey.Name ?? string.Empty;
@@ -132,20 +132,20 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             {
                 maskLine = mask.Lines.GetByIndex(objKey.Index);
 
-                if ((object)maskLine == null && m_systemMaskLines.ContainsKey(objKey.Index))
+                if (maskLine == null && m_systemMaskLines.ContainsKey(objKey.Index))
                     maskLine = m_systemMaskLines[objKey.Index];
 
-                if ((object)maskLine != null && !string.IsNullOrWhiteSpace(keyName)
+                if (maskLine != null && !string.IsNullOrWhiteSpace(keyName)
                     && !string.Equals(maskLine.Name, keyName, StringComparison.OrdinalIgnoreCase))
                 {
                     maskLine = null;
                 }
             }
 
-            if ((object)maskLine == null && !string.IsNullOrWhiteSpace(keyName))
+            if (maskLine == null && !string.IsNullOrWhiteSpace(keyName))
             {
                 maskLine = mask.Lines[keyName];
-                if ((object)maskLine == null)
+                if (maskLine == null)
                     maskLine = m_systemMaskLines.Values.FirstOrDefault(i => string.Equals(i.Name, keyName, StringComparison.OrdinalIgnoreCase));
             }
 
@@ -198,7 +198,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         private ReplSet BuildReplSet(objekte obj)
         {
-            if ((object)obj == null)
+            if (obj == null)
                 return null;
 
             return new ReplSet
@@ -222,7 +222,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 return;
 
             var sord = (Sord)repNode;
-            if ((object)sord == null)
+            if (sord == null)
                 return;
 
             sord.aspects = new Dictionary<string, IList<IDictionary<string, IndexValue>>>(StringComparer.OrdinalIgnoreCase);
@@ -231,7 +231,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             {
                 var assocName = assocPair.Key;
                 var aspect = ReadAspect(assocPair.Value.aspectId.ToString(), doLock: false, throwError: false);
-                if ((object)aspect == null)
+                if (aspect == null)
                     continue;
 
                 EnsureAspectDataTable(aspect);
@@ -303,7 +303,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             {
                 var assocName = assocPair.Key;
                 var aspect = ReadAspect(assocPair.Value.aspectId.ToString(), doLock: false, throwError: false);
-                if ((object)aspect == null)
+                if (aspect == null)
                     continue;
 
                 EnsureAspectDataTable(aspect);
@@ -369,10 +369,10 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         public ELODocMask ReadMask(string maskid)
         {
-            ELODocMask maskIndex = null;
+            ELODocMask docMask = null;
 
             var mask = getMaskById(maskid);
-            if ((object)mask != null)
+            if (mask != null)
             {
                 try
                 {
@@ -388,26 +388,26 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                     posInfo = mask.maskposinfo.Substring(1).Split(new[] { ',' });
                 }
 
-                maskIndex = new ELODocMask();
-                maskIndex.Name = mask.maskname;
-                maskIndex.LockID = mask.masklock;
-                maskIndex.Number = mask.maskno;
-                maskIndex.Lifetime = mask.lifetime;
-                maskIndex.Index = mask.maskindex;
-                maskIndex.Timestamp = mask.masktstamp;
-                maskIndex.DataOrg = (DocMaskDataOrg)mask.dataorg;
-                maskIndex.Status = mask.maskstatus;
-                maskIndex.DocumentPath = mask.maskdpath.ToString();
-                maskIndex.GUID = mask.maskguid;
-                maskIndex.Barcode = mask.maskbarcode;
-                maskIndex.FlowID = mask.maskflowid;
-                maskIndex.FlowID2 = mask.maskflowid2;
-                maskIndex.Flags = (DocMaskFlags)mask.maskflags;
-                maskIndex.ACL = mask.maskacl;
-                maskIndex.DocumentACL = mask.maskdacl;
-                maskIndex.SordType = mask.sordtype;
-                maskIndex.SetAspectReader(aspectId => ReadAspect(aspectId, throwError: true));
-                maskIndex.Tabs = string.IsNullOrWhiteSpace(mask.masktext)
+                docMask = new ELODocMask();
+                docMask.Name = mask.maskname;
+                docMask.LockID = mask.masklock;
+                docMask.Number = mask.maskno;
+                docMask.Lifetime = mask.lifetime;
+                docMask.Index = mask.maskindex;
+                docMask.Timestamp = mask.masktstamp;
+                docMask.DataOrg = (DocMaskDataOrg)mask.dataorg;
+                docMask.Status = mask.maskstatus;
+                docMask.DocumentPath = mask.maskdpath.ToString();
+                docMask.GUID = mask.maskguid;
+                docMask.Barcode = mask.maskbarcode;
+                docMask.FlowID = mask.maskflowid;
+                docMask.FlowID2 = mask.maskflowid2;
+                docMask.Flags = (DocMaskFlags)mask.maskflags;
+                docMask.ACL = mask.maskacl;
+                docMask.DocumentACL = mask.maskdacl;
+                docMask.SordType = mask.sordtype;
+                docMask.SetAspectReader(aspectId => ReadAspect(aspectId, throwError: true));
+                docMask.Tabs = string.IsNullOrWhiteSpace(mask.masktext)
                     ? new string[] { }
                     : mask.masktext
                         .Split(new[] { '|' })
@@ -415,8 +415,8 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                         .Where(x => !string.IsNullOrWhiteSpace(x))
                         .ToArray();
 
-                if ((object)mask.packagename != null)
-                    maskIndex.PackageName = mask.packagename.pkname;
+                if (mask.packagename != null)
+                    docMask.PackageName = mask.packagename.pkname;
 
                 masklines[] maskLines;
                 try
@@ -486,7 +486,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                         }
                     }
 
-                    maskIndex.Lines.Add(maskLine);
+                    docMask.Lines.Add(maskLine);
                 }
 
                 // Read aspect associations
@@ -495,7 +495,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
                 foreach (var assoc in aspectCollection)
                 {
-                    maskIndex.AspectAssocs[assoc.CompoundKey1.name] = new AspectAssoc
+                    docMask.AspectAssocs[assoc.CompoundKey1.name] = new AspectAssoc
                     {
                         name = assoc.CompoundKey1.name,
                         translationKey = assoc.translationkey,
@@ -506,7 +506,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 }
             }
 
-            return maskIndex;
+            return docMask;
         }
 
         public ELOAspect ReadAspect(string aspectIdOrGuid, bool doLock = false, bool throwError = true)
@@ -514,7 +514,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             try
             {
                 var aspect = getAspectById(aspectIdOrGuid);
-                if ((object)aspect == null)
+                if (aspect == null)
                 {
                     if (throwError)
                         throw new ArgumentException("Aspect not found: " + aspectIdOrGuid);
@@ -577,7 +577,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         public ELONote ReadNote(string noteId, bool doLock)
         {
-            Session session = (Session)m_arcDbConnection;
+            Session session = m_arcDbConnection;
             haftnotiz note = session.GetObjectByKey<haftnotiz>(noteId);
 
             return convertToNote(note);
@@ -585,7 +585,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         private ELONote convertToNote(haftnotiz hn)
         {
-            if ((object)hn == null)
+            if (hn == null)
                 return null;
 
             var n = DeserializeStoredNote(hn.pidesc) ?? new Note();
