@@ -628,9 +628,9 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 item.Name = docmask.maskname;
                 item.GUID = docmask.maskguid;
                 item.DataOrg = (DocMaskDataOrg)docmask.dataorg;
-                item.DocumentMask = (docmask.maskflags & 8) == 8;
-                item.SearchMask = (docmask.maskflags & 16) == 16;
-                item.FolderMask = (docmask.maskflags & 4194304) == 4194304;
+                item.DocumentMask = (docmask.maskflags & (int)DocMaskFlags.DOCSORD) == (int)DocMaskFlags.DOCSORD;
+                item.SearchMask = (docmask.maskflags & (int)DocMaskFlags.SEARCHSORD) == (int)DocMaskFlags.SEARCHSORD;
+                item.FolderMask = (docmask.maskflags & (int)DocMaskFlags.FOLDSORD) == (int)DocMaskFlags.FOLDSORD;
                 if (docmask.packagename != null)
                     item.PackageName = docmask.packagename.pkname;
                 arrRes.Add(item);

@@ -312,7 +312,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 {
                     id = outgoing ? link.objguidtarget : link.objguidparent,
                     linkId = link.linkguid,
-                    permanent = (link.linkflags & 1) == 1
+                    permanent = (link.linkflags & LinkFlagPermanent) == LinkFlagPermanent
                 })
                 .ToArray();
             return links;
@@ -349,7 +349,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             existing.objguidtarget = targetGuid;
             existing.linktstamp = new ELOTimestamp().ToUTCTimestamp();
             existing.linktstampsync = string.Empty;
-            existing.linkflags = (permanent ? 1 : 0) | (isCrossLink ? 2 : 0);
+            existing.linkflags = (permanent ? LinkFlagPermanent : 0) | (isCrossLink ? LinkFlagCrossLink : 0);
             existing.Save();
         }
 
@@ -369,7 +369,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
             foreach (objlinks link in candidates)
             {
-                if ((link.linkflags & 1) == 1)
+                if ((link.linkflags & LinkFlagPermanent) == LinkFlagPermanent)
                     continue;
                 link.Delete();
             }
@@ -380,7 +380,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             string normalizedFrom = fromGuid.ToUpperInvariant(), normalizedTarget = targetGuid.ToUpperInvariant();
             objlinks[] allCrossLinks = new XPCollection<objlinks>(session)
                 .Cast<objlinks>()
-                .Where(x => (x.linkflags & 2) == 2)
+                .Where(x => (x.linkflags & LinkFlagCrossLink) == LinkFlagCrossLink)
                 .ToArray();
 
             HashSet<string> component = BuildCrossLinkComponent(allCrossLinks, normalizedFrom);
@@ -389,7 +389,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
             foreach (objlinks link in allCrossLinks)
             {
-                if ((link.linkflags & 1) == 1)
+                if ((link.linkflags & LinkFlagPermanent) == LinkFlagPermanent)
                     continue;
                 if (!component.Contains(link.objguidparent) || !component.Contains(link.objguidtarget))
                     continue;

@@ -17,6 +17,7 @@ using Microsoft.Data.SqlClient; // Use the .NET package for SQL Server
 using Npgsql;
 
 using Belveza.Runtime.Wrappers.ELO.Xpo.eloam;
+using Belveza.Runtime.Wrappers.ELOIndexServerBS;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects;
 using Belveza.Runtime.Wrappers.ELOIndexServerBS.Scripting;
 
@@ -478,7 +479,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             eloUser.E3 = ud.prop6;
             eloUser.E4 = ud.prop7;
             eloUser.E5 = ud.prop8;
-            eloUser.IsGroup = ud.utype != 1;
+            eloUser.IsGroup = ud.utype != (int)UserType.ELOUser;
             eloUser.Guid = ud.userguid;
             eloUser.ID = ud.userid;
             eloUser.UserName = ud.username;
@@ -566,7 +567,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
                         foreach (var groupRecord in groupRecords)
                         {
-                            if (groupRecord == null || groupRecord.utype == 1)
+                            if (groupRecord == null || groupRecord.utype == (int)UserType.ELOUser)
                             {
                                 continue;
                             }
@@ -609,7 +610,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
                         foreach (var groupRecord in groupRecords)
                         {
-                            if (groupRecord == null || groupRecord.utype == 1)
+                            if (groupRecord == null || groupRecord.utype == (int)UserType.ELOUser)
                             {
                                 continue;
                             }
