@@ -99,12 +99,12 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
             if (ELOTools.IsGUID(parentId))
             {
-                objekte archive = (objekte)getObjById(parentId);
+                objekte container = (objekte)getObjById(parentId);
 
-                if (archive == null)
+                if (container == null)
                     throw new ArgumentException("Invalid archive GUID " + parentId);
 
-                containerId = archive.objid.ToString();
+                containerId = container.objid.ToString();
             }
             else if (ELOTools.IsNumeric(parentId))
             {

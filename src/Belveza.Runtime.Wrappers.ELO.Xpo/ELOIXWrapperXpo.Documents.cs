@@ -48,21 +48,21 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             var dmDocObject = m_arcDbConnection.Session.GetObjectByKey<elodmdocs>(docId);
             if (dmDocObject == null)
                 throw new Exception("Cannot find elodmdocs entry for document " + docId);
-            var dates = new List<int>(new[] { dmDocObject.pathid, dmDocObject.pathid2, dmDocObject.pathid3, dmDocObject.pathid4, dmDocObject.pathid5 });
-            foreach (int pd in dates)
+            var pathIds = new List<int>(new[] { dmDocObject.pathid, dmDocObject.pathid2, dmDocObject.pathid3, dmDocObject.pathid4, dmDocObject.pathid5 });
+            foreach (int pathId in pathIds)
             {
-                if (pd <= 0)
+                if (pathId <= 0)
                     continue;
                 EloDocumentPathBuilder
                     pb = new EloDocumentPathBuilder();
                 string
-                    basePath = resolveDocPath(pd, flags);
+                    basePath = resolveDocPath(pathId, flags);
                 string
                     extension = string.IsNullOrEmpty(fixedExt) ? (dmDocObject.ext ?? string.Empty) : fixedExt;
                 if (!extension.StartsWith("."))
                     extension = "." + extension;
                 string
-                    relSearchPath = pb.BuildPath(docId, (EloDocumentPathBuilder.ScatterInfo)m_arcDbConnection.Session.GetObjectByKey<elodmpath>(pd).scatterinfo, dmDocObject.md5);
+                    relSearchPath = pb.BuildPath(docId, (EloDocumentPathBuilder.ScatterInfo)m_arcDbConnection.Session.GetObjectByKey<elodmpath>(pathId).scatterinfo, dmDocObject.md5);
                 string
                     searchPath = Path.Combine(basePath, relSearchPath) + extension;
                 Console.WriteLine("Search-Path " + searchPath);
@@ -341,10 +341,10 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         /// <returns></returns>
         public ELOUserInfo GetUserInfo(string userNameOrId)
         {
-            EloUsers.userdata i;
-            i = getUser(userNameOrId);
-            if (i != null && i.userstatus == 0)
-                return convertToUser(i);
+            EloUsers.userdata user;
+            user = getUser(userNameOrId);
+            if (user != null && user.userstatus == 0)
+                return convertToUser(user);
             return null;
         }
 

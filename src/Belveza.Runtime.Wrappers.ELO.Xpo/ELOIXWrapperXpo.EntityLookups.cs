@@ -228,18 +228,18 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                                     {
                                         string indexName = vergleich[0];
                                         string value = vergleich[1];
-                                        object cp = value;
+                                        object conditionValue = value;
                                         ELODocMaskLine maskKey = doc.Lines[indexName];
                                         if (maskKey != null)
                                         {
                                             var keyValue = repNode.Keys.GetValue(indexName);
                                             if (maskKey.IsNumberType)
                                             {
-                                                cp = Convert.ToDecimal(cp);
+                                                conditionValue = Convert.ToDecimal(conditionValue);
                                                 keyValue = Convert.ToDecimal(keyValue);
                                             }
-                                            string o = separators[condition];
-                                            if (ExpressionUtils.IIfOperator(cp, o, keyValue))
+                                            string comparisonOperator = separators[condition];
+                                            if (ExpressionUtils.IIfOperator(conditionValue, comparisonOperator, keyValue))
                                             {
                                                 nextnode = successorNode.wf_succ_0;
                                             }
@@ -639,8 +639,8 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         public ELOFindResult FindFirstSords(ELOFindOptions fo)
         {
             ELOFindSQLBuilder sqlBuilder = new ELOFindSQLBuilder(this);
-            XPCollection<objekte> notes = sqlBuilder.BuildXPCollection(fo, m_arcDbConnection.Session);
-            ELOFindResultXpo result = new ELOFindResultXpo(notes, fo, this);
+            XPCollection<objekte> sords = sqlBuilder.BuildXPCollection(fo, m_arcDbConnection.Session);
+            ELOFindResultXpo result = new ELOFindResultXpo(sords, fo, this);
             result.Populate(0, fo.MaxItems.HasValue?fo.MaxItems.GetValueOrDefault():fo.FindStep);
             return result;
         }

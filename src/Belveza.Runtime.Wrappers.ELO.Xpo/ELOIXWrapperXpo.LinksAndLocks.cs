@@ -144,7 +144,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
             var session = m_arcDbConnection.Session;
             int effectiveUserId = userId ?? m_activeUserId;
-            string safeTest = string.IsNullOrEmpty(addText) || addText.Length <= 250 ? (addText ?? string.Empty) : addText.Substring(0, 250);
+            string safeText = string.IsNullOrEmpty(addText) || addText.Length <= 250 ? (addText ?? string.Empty) : addText.Substring(0, 250);
 
             var reportEntry = new report(session)
             {
@@ -154,7 +154,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 extra1 = extra1,
                 extra2 = extra2,
                 sessionno = sessionNo,
-                addtext = safeTest,
+                addtext = safeText,
                 extra3 = extra3 ?? string.Empty
             };
 
@@ -627,9 +627,9 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 if (scatterInfo != EloDocumentPathBuilder.ScatterInfo.SCATTER_MD5)
                 {
                     // Build path using docId (MD5 not yet known)
-                    string pr = pathBuilder.BuildPath(elodmd.docid, scatterInfo);
-                    pr = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(pr), renditionPrefix + System.IO.Path.GetFileName(pr));
-                    destFilePath = System.IO.Path.Combine(savePath, pr) + System.IO.Path.GetExtension(fileName);
+                    string relativePath = pathBuilder.BuildPath(elodmd.docid, scatterInfo);
+                    relativePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(relativePath), renditionPrefix + System.IO.Path.GetFileName(relativePath));
+                    destFilePath = System.IO.Path.Combine(savePath, relativePath) + System.IO.Path.GetExtension(fileName);
                     tempFilePath = destFilePath + ".tmp";
                 }
                 else
@@ -688,9 +688,9 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 else
                 {
                     // derive final path from MD5
-                    string pr = pathBuilder.BuildPath(elodmd.docid, scatterInfo, elodmd.md5);
-                    pr = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(pr), renditionPrefix + System.IO.Path.GetFileName(pr));
-                    destFilePath = System.IO.Path.Combine(savePath, pr) + System.IO.Path.GetExtension(fileName);
+                    string relativePath = pathBuilder.BuildPath(elodmd.docid, scatterInfo, elodmd.md5);
+                    relativePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(relativePath), renditionPrefix + System.IO.Path.GetFileName(relativePath));
+                    destFilePath = System.IO.Path.Combine(savePath, relativePath) + System.IO.Path.GetExtension(fileName);
                     string destDir = System.IO.Path.GetDirectoryName(destFilePath);
                     if (!System.IO.Directory.Exists(destDir))
                         System.IO.Directory.CreateDirectory(destDir);
