@@ -24,7 +24,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
     {
         private static EI.DocVersion ConvertToDocVersion(ELODocVersion version)
         {
-            var result = new EI.DocVersion
+            return new EI.DocVersion
             {
                 id = version.DocumentID,
                 guid = version.GUID ?? string.Empty,
@@ -40,8 +40,6 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 physPath = version.PhysicalPath ?? string.Empty,
                 url = version.URL ?? string.Empty,
             };
-
-            return result;
         }
 
         private static EI.DocMask ConvertToDocMask(ELODocMask mask)
@@ -99,7 +97,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
             if (ELOTools.IsGUID(parentId))
             {
-                objekte container = (objekte)getObjById(parentId);
+                objekte container = getObjById(parentId);
 
                 if (container == null)
                     throw new ArgumentException("Invalid archive GUID " + parentId);

@@ -341,8 +341,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         /// <returns></returns>
         public ELOUserInfo GetUserInfo(string userNameOrId)
         {
-            EloUsers.userdata user;
-            user = getUser(userNameOrId);
+            EloUsers.userdata user = getUser(userNameOrId);
             if (user != null && user.userstatus == 0)
                 return convertToUser(user);
             return null;
@@ -526,9 +525,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
             }
 
-            string objGuid = sord.GUID;
-
-            return objGuid;
+            return sord.GUID;
         }
         public override string StoreDocumentVersion(ELOStoreDocumentOptions options, ELOTransferStatus transferStatus)
         {
@@ -659,8 +656,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         public List<ELOPublicDownload> GetPublicDownloads()
         {
             var arrRes = new List<ELOPublicDownload>();
-            XPCollection<publicdownloads> xpCol = null;
-            xpCol = new XPCollection<publicdownloads>(m_arcDbConnection.Session);
+            XPCollection<publicdownloads> xpCol = new XPCollection<publicdownloads>(m_arcDbConnection.Session);
 
             foreach (var dled in xpCol)
             {

@@ -123,8 +123,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             DateTime offsetStart = new DateTime(1899, 12, 30, 0, 0, 0);
             DateTime current = DateTime.Now;
 
-            int mDate = (int)(current - offsetStart).TotalMinutes;
-            return mDate;
+            return (int)(current - offsetStart).TotalMinutes;
         }
 
         private DateTime getEloDate(int val)
@@ -295,8 +294,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 if (m_ixConfig is ELOIXConfigXpo)
                 {
                     ELOIXConfigXpo config = (ELOIXConfigXpo)m_ixConfig;
-                    var persistentTypes = new List<Type>(GetArchivePersistentTypes());
-                    m_arcDbConnection = XpoHelper.GetSessionHandle(config.ConnectionStringArchive, persistentTypes.ToArray(), config.SchemaUpdate);
+                    m_arcDbConnection = XpoHelper.GetSessionHandle(config.ConnectionStringArchive, GetArchivePersistentTypes(), config.SchemaUpdate);
                 }
             }
 
@@ -425,7 +423,6 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
 
             XPCollection<Belveza.Runtime.Wrappers.ELO.Xpo.configurations> iconsColl = new XPCollection<configurations>(m_arcDbConnection.Session, mainCond);
-            int count = iconsColl.Count;
             foreach (configurations cfg in iconsColl)
             {
                 string iconBase64String = GetConfigurationValue(cfg);
@@ -577,7 +574,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         {
             get
             {
-                StoreCapabilities caps = Belveza.Runtime.Wrappers.ELOIndexServerBS.StoreCapabilities.Keywords |
+                return Belveza.Runtime.Wrappers.ELOIndexServerBS.StoreCapabilities.Keywords |
                                          Belveza.Runtime.Wrappers.ELOIndexServerBS.StoreCapabilities.MultipleVersions |
                                          Belveza.Runtime.Wrappers.ELOIndexServerBS.StoreCapabilities.Reminders |
                                          Belveza.Runtime.Wrappers.ELOIndexServerBS.StoreCapabilities.Notes |
@@ -588,8 +585,6 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                                          Belveza.Runtime.Wrappers.ELOIndexServerBS.StoreCapabilities.FulltextQueryMode |
                                          Belveza.Runtime.Wrappers.ELOIndexServerBS.StoreCapabilities.SDS |
                                          Belveza.Runtime.Wrappers.ELOIndexServerBS.StoreCapabilities.MultikeyOwn;
-
-                return caps;
             }
         }
 

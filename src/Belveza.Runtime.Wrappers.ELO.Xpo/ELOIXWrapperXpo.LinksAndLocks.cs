@@ -471,7 +471,6 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         public override ELOKeyword GetKeyword(string groupName, bool useCache)
         {
             ELOKeyword rc = new ELOKeyword();
-            ELOKeyword node = null;
             swlgrp grp = null;
 
             CriteriaOperator crit = CriteriaOperator.Parse("swlgroupid = ?", groupName);
@@ -480,7 +479,6 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             if (grp != null)
             {
                 rc.GroupName = groupName;
-                node = rc;
 
                 // by id, so that each parent comes before its children
                 XPCollection<swl> entries = new XPCollection<swl>(m_arcDbConnection.Session, CriteriaOperator.Parse("CompoundKey1.groupid = ?", grp.swlgroupid), new SortProperty("CompoundKey1.orderid", SortingDirection.Ascending));
@@ -506,8 +504,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         public void WriteConfiguration(long cfgId, string cfgPackage, string cfgComponent = "workspace", string cfgKey = "$$version", int? cfgLevel = 100)
         {
-            configurations cfg = null;
-            cfg = new configurations(m_arcDbConnection.Session);
+            configurations cfg = new configurations(m_arcDbConnection.Session);
             cfg.cfgid = cfgId;
             cfg.cfgpackage = cfgPackage;
             cfg.cfgcomponent = cfgComponent;
@@ -537,7 +534,6 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         /// <exception cref="System.IO.IOException">File  + fileName +  already exists</exception>
         public elodmdocs WriteDocument(string fileName, string pathIdOrName, long? fileLen = null, Stream stm = null, int? docId = null, bool mayOverWrite = false)
         {
-            IdNameGuid idngLoadPath = new IdNameGuid(pathIdOrName);
             elodmpath path = getDocPathById(pathIdOrName);
             bool disposeStream = false;
 
