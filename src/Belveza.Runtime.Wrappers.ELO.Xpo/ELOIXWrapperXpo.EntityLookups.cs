@@ -503,15 +503,13 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                     parentNum = parent.objid;
                 }
             }
-            objekte obj = null;
             if (session == null) session = m_arcDbConnection;
             CriteriaOperator nameOperator = CriteriaOperator.Parse("lower(objshort) = ?", shortName.ToLower());
             CriteriaOperator directParentOperator = CriteriaOperator.Parse("objparent = ?", parentNum);
             CriteriaOperator referenceOperator = CriteriaOperator.Parse("[<relation>][^.objid = CompoundKey1.objectid And CompoundKey1.parentid = ?]", parentNum);
             CriteriaOperator parentFilterOperator = CriteriaOperator.Or(directParentOperator, referenceOperator);            
             CriteriaOperator filterOperator = CriteriaOperator.And(nameOperator, parentFilterOperator);
-            obj = session.FindObject<objekte>(filterOperator);
-            return obj;
+            return session.FindObject<objekte>(filterOperator);
         }
 
         private haftnotiz getNoteById(string guidOrId, Session session = null)
@@ -565,13 +563,11 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         private relation getRelation(string objectIdOrGuid, string parentIdOrGuid, Session session = null)
         {
-            relation rel = null;
             if (session == null) session = m_arcDbConnection;
             objekte obj = getObjById(objectIdOrGuid, session);
             objekte parent = getObjById(parentIdOrGuid, session);
             CriteriaOperator filter = CriteriaOperator.Parse("CompoundKey1.objectid = ? and CompoundKey1.parentid = ?", obj.objid, parent.objid);
-            rel = session.FindObject<relation>(filter);
-            return rel;
+            return session.FindObject<relation>(filter);
         }
 
         private userdata getUser(string idGuidOrName, Session session = null)

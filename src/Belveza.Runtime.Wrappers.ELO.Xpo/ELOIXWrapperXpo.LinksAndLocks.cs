@@ -306,7 +306,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             CriteriaOperator criteria = outgoing
                 ? CriteriaOperator.Parse("objguidparent = ?", obj.objguid)
                 : CriteriaOperator.Parse("objguidtarget = ?", obj.objguid);
-            SordLink[] links = new XPCollection<objlinks>(session, criteria)
+            return new XPCollection<objlinks>(session, criteria)
                 .Cast<objlinks>()
                 .Select(link => new SordLink
                 {
@@ -315,7 +315,6 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                     permanent = (link.linkflags & LinkFlagPermanent) == LinkFlagPermanent
                 })
                 .ToArray();
-            return links;
         }
 
         private static void UpsertLink(Session session, string leftGuid, string rightGuid, bool permanent, bool isCrossLink)

@@ -581,11 +581,8 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 }
             }
 
-            int mergedFlags =
-                (userFlags & 0x08000000) |
+            return (userFlags & 0x08000000) |
                 ((userFlags & ~0x08000000) | effectiveGroupFlags);
-
-            return mergedFlags;
         }
 
         private int ResolveEffectiveUserFlags2(int userId, int userFlags2)
@@ -624,11 +621,8 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 }
             }
 
-            int mergedFlags2 =
-                (userFlags2 & 0x00000001) |
+            return (userFlags2 & 0x00000001) |
                 ((userFlags2 & ~0x00000001) | effectiveGroupFlags2);
-
-            return mergedFlags2;
         }
 
         private Belveza.Runtime.Wrappers.ELOIndexServerBS.Objects.ELOWorkflowNode convertToWorkflowNode(object wfRecord)
