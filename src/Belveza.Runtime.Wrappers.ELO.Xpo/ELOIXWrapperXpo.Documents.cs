@@ -48,21 +48,21 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             var dmDocObject = m_arcDbConnection.Session.GetObjectByKey<elodmdocs>(docId);
             if (dmDocObject == null)
                 throw new Exception("Cannot find elodmdocs entry for document " + docId);
-            var dates = new List<int>(new[] { dmDocObject.pathid, dmDocObject.pathid2, dmDocObject.pathid3, dmDocObject.pathid4, dmDocObject.pathid5 });
-            foreach (int pd in dates)
+            var pathIds = new List<int>(new[] { dmDocObject.pathid, dmDocObject.pathid2, dmDocObject.pathid3, dmDocObject.pathid4, dmDocObject.pathid5 });
+            foreach (int pathId in pathIds)
             {
-                if (pd <= 0)
+                if (pathId <= 0)
                     continue;
                 EloDocumentPathBuilder
                     pb = new EloDocumentPathBuilder();
                 string
-                    basePath = resolveDocPath(pd, flags);
+                    basePath = resolveDocPath(pathId, flags);
                 string
                     extension = string.IsNullOrEmpty(fixedExt) ? (dmDocObject.ext ?? string.Empty) : fixedExt;
                 if (!extension.StartsWith("."))
                     extension = "." + extension;
                 string
-                    relSearchPath = pb.BuildPath(docId, (EloDocumentPathBuilder.ScatterInfo)m_arcDbConnection.Session.GetObjectByKey<elodmpath>(pd).scatterinfo, dmDocObject.md5);
+                    relSearchPath = pb.BuildPath(docId, (EloDocumentPathBuilder.ScatterInfo)m_arcDbConnection.Session.GetObjectByKey<elodmpath>(pathId).scatterinfo, dmDocObject.md5);
                 string
                     searchPath = Path.Combine(basePath, relSearchPath) + extension;
                 Console.WriteLine("Search-Path " + searchPath);
@@ -341,10 +341,9 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         /// <returns></returns>
         public ELOUserInfo GetUserInfo(string userNameOrId)
         {
-            EloUsers.userdata i;
-            i = getUser(userNameOrId);
-            if (i != null && i.userstatus == 0)
-                return convertToUser(i);
+            EloUsers.userdata user = getUser(userNameOrId);
+            if (user != null && user.userstatus == 0)
+                return convertToUser(user);
             return null;
         }
 
@@ -526,9 +525,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
             }
 
-            string objGuid = sord.GUID;
-
-            return objGuid;
+            return sord.GUID;
         }
         public override string StoreDocumentVersion(ELOStoreDocumentOptions options, ELOTransferStatus transferStatus)
         {
@@ -628,9 +625,9 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 item.Name = docmask.maskname;
                 item.GUID = docmask.maskguid;
                 item.DataOrg = (DocMaskDataOrg)docmask.dataorg;
-                item.DocumentMask = (docmask.maskflags & 8) == 8;
-                item.SearchMask = (docmask.maskflags & 16) == 16;
-                item.FolderMask = (docmask.maskflags & 4194304) == 4194304;
+                item.DocumentMask = (docmask.maskflags & (int)DocMaskFlags.DOCSORD) == (int)DocMaskFlags.DOCSORD;
+                item.SearchMask = (docmask.maskflags & (int)DocMaskFlags.SEARCHSORD) == (int)DocMaskFlags.SEARCHSORD;
+                item.FolderMask = (docmask.maskflags & (int)DocMaskFlags.FOLDSORD) == (int)DocMaskFlags.FOLDSORD;
                 if (docmask.packagename != null)
                     item.PackageName = docmask.packagename.pkname;
                 arrRes.Add(item);
@@ -659,8 +656,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         public List<ELOPublicDownload> GetPublicDownloads()
         {
             var arrRes = new List<ELOPublicDownload>();
-            XPCollection<publicdownloads> xpCol = null;
-            xpCol = new XPCollection<publicdownloads>(m_arcDbConnection.Session);
+            XPCollection<publicdownloads> xpCol = new XPCollection<publicdownloads>(m_arcDbConnection.Session);
 
             foreach (var dled in xpCol)
             {

@@ -228,18 +228,18 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                                     {
                                         string indexName = vergleich[0];
                                         string value = vergleich[1];
-                                        object cp = value;
+                                        object conditionValue = value;
                                         ELODocMaskLine maskKey = doc.Lines[indexName];
                                         if (maskKey != null)
                                         {
                                             var keyValue = repNode.Keys.GetValue(indexName);
                                             if (maskKey.IsNumberType)
                                             {
-                                                cp = Convert.ToDecimal(cp);
+                                                conditionValue = Convert.ToDecimal(conditionValue);
                                                 keyValue = Convert.ToDecimal(keyValue);
                                             }
-                                            string o = separators[condition];
-                                            if (ExpressionUtils.IIfOperator(cp, o, keyValue))
+                                            string comparisonOperator = separators[condition];
+                                            if (ExpressionUtils.IIfOperator(conditionValue, comparisonOperator, keyValue))
                                             {
                                                 nextnode = successorNode.wf_succ_0;
                                             }
@@ -503,15 +503,13 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                     parentNum = parent.objid;
                 }
             }
-            objekte obj = null;
             if (session == null) session = m_arcDbConnection;
             CriteriaOperator nameOperator = CriteriaOperator.Parse("lower(objshort) = ?", shortName.ToLower());
             CriteriaOperator directParentOperator = CriteriaOperator.Parse("objparent = ?", parentNum);
             CriteriaOperator referenceOperator = CriteriaOperator.Parse("[<relation>][^.objid = CompoundKey1.objectid And CompoundKey1.parentid = ?]", parentNum);
             CriteriaOperator parentFilterOperator = CriteriaOperator.Or(directParentOperator, referenceOperator);            
             CriteriaOperator filterOperator = CriteriaOperator.And(nameOperator, parentFilterOperator);
-            obj = session.FindObject<objekte>(filterOperator);
-            return obj;
+            return session.FindObject<objekte>(filterOperator);
         }
 
         private haftnotiz getNoteById(string guidOrId, Session session = null)
@@ -565,13 +563,11 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         private relation getRelation(string objectIdOrGuid, string parentIdOrGuid, Session session = null)
         {
-            relation rel = null;
             if (session == null) session = m_arcDbConnection;
             objekte obj = getObjById(objectIdOrGuid, session);
             objekte parent = getObjById(parentIdOrGuid, session);
             CriteriaOperator filter = CriteriaOperator.Parse("CompoundKey1.objectid = ? and CompoundKey1.parentid = ?", obj.objid, parent.objid);
-            rel = session.FindObject<relation>(filter);
-            return rel;
+            return session.FindObject<relation>(filter);
         }
 
         private userdata getUser(string idGuidOrName, Session session = null)
@@ -639,8 +635,8 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         public ELOFindResult FindFirstSords(ELOFindOptions fo)
         {
             ELOFindSQLBuilder sqlBuilder = new ELOFindSQLBuilder(this);
-            XPCollection<objekte> notes = sqlBuilder.BuildXPCollection(fo, m_arcDbConnection.Session);
-            ELOFindResultXpo result = new ELOFindResultXpo(notes, fo, this);
+            XPCollection<objekte> sords = sqlBuilder.BuildXPCollection(fo, m_arcDbConnection.Session);
+            ELOFindResultXpo result = new ELOFindResultXpo(sords, fo, this);
             result.Populate(0, fo.MaxItems.HasValue?fo.MaxItems.GetValueOrDefault():fo.FindStep);
             return result;
         }

@@ -144,7 +144,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
             var session = m_arcDbConnection.Session;
             int effectiveUserId = userId ?? m_activeUserId;
-            string safeTest = string.IsNullOrEmpty(addText) || addText.Length <= 250 ? (addText ?? string.Empty) : addText.Substring(0, 250);
+            string safeText = string.IsNullOrEmpty(addText) || addText.Length <= 250 ? (addText ?? string.Empty) : addText.Substring(0, 250);
 
             var reportEntry = new report(session)
             {
@@ -154,7 +154,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 extra1 = extra1,
                 extra2 = extra2,
                 sessionno = sessionNo,
-                addtext = safeTest,
+                addtext = safeText,
                 extra3 = extra3 ?? string.Empty
             };
 
@@ -306,16 +306,15 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             CriteriaOperator criteria = outgoing
                 ? CriteriaOperator.Parse("objguidparent = ?", obj.objguid)
                 : CriteriaOperator.Parse("objguidtarget = ?", obj.objguid);
-            SordLink[] links = new XPCollection<objlinks>(session, criteria)
+            return new XPCollection<objlinks>(session, criteria)
                 .Cast<objlinks>()
                 .Select(link => new SordLink
                 {
                     id = outgoing ? link.objguidtarget : link.objguidparent,
                     linkId = link.linkguid,
-                    permanent = (link.linkflags & 1) == 1
+                    permanent = (link.linkflags & LinkFlagPermanent) == LinkFlagPermanent
                 })
                 .ToArray();
-            return links;
         }
 
         private static void UpsertLink(Session session, string leftGuid, string rightGuid, bool permanent, bool isCrossLink)
@@ -349,7 +348,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             existing.objguidtarget = targetGuid;
             existing.linktstamp = new ELOTimestamp().ToUTCTimestamp();
             existing.linktstampsync = string.Empty;
-            existing.linkflags = (permanent ? 1 : 0) | (isCrossLink ? 2 : 0);
+            existing.linkflags = (permanent ? LinkFlagPermanent : 0) | (isCrossLink ? LinkFlagCrossLink : 0);
             existing.Save();
         }
 
@@ -369,7 +368,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
             foreach (objlinks link in candidates)
             {
-                if ((link.linkflags & 1) == 1)
+                if ((link.linkflags & LinkFlagPermanent) == LinkFlagPermanent)
                     continue;
                 link.Delete();
             }
@@ -380,7 +379,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             string normalizedFrom = fromGuid.ToUpperInvariant(), normalizedTarget = targetGuid.ToUpperInvariant();
             objlinks[] allCrossLinks = new XPCollection<objlinks>(session)
                 .Cast<objlinks>()
-                .Where(x => (x.linkflags & 2) == 2)
+                .Where(x => (x.linkflags & LinkFlagCrossLink) == LinkFlagCrossLink)
                 .ToArray();
 
             HashSet<string> component = BuildCrossLinkComponent(allCrossLinks, normalizedFrom);
@@ -389,7 +388,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
             foreach (objlinks link in allCrossLinks)
             {
-                if ((link.linkflags & 1) == 1)
+                if ((link.linkflags & LinkFlagPermanent) == LinkFlagPermanent)
                     continue;
                 if (!component.Contains(link.objguidparent) || !component.Contains(link.objguidtarget))
                     continue;
@@ -471,7 +470,6 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         public override ELOKeyword GetKeyword(string groupName, bool useCache)
         {
             ELOKeyword rc = new ELOKeyword();
-            ELOKeyword node = null;
             swlgrp grp = null;
 
             CriteriaOperator crit = CriteriaOperator.Parse("swlgroupid = ?", groupName);
@@ -480,7 +478,6 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             if (grp != null)
             {
                 rc.GroupName = groupName;
-                node = rc;
 
                 // by id, so that each parent comes before its children
                 XPCollection<swl> entries = new XPCollection<swl>(m_arcDbConnection.Session, CriteriaOperator.Parse("CompoundKey1.groupid = ?", grp.swlgroupid), new SortProperty("CompoundKey1.orderid", SortingDirection.Ascending));
@@ -506,8 +503,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
         public void WriteConfiguration(long cfgId, string cfgPackage, string cfgComponent = "workspace", string cfgKey = "$$version", int? cfgLevel = 100)
         {
-            configurations cfg = null;
-            cfg = new configurations(m_arcDbConnection.Session);
+            configurations cfg = new configurations(m_arcDbConnection.Session);
             cfg.cfgid = cfgId;
             cfg.cfgpackage = cfgPackage;
             cfg.cfgcomponent = cfgComponent;
@@ -537,7 +533,6 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
         /// <exception cref="System.IO.IOException">File  + fileName +  already exists</exception>
         public elodmdocs WriteDocument(string fileName, string pathIdOrName, long? fileLen = null, Stream stm = null, int? docId = null, bool mayOverWrite = false)
         {
-            IdNameGuid idngLoadPath = new IdNameGuid(pathIdOrName);
             elodmpath path = getDocPathById(pathIdOrName);
             bool disposeStream = false;
 
@@ -627,9 +622,9 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 if (scatterInfo != EloDocumentPathBuilder.ScatterInfo.SCATTER_MD5)
                 {
                     // Build path using docId (MD5 not yet known)
-                    string pr = pathBuilder.BuildPath(elodmd.docid, scatterInfo);
-                    pr = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(pr), renditionPrefix + System.IO.Path.GetFileName(pr));
-                    destFilePath = System.IO.Path.Combine(savePath, pr) + System.IO.Path.GetExtension(fileName);
+                    string relativePath = pathBuilder.BuildPath(elodmd.docid, scatterInfo);
+                    relativePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(relativePath), renditionPrefix + System.IO.Path.GetFileName(relativePath));
+                    destFilePath = System.IO.Path.Combine(savePath, relativePath) + System.IO.Path.GetExtension(fileName);
                     tempFilePath = destFilePath + ".tmp";
                 }
                 else
@@ -688,9 +683,9 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 else
                 {
                     // derive final path from MD5
-                    string pr = pathBuilder.BuildPath(elodmd.docid, scatterInfo, elodmd.md5);
-                    pr = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(pr), renditionPrefix + System.IO.Path.GetFileName(pr));
-                    destFilePath = System.IO.Path.Combine(savePath, pr) + System.IO.Path.GetExtension(fileName);
+                    string relativePath = pathBuilder.BuildPath(elodmd.docid, scatterInfo, elodmd.md5);
+                    relativePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(relativePath), renditionPrefix + System.IO.Path.GetFileName(relativePath));
+                    destFilePath = System.IO.Path.Combine(savePath, relativePath) + System.IO.Path.GetExtension(fileName);
                     string destDir = System.IO.Path.GetDirectoryName(destFilePath);
                     if (!System.IO.Directory.Exists(destDir))
                         System.IO.Directory.CreateDirectory(destDir);

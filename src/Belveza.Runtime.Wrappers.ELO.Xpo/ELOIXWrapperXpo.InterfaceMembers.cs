@@ -24,7 +24,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
     {
         private static EI.DocVersion ConvertToDocVersion(ELODocVersion version)
         {
-            var result = new EI.DocVersion
+            return new EI.DocVersion
             {
                 id = version.DocumentID,
                 guid = version.GUID ?? string.Empty,
@@ -40,8 +40,6 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
                 physPath = version.PhysicalPath ?? string.Empty,
                 url = version.URL ?? string.Empty,
             };
-
-            return result;
         }
 
         private static EI.DocMask ConvertToDocMask(ELODocMask mask)
@@ -99,12 +97,12 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
             if (ELOTools.IsGUID(parentId))
             {
-                objekte archive = (objekte)getObjById(parentId);
+                objekte container = getObjById(parentId);
 
-                if (archive == null)
+                if (container == null)
                     throw new ArgumentException("Invalid archive GUID " + parentId);
 
-                containerId = archive.objid.ToString();
+                containerId = container.objid.ToString();
             }
             else if (ELOTools.IsNumeric(parentId))
             {
