@@ -479,7 +479,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
             eloUser.E3 = ud.prop6;
             eloUser.E4 = ud.prop7;
             eloUser.E5 = ud.prop8;
-            eloUser.IsGroup = ud.utype != (int)UserType.ELOUser;
+            eloUser.IsGroup = ud.utype != (short)UserType.ELOUser;
             eloUser.Guid = ud.userguid;
             eloUser.ID = ud.userid;
             eloUser.UserName = ud.username;
@@ -567,7 +567,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
                         foreach (var groupRecord in groupRecords)
                         {
-                            if (groupRecord == null || groupRecord.utype == (int)UserType.ELOUser)
+                            if (groupRecord == null || groupRecord.utype == (short)UserType.ELOUser)
                             {
                                 continue;
                             }
@@ -607,7 +607,7 @@ namespace Belveza.Runtime.Wrappers.ELO.Xpo
 
                         foreach (var groupRecord in groupRecords)
                         {
-                            if (groupRecord == null || groupRecord.utype == (int)UserType.ELOUser)
+                            if (groupRecord == null || groupRecord.utype == (short)UserType.ELOUser)
                             {
                                 continue;
                             }
